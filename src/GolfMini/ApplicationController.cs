@@ -1,0 +1,17 @@
+namespace GolfMini
+{
+    public class ApplicationController
+    {
+        APIAccessor _apiAccessor;
+
+        public ApplicationController(APIAccessor apiAccessor)
+        {
+            _apiAccessor = apiAccessor;
+        }
+
+        public void ExitGame() {
+            _apiAccessor.Socket.Shutdown();
+            UnityEngine.Application.Quit();
+        }
+    }
+}

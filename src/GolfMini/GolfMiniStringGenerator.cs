@@ -1,0 +1,35 @@
+using UnityEngine;
+
+namespace GolfMini
+{
+public static class GolfMiniStringGenerator
+{
+	public static string NthStroke(int strokeNumber, int? fontSize)
+	{
+		var fmt = Language.Get("INGAME_NTHSTROKE"); //stroke's nth
+
+		return string.Format(fmt, NthNumber(strokeNumber, fontSize));
+	}
+
+	public static string NthNumber(int number, int? fontSize)
+	{
+		var smallFontSize = fontSize * 0.6;
+		var strFontSize = smallFontSize.ToString();
+		
+		string keyStr;
+
+		if (number == 1)
+			keyStr = Language.Get("COMMON_FIRST");
+		else if (number == 2)
+			keyStr = Language.Get("COMMON_SECOND");
+		else if (number == 3)
+			keyStr = Language.Get("COMMON_THIRD");
+		else
+			keyStr = Language.Get("COMMON_NTH");
+		
+		var suffix = keyStr.Substring(3);
+
+		return string.Format("{0}<size={1}>{2}</size>", number, strFontSize, suffix);
+	}
+}
+}

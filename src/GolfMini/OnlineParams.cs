@@ -1,0 +1,10 @@
+namespace GolfMini
+{
+    /// <summary>
+    /// Server-driven flags that the client reads at runtime.
+    /// </summary>
+    public class OnlineParams
+    {
+        public bool HalfPricePromotionEnabled { get; set; }
+    }
+}
