@@ -1,0 +1,9 @@
+namespace Talletra.Logging
+{
+    public enum LogLevel
+    {
+        Info,
+        Warning,
+        Error
+    }
+}
