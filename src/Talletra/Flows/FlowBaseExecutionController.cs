@@ -6,7 +6,7 @@ namespace Talletra.Flows
     {
         public void ExecutionIsFinished(FlowExecutionController executionController)
         {
-            _logSection.Close();
+            if (_logSection != null) _logSection.Close();
         }
 
         public LogSection LogSection

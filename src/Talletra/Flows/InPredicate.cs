@@ -1,6 +1,6 @@
+using System;
 namespace Talletra.Flows {
 
-	using System;
 	using Talletra.Extend;
 	using UnityEngine;
 	using Extend;

@@ -1,6 +1,6 @@
+using System;
 namespace Talletra.Flows {
 
-	using System;
 	using System.Collections.Generic;
 	using System.Linq;
 	using Talletra.Extend;

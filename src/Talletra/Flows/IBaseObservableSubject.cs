@@ -1,0 +1,6 @@
+namespace Talletra.Flows
+{
+    public interface IBaseObservableSubject : IFlowSubject, IBaseObservable
+    {
+    }
+}

@@ -1,0 +1,7 @@
+namespace Talletra.Flows
+{
+    public interface IDelegateActionFor<TContext, TSubject> : IFiniteActionFor<TContext, TSubject>
+        where TSubject : IFlowSubject
+    {
+    }
+}

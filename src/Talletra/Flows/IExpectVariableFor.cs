@@ -1,0 +1,9 @@
+using Talletra.Extend;
+
+namespace Talletra.Flows
+{
+    public interface IExpectVariableFor<TSubject> : IFluentInterface, IExposeSubject<TSubject>
+        where TSubject : IFlowSubject
+    {
+    }
+}

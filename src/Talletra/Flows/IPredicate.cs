@@ -1,0 +1,6 @@
+namespace Talletra.Flows
+{
+    public interface IPredicate : IPredicateBase
+    {
+    }
+}

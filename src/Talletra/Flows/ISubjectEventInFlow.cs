@@ -1,0 +1,7 @@
+namespace Talletra.Flows
+{
+    public interface ISubjectEventInFlow<TContext, TSubject> : ISubjectKeywordAttributeInFlow<TContext, TSubject>
+        where TSubject : IFlowSubject
+    {
+    }
+}
