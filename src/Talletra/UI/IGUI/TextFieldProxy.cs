@@ -38,6 +38,8 @@ namespace Talletra.UI.IGUI {
 	/// <summary>
 	/// The three proxies forward to identical iGUI members so placeholder code can work with any
 	/// field type.
+	/// Adapts an iGUI text field to ITextFieldProxy; every member reads or writes the wrapped field
+	/// directly, so the proxy holds no state of its own.
 	/// </summary>
 	class TextFieldProxy : ITextFieldProxy
 	{
@@ -68,12 +70,18 @@ namespace Talletra.UI.IGUI {
 		string ITextFieldProxy.Value
 		{
 			get { return _field.value; }
+			// Written through setValue rather than by assigning the field's value, unlike the
+			// other setters here.
 			set { _field.setValue(value); }
 		}
 
 		Color ITextFieldProxy.TextColor
 		{
+			// Reads and writes the style's normal state only; colours for other states are
+			// left unchanged.
 			get { return _field.style.normal.textColor; }
+			// This changes the style object the field holds, so anything else sharing that
+			// style sees the new colour too.
 			set { _field.style.normal.textColor = value; }
 		}
 
@@ -104,6 +112,7 @@ namespace Talletra.UI.IGUI {
 
 		iGUIElement ITextFieldProxy.IGUIElement
 		{
+			// Exposes the wrapped field itself, so callers can get around this interface.
 			get { return _field; }
 		}
 
