@@ -1,0 +1,186 @@
+// Stand-ins for Unity's UnityEngine.Rect, Bounds, Ray, Color, Color32 and Matrix4x4 value types.
+using System;
+
+namespace UnityEngine
+{
+    public struct Rect
+    {
+        public float x, y, width, height;
+
+        public Rect(float x, float y, float width, float height) { this.x = x; this.y = y; this.width = width; this.height = height; }
+
+        public float xMin { get { return x; } set { width += x - value; x = value; } }
+        public float yMin { get { return y; } set { height += y - value; y = value; } }
+        public float xMax { get { return x + width; } set { width = value - x; } }
+        public float yMax { get { return y + height; } set { height = value - y; } }
+        public Vector2 position { get { return new Vector2(x, y); } set { x = value.x; y = value.y; } }
+        public Vector2 size { get { return new Vector2(width, height); } set { width = value.x; height = value.y; } }
+        public Vector2 center { get { return new Vector2(x + width / 2f, y + height / 2f); } }
+
+        public bool Contains(Vector2 p) { return p.x >= xMin && p.x < xMax && p.y >= yMin && p.y < yMax; }
+        public bool Contains(Vector3 p) { return Contains(new Vector2(p.x, p.y)); }
+        public bool Overlaps(Rect o) { return o.xMax > xMin && o.xMin < xMax && o.yMax > yMin && o.yMin < yMax; }
+
+        public static bool operator ==(Rect a, Rect b) { return a.x == b.x && a.y == b.y && a.width == b.width && a.height == b.height; }
+        public static bool operator !=(Rect a, Rect b) { return !(a == b); }
+        public override bool Equals(object o) { return o is Rect && this == (Rect)o; }
+        public override int GetHashCode() { return x.GetHashCode() ^ (width.GetHashCode() << 2) ^ (y.GetHashCode() >> 2) ^ (height.GetHashCode() >> 1); }
+        public override string ToString() { return string.Format("(x:{0:F2}, y:{1:F2}, width:{2:F2}, height:{3:F2})", x, y, width, height); }
+    }
+
+    public struct Bounds
+    {
+        private Vector3 _center;
+        private Vector3 _extents;
+
+        public Bounds(Vector3 center, Vector3 size) { _center = center; _extents = size * 0.5f; }
+
+        public Vector3 center { get { return _center; } set { _center = value; } }
+        public Vector3 extents { get { return _extents; } set { _extents = value; } }
+        public Vector3 size { get { return _extents * 2f; } set { _extents = value * 0.5f; } }
+        public Vector3 min { get { return _center - _extents; } }
+        public Vector3 max { get { return _center + _extents; } }
+
+        public void SetMinMax(Vector3 min, Vector3 max)
+        {
+            _extents = (max - min) * 0.5f;
+            _center = min + _extents;
+        }
+
+        public void Encapsulate(Vector3 p) { SetMinMax(Vector3.Min(min, p), Vector3.Max(max, p)); }
+        public void Encapsulate(Bounds b) { Encapsulate(b.min); Encapsulate(b.max); }
+
+        public bool Contains(Vector3 p)
+        {
+            Vector3 a = min, b = max;
+            return p.x >= a.x && p.x <= b.x && p.y >= a.y && p.y <= b.y && p.z >= a.z && p.z <= b.z;
+        }
+
+        public bool Intersects(Bounds o)
+        {
+            Vector3 a = min, b = max, oa = o.min, ob = o.max;
+            return a.x <= ob.x && b.x >= oa.x && a.y <= ob.y && b.y >= oa.y && a.z <= ob.z && b.z >= oa.z;
+        }
+
+        /// <summary>Slab test; distance along the ray to the entry point (0 when the origin is inside).</summary>
+        public bool IntersectRay(Ray ray, out float distance)
+        {
+            distance = 0f;
+            float tMin = float.NegativeInfinity, tMax = float.PositiveInfinity;
+            Vector3 o = ray.origin, d = ray.direction, a = min, b = max;
+            for (int i = 0; i < 3; i++)
+            {
+                if (Math.Abs(d[i]) < 1e-12f)
+                {
+                    if (o[i] < a[i] || o[i] > b[i]) return false;
+                    continue;
+                }
+                float t1 = (a[i] - o[i]) / d[i], t2 = (b[i] - o[i]) / d[i];
+                if (t1 > t2) { float t = t1; t1 = t2; t2 = t; }
+                tMin = Math.Max(tMin, t1);
+                tMax = Math.Min(tMax, t2);
+                if (tMin > tMax) return false;
+            }
+            if (tMax < 0f) return false;
+            distance = Math.Max(tMin, 0f);
+            return true;
+        }
+
+        public static bool operator ==(Bounds a, Bounds b) { return a._center == b._center && a._extents == b._extents; }
+        public static bool operator !=(Bounds a, Bounds b) { return !(a == b); }
+        public override bool Equals(object o) { return o is Bounds && this == (Bounds)o; }
+        public override int GetHashCode() { return _center.GetHashCode() ^ (_extents.GetHashCode() << 2); }
+        public override string ToString() { return string.Format("Center: {0}, Extents: {1}", _center, _extents); }
+    }
+
+    public struct Ray
+    {
+        private Vector3 _origin;
+        private Vector3 _direction;
+
+        public Ray(Vector3 origin, Vector3 direction) { _origin = origin; _direction = direction.normalized; }
+
+        public Vector3 origin { get { return _origin; } set { _origin = value; } }
+        public Vector3 direction { get { return _direction; } set { _direction = value.normalized; } }
+        public Vector3 GetPoint(float distance) { return _origin + _direction * distance; }
+        public override string ToString() { return string.Format("Origin: {0}, Dir: {1}", _origin, _direction); }
+    }
+
+    public struct Color
+    {
+        public float r, g, b, a;
+
+        public Color(float r, float g, float b, float a) { this.r = r; this.g = g; this.b = b; this.a = a; }
+        public Color(float r, float g, float b) : this(r, g, b, 1f) { }
+
+        public static Color white { get { return new Color(1, 1, 1, 1); } }
+        public static Color black { get { return new Color(0, 0, 0, 1); } }
+        public static Color red { get { return new Color(1, 0, 0, 1); } }
+        public static Color green { get { return new Color(0, 1, 0, 1); } }
+        public static Color blue { get { return new Color(0, 0, 1, 1); } }
+        public static Color clear { get { return new Color(0, 0, 0, 0); } }
+
+        public static Color Lerp(Color x, Color y, float t)
+        {
+            t = Mathf.Clamp01(t);
+            return new Color(x.r + (y.r - x.r) * t, x.g + (y.g - x.g) * t, x.b + (y.b - x.b) * t, x.a + (y.a - x.a) * t);
+        }
+
+        public static implicit operator Color32(Color c)
+        {
+            return new Color32(to8(c.r), to8(c.g), to8(c.b), to8(c.a));
+        }
+
+        private static byte to8(float f) { return (byte)Math.Round(Mathf.Clamp01(f) * 255f); }
+
+        public static bool operator ==(Color x, Color y) { return x.r == y.r && x.g == y.g && x.b == y.b && x.a == y.a; }
+        public static bool operator !=(Color x, Color y) { return !(x == y); }
+        public override bool Equals(object o) { return o is Color && this == (Color)o; }
+        public override int GetHashCode() { return r.GetHashCode() ^ (g.GetHashCode() << 2) ^ (b.GetHashCode() >> 2) ^ (a.GetHashCode() >> 1); }
+        public override string ToString() { return string.Format("RGBA({0:F3}, {1:F3}, {2:F3}, {3:F3})", r, g, b, a); }
+    }
+
+    public struct Color32
+    {
+        public byte r, g, b, a;
+
+        public Color32(byte r, byte g, byte b, byte a) { this.r = r; this.g = g; this.b = b; this.a = a; }
+
+        public static Color32 Lerp(Color32 x, Color32 y, float t)
+        {
+            t = Mathf.Clamp01(t);
+            return new Color32((byte)(x.r + (y.r - x.r) * t), (byte)(x.g + (y.g - x.g) * t), (byte)(x.b + (y.b - x.b) * t), (byte)(x.a + (y.a - x.a) * t));
+        }
+
+        public static implicit operator Color(Color32 c) { return new Color(c.r / 255f, c.g / 255f, c.b / 255f, c.a / 255f); }
+    }
+
+    public struct Matrix4x4
+    {
+        public float m00, m01, m02, m03, m10, m11, m12, m13, m20, m21, m22, m23, m30, m31, m32, m33;
+
+        public static Matrix4x4 identity { get { return new Matrix4x4 { m00 = 1, m11 = 1, m22 = 1, m33 = 1 }; } }
+
+        public static Matrix4x4 TRS(Vector3 pos, Quaternion q, Vector3 s)
+        {
+            Vector3 r = q * new Vector3(s.x, 0, 0), u = q * new Vector3(0, s.y, 0), f = q * new Vector3(0, 0, s.z);
+            return new Matrix4x4
+            {
+                m00 = r.x, m10 = r.y, m20 = r.z,
+                m01 = u.x, m11 = u.y, m21 = u.z,
+                m02 = f.x, m12 = f.y, m22 = f.z,
+                m03 = pos.x, m13 = pos.y, m23 = pos.z, m33 = 1
+            };
+        }
+
+        public Vector3 MultiplyPoint3x4(Vector3 p)
+        {
+            return new Vector3(m00 * p.x + m01 * p.y + m02 * p.z + m03, m10 * p.x + m11 * p.y + m12 * p.z + m13, m20 * p.x + m21 * p.y + m22 * p.z + m23);
+        }
+
+        public Vector3 MultiplyVector(Vector3 v)
+        {
+            return new Vector3(m00 * v.x + m01 * v.y + m02 * v.z, m10 * v.x + m11 * v.y + m12 * v.z, m20 * v.x + m21 * v.y + m22 * v.z);
+        }
+    }
+}
