@@ -27,9 +27,6 @@ namespace UnityEngine.StandIn
         /// <summary>Number of frames run since the last reset.</summary>
         public static int FrameCount { get; private set; }
 
-        /// <summary>Called once per fixed step after FixedUpdate (the physics stand-in hooks in here).</summary>
-        public static event Action<float> PhysicsStep;
-
         /// <summary>Called with each Unity log line (Debug.Log and the log callback's input); the host prints it.</summary>
         public static Action<string, LogType> LogOutput;
 
@@ -276,7 +273,7 @@ namespace UnityEngine.StandIn
                 try
                 {
                     broadcast("FixedUpdate");
-                    PhysicsStep?.Invoke(fdt);
+                    PhysicsWorld.Step(fdt);
                 }
                 finally { InFixedStep = false; }
                 fdt = Time.fixedDeltaTime;
@@ -326,6 +323,7 @@ namespace UnityEngine.StandIn
             _destroyQueue.Clear();
             _pendingLoads.Clear();
             Coroutines.Clear();
+            PhysicsWorld.Reset();
             Resources.ClearInstances();
             Application.loadedLevelName = "";
             QuitRequested = false;
