@@ -1,5 +1,5 @@
 // Stand-in for BestHTTP's HTTPUpdateDelegator: a hidden persistent MonoBehaviour that delivers the
-// library's callbacks on the player loop's thread, once a frame, from its Update.
+// library's callbacks on the player loop's thread, once a frame, from its Update (a throwing callback is logged).
 using System;
 using System.Collections.Concurrent;
 using UnityEngine;
@@ -35,7 +35,10 @@ namespace BestHTTP
 			int count = _queue.Count;
 			Action callback;
 			while (count-- > 0 && _queue.TryDequeue(out callback))
-				callback();
+			{
+				try { callback(); }
+				catch (Exception e) { Debug.LogException(e); }
+			}
 		}
 	}
 }
