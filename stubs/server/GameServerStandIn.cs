@@ -38,6 +38,7 @@ namespace GameServer
 		{
 			News = LoadData("news.json");
 			registerAccountHandlers();
+			registerGameHandlers();
 		}
 
 		/// <summary>Starts listening on http://127.0.0.1:port; port 0 picks a free port (see Port).</summary>
