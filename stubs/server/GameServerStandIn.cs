@@ -37,8 +37,10 @@ namespace GameServer
 		GameServerStandIn()
 		{
 			News = LoadData("news.json");
+			StoreManifest = LoadData("store-manifest.json");
 			registerAccountHandlers();
 			registerGameHandlers();
+			registerShopHandlers();
 		}
 
 		/// <summary>Starts listening on http://127.0.0.1:port; port 0 picks a free port (see Port).</summary>
@@ -155,6 +157,10 @@ namespace GameServer
 					pushToAll(Str(push, "M"), push.TryGetProperty("D", out var d) && d.ValueKind != JsonValueKind.Null ? d.GetRawText() : null);
 					reply = "true";
 				}
+				else
+				{
+					bytes = answerFile(path);
+				}
 			}
 			if (reply != null)
 			{
@@ -193,7 +199,7 @@ namespace GameServer
 				case "ladder/rankings":
 					return ladderRankings(body);
 				default:
-					return null;
+					return answerShopApi(api, body);
 			}
 		}
 

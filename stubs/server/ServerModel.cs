@@ -21,8 +21,6 @@ namespace GameServer
 		public int FreeLadderGames { get; set; }
 		public string PushId { get; set; }
 		public string PushToken { get; set; }
-		/// <summary>Receipts of the in-app purchases already credited.</summary>
-		public HashSet<string> ProcessedReceipts { get; } = new HashSet<string>();
 
 		/// <summary>The APIUserModel the client reads.</summary>
 		public object ToUserModel()
