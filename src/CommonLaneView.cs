@@ -29,7 +29,7 @@ public class CommonLaneView : MonoBehaviour, IMonoBehaviourEventConsumer, IUpdat
 	private LaneRulesModel _laneRulesModel;
 	private LevelController _levelController;
 	private ProductsView _ballProductsView;
-	private Model.RootModel _rootModel;
+	private GolfMini.Model.RootModel _rootModel;
 	private DownloadedContentManager _downloadedContentManager;
 
 	private GameObject _thumbnailsWindow;
@@ -62,7 +62,7 @@ public class CommonLaneView : MonoBehaviour, IMonoBehaviourEventConsumer, IUpdat
 		ObjectObservable<bool> isTeeingOffPlacementEnabled,
 		LevelController levelController,
 		LaneRulesModel laneRulesModel,
-		Model.RootModel rootModel,
+		GolfMini.Model.RootModel rootModel,
 		ProductsView ballProductsView,
 		GameObject thumbnailsWindow,
 		GameObject canvas,

@@ -223,7 +223,7 @@ public class LevelConfiguration
                 // changes the order the ObstaclePath gets them.
                 foreach (Transform holePathPoint in holePath.transform)
                 {
-                    includeExcludeEngines.Add(new AreaIncludeExcludeEngine(ballCenterPoint, holePathPoint.gameObject, collisionDetector, isDebugEnabled: false));
+                    includeExcludeEngines.Add(new AreaIncludeExcludeEngine(ballCenterPoint, holePathPoint.gameObject, collisionDetector, isObjectInitiallyInArea: false));
                 }
                 obstaclePathEngine = new ObstaclePath(includeExcludeEngines, flowBuilder);
                 destinationPoint = holePath.transform.position;
@@ -357,7 +357,7 @@ public class LevelConfiguration
             log.Info("Checkpoint 13");
             // A forward swing is detected only when the club's path and the club-to-ball direction
             // differ by less than this many degrees, i.e. within 45.
-            ForwardSwingDetector yawSwingDetector = new ForwardSwingDetector(trajectoryProvider: directionProvider, directionVectorProvider: clubToBallDirectionVectorProvider, minThresholdAngle: 45.0f);
+            ForwardSwingDetector yawSwingDetector = new ForwardSwingDetector(clubMovementObserver: directionProvider, clubToBallDirectionProvider: clubToBallDirectionVectorProvider, maxAngleDiff: 45.0f);
             ClubToBallDirectionBasedYawDirectionProvider yawDirectionProvider = new ClubToBallDirectionBasedYawDirectionProvider(clubToBallDirectionVectorProvider, yawSwingDetector);
 
             _clubPositionManager = new ClubPositionManager(club,
@@ -404,11 +404,11 @@ public class LevelConfiguration
             LineRepoPointFinder repositionLineRepoPointFinder = null;
             if (borderLine != null)
             {
-                resetArea = new AreaIncludeExcludeEngine(ballCenterPoint, borderLine, collisionDetector, isDebugEnabled: false);
+                resetArea = new AreaIncludeExcludeEngine(ballCenterPoint, borderLine, collisionDetector, isObjectInitiallyInArea: false);
             }
             if (repositionningLine != null)
             {
-                repositionLineArea = new AreaIncludeExcludeEngine(ballCenterPoint, repositionningLine, collisionDetector, isDebugEnabled: false);
+                repositionLineArea = new AreaIncludeExcludeEngine(ballCenterPoint, repositionningLine, collisionDetector, isObjectInitiallyInArea: false);
             }
             // The line repositioning point finder exists only when a repositionning line does. The
             // modes below accept it as null.
@@ -426,7 +426,7 @@ public class LevelConfiguration
                 List<AreaIncludeExcludeEngine> includeExcludeEngines = new List<AreaIncludeExcludeEngine>();
                 foreach (Transform path in obstaclePath.transform)
                 {
-                    includeExcludeEngines.Add(new AreaIncludeExcludeEngine(ballCenterPoint, path.gameObject, collisionDetector, isDebugEnabled: false));
+                    includeExcludeEngines.Add(new AreaIncludeExcludeEngine(ballCenterPoint, path.gameObject, collisionDetector, isObjectInitiallyInArea: false));
                 }
                 repositionningLineObstaclePathEngine = new ObstaclePath(includeExcludeEngines, flowBuilder);
             }
@@ -512,8 +512,8 @@ public class LevelConfiguration
                                          collisionDetector,
                                          flowBuilder,
                                          club,
-                                         clubBaseToBacthOffset: clubBaseToBacthOffset,
-                                         delayedMethodInvoker: delayedMethodInvoker);
+                                         orientationOnReset: clubBaseToBacthOffset,
+                                         delayedMethodInvoyer: delayedMethodInvoker);
 
 
             // Check if ball is on ground (and not in air) before hitting it
@@ -540,11 +540,11 @@ public class LevelConfiguration
             switch (rootModel.CurrentLane.Type)
             {
                 case LaneType.Eternit:
-                    // Aerodynamic drag is zero on this lane type. Lift scales at 0.015 of speed
-                    // and is capped at a speed of 15.
+                    // Aerodynamic drag is zero on this lane type. Below a horizontal speed of 0.015
+                    // the ball is eased to a stop, with drag ramping up to 15.
                     new BallDragPhysics(dispatcher, slopeUnderBallCalculator, ball, ballProperties.MinGroundDrag, ballProperties.MaxGroundDrag,
                                         ballProperties.MinAngularGroundDrag, ballProperties.MaxAngularGroundDrag, ballProperties.GroundDragStartThreshold,
-                                        ballProperties.AngularGroundDragStartThreshold, ballProperties.SpinDrag, aerodynamicDrag: 0, liftSpeedFactor: 0.015f, liftMaxSpeed: 15, flowBuilder, ballSubject, clubControls: clubControls, ballOnGroundDetector: ballOnGroundDetector);
+                                        ballProperties.AngularGroundDragStartThreshold, ballProperties.SpinDrag, airDrag: 0, stopThreshold: 0.015f, stopDrag: 15, flowBuilder, ballSubject, clubControls: clubControls, ballOnGroundDetector: ballOnGroundDetector);
                     break;
                 case LaneType.ArtificialGrass:
                     throw new NotImplementedException("Artificial grass lane type is not implemented");
@@ -553,14 +553,14 @@ public class LevelConfiguration
             }
 
             log.Info("Checkpoint 19");
-            // The ball is treated as slowing down below 0.001. The stopper is handed to the level
+            // The ball is stopped below a speed of 0.001. The stopper is handed to the level
             // controller rather than being kept here.
             _levelController.SetBallStopper(new BallStopper(dispatcher,
                                                            ballOnGroundDetector,
                                                            laneElevationProcessor,
                                                            slopeUnderBallCalculator,
                                                            ball,
-                                                           thresholdForBallSlowDown: 0.001f));
+                                                           stopSpeedThreshold: 0.001f));
 
             new BallBorderBounceHack(dispatcher,
                                      flowBuilder,
@@ -630,28 +630,28 @@ public class LevelConfiguration
                     LocalGameLanePlay localGameLanePlay = new LocalGameLanePlay(ballProperties) { Game = rootModel.CurrentLocalGame };
                     laneModel = localGameLanePlay;
 
-                    strokeCounter = new StrokeCounter(clubHitEndDetector, localGameModel: localGameLanePlay);
+                    strokeCounter = new StrokeCounter(clubHitEndDetector, model: localGameLanePlay);
 
                     GameLaneRulesController gameLaneRulesController = new GameLaneRulesController(
                         _levelController,
-                        hitRespectsRulesProvider: strokeCounter,
+                        strokeCounter: strokeCounter,
                         clubControls,
                         clubOrientationManager,
-                        resetArea: resetArea,
-                        repositionLineArea: repositionLineArea,
-                        repositionningLineObstaclePathEngine: repositionningLineObstaclePathEngine,
-                        repositionLineRepoPointFinder: repositionLineRepoPointFinder,
-                        clubSwingManager: _clubSwingManager,
-                        resetAreaGameObject: resetAreaGameObject,
-                        laneModel: localGameLanePlay,
-                        flowBuilder: flowBuilder,
+                        borderLineAreaEngine: resetArea,
+                        repoLineAreaEngine: repositionLineArea,
+                        obstaclePath: repositionningLineObstaclePathEngine,
+                        lineRepoPointFinder: repositionLineRepoPointFinder,
+                        swingManager: _clubSwingManager,
+                        resetArea: resetAreaGameObject,
+                        model: localGameLanePlay,
+                        f: flowBuilder,
                         clubSubject,
-                        ballSubject: ballSubject,
-                        nearPlaneSubject: nearPlaneSubject,
-                        holeSubject: holeSubject,
-                        logicalPlateauSubject: logicalPlateauSubject,
-                        obstaclePathEngine: obstaclePathEngine,
-                        destinationPoint: destinationPoint,
+                        ball: ballSubject,
+                        nearPlane: nearPlaneSubject,
+                        hole: holeSubject,
+                        logicalPlateau: logicalPlateauSubject,
+                        holePath: obstaclePathEngine,
+                        holeTargetPositionForOrientingClub: destinationPoint,
                         collisionDetector: collisionDetector);
                     rules = gameLaneRulesController;
 
@@ -669,12 +669,12 @@ public class LevelConfiguration
                     {
                         eighteenHolesChallengeView = uiCanvas.AddChildUIPrefab("game-ui/EighteenHolesChallengeUI").GetComponent<EighteenHolesChallengeView>();
                         localCourseRecordsController = new CourseRecordsController(apiAccessor);
-                        eighteenHolesLaneController = new EighteenHolesChallengeController(rootModel, sceneSwitcher, apiAccessor, localCourseRecordsController, localRules: localRulesController);
+                        eighteenHolesLaneController = new EighteenHolesChallengeController(rootModel, sceneSwitcher, apiAccessor, localCourseRecordsController, localLaneRulesController: localRulesController);
                         laneMultiplayerSupervisor = eighteenHolesLaneController;
 
                         ShopPuchaseNotifications shopPuchaseNotifications = new ShopPuchaseNotifications(shopController, rootModel, apiAccessor.Socket, preferences.FeatureSwitches, sceneSwitcher);
 
-                        eighteenHolesChallengeView.Init(delayedMethodInvoker, eighteenHolesLaneController, _levelController, rootModel, rootModel.CurrentLocalGame, localRules: localRulesController, gameLaneRules: gameLaneRulesController, laneView: playerLaneView, localGameModel: localGameLanePlay, flowBuilder, preferences.FeatureSwitches, sceneSwitcher, shopPuchaseNotifications, backButtonManager, everyplayHelper);
+                        eighteenHolesChallengeView.Init(delayedMethodInvoker, eighteenHolesLaneController, _levelController, rootModel, rootModel.CurrentLocalGame, laneRules: localRulesController, gameLaneRules: gameLaneRulesController, commonLaneView: playerLaneView, laneModel: localGameLanePlay, flowBuilder, preferences.FeatureSwitches, sceneSwitcher, shopPuchaseNotifications, backButtonManager, everyplayHelper);
                         eighteenHolesChallengeView.CourseUnlockView.Init(shopController, backButtonManager);
                         eighteenHolesChallengeView.CourseUnlockView.QuickGoldCreditsPurchaseView.Init(shopController, rootModel, shopPuchaseNotifications, sceneSwitcher);
                         eighteenHolesChallengeView.CourseUnlockView.QuickGoldCreditsPurchaseView.QuickGoldCreditsProductsView.Init(liveBallTextureApplyer, flowBuilder, downloadedContentManager, rootModel, shopController, backButtonManager, delayedMethodInvoker);
@@ -697,36 +697,36 @@ public class LevelConfiguration
                     laneModel = gameLanePlay;
 
                     // Must be initialized before gameLaneRulesController, which needs it to be updated BEFORE it on hole in on reaction.
-                    strokeCounter = new StrokeCounter(clubHitEndDetector, gameModel: gameLanePlay);
+                    strokeCounter = new StrokeCounter(clubHitEndDetector, model: gameLanePlay);
 
                     GameLaneRulesController gameLaneRulesController = new GameLaneRulesController(
                         _levelController,
-                        hitRespectsRulesProvider: strokeCounter,
+                        strokeCounter: strokeCounter,
                         clubControls,
                         clubOrientationManager,
-                        resetArea: resetArea,
-                        repositionLineArea: repositionLineArea,
-                        repositionningLineObstaclePathEngine: repositionningLineObstaclePathEngine,
-                        repositionLineRepoPointFinder: repositionLineRepoPointFinder,
-                        clubSwingManager: _clubSwingManager,
-                        resetAreaGameObject: resetAreaGameObject,
-                        laneModel: gameLanePlay,
-                        flowBuilder: flowBuilder,
+                        borderLineAreaEngine: resetArea,
+                        repoLineAreaEngine: repositionLineArea,
+                        obstaclePath: repositionningLineObstaclePathEngine,
+                        lineRepoPointFinder: repositionLineRepoPointFinder,
+                        swingManager: _clubSwingManager,
+                        resetArea: resetAreaGameObject,
+                        model: gameLanePlay,
+                        f: flowBuilder,
                         clubSubject,
-                        ballSubject: ballSubject,
-                        nearPlaneSubject: nearPlaneSubject,
-                        holeSubject: holeSubject,
-                        logicalPlateauSubject: logicalPlateauSubject,
-                        obstaclePathEngine: obstaclePathEngine,
-                        destinationPoint: destinationPoint,
+                        ball: ballSubject,
+                        nearPlane: nearPlaneSubject,
+                        hole: holeSubject,
+                        logicalPlateau: logicalPlateauSubject,
+                        holePath: obstaclePathEngine,
+                        holeTargetPositionForOrientingClub: destinationPoint,
                         collisionDetector: collisionDetector);
                     rules = gameLaneRulesController;
 
-                    LadderLaneRulesController ladderLaneRulesController = new LadderLaneRulesController(gameModel: gameLanePlay, ldc: gameLaneRulesController, ladderMatchController: rootModel.CurrentLadderMatch.CurrentMatchControllerInstance, flowBuilder: flowBuilder);
+                    LadderLaneRulesController ladderLaneRulesController = new LadderLaneRulesController(laneModel: gameLanePlay, gameLaneController: gameLaneRulesController, ladderMatchController: rootModel.CurrentLadderMatch.CurrentMatchControllerInstance, f: flowBuilder);
                     GameObject ladderMatchUI = uiCanvas.AddChildUIPrefab("game-ui/SuddenDeathMatchUI");
                     log.Info("Checkpoint 27");
 
-                    ladderMatchUI.GetComponent<SuddenDeathMatchView>().Init(series: rootModel.CurrentLadderMatch, rootModel, localGameModel: gameLanePlay, ladderController: rootModel.CurrentLadderMatch.CurrentMatchControllerInstance, gameLaneRules: gameLaneRulesController, ladderLaneRules: ladderLaneRulesController, levelController: _levelController, flowBuilder, delayedMethodInvoker, backButtonManager);
+                    ladderMatchUI.GetComponent<SuddenDeathMatchView>().Init(ladderMatchModel: rootModel.CurrentLadderMatch, rootModel, laneModel: gameLanePlay, matchController: rootModel.CurrentLadderMatch.CurrentMatchControllerInstance, laneRulesController: gameLaneRulesController, ladderLaneRulesController: ladderLaneRulesController, levelController: _levelController, flowBuilder, delayedMethodInvoker, backButtonManager);
                     log.Info("Checkpoint 28");
                 }
             }
@@ -744,29 +744,29 @@ public class LevelConfiguration
                         _levelController,
                         clubControls,
                         clubOrientationManager,
-                        resetArea: resetArea,
-                        repositionLineArea: repositionLineArea,
-                        repositionningLineObstaclePathEngine: repositionningLineObstaclePathEngine,
-                        repositionLineRepoPointFinder: repositionLineRepoPointFinder,
-                        resetAreaGameObject: resetAreaGameObject,
-                        laneModel: trainingLanePlay,
-                        flowBuilder: flowBuilder,
+                        borderLineAreaEngine: resetArea,
+                        repoLineAreaEngine: repositionLineArea,
+                        obstaclePath: repositionningLineObstaclePathEngine,
+                        lineRepoPointFinder: repositionLineRepoPointFinder,
+                        resetArea: resetAreaGameObject,
+                        trainingLaneModel: trainingLanePlay,
+                        f: flowBuilder,
                         clubSubject,
-                        ballSubject: ballSubject,
-                        nearPlaneSubject: nearPlaneSubject,
-                        holeSubject: holeSubject,
-                        logicalPlateauSubject: logicalPlateauSubject,
-                        obstaclePathEngine: obstaclePathEngine,
-                        destinationPoint: destinationPoint,
+                        ball: ballSubject,
+                        nearPlane: nearPlaneSubject,
+                        hole: holeSubject,
+                        logicalPlateau: logicalPlateauSubject,
+                        holePath: obstaclePathEngine,
+                        holeTargetPositionForOrientingClub: destinationPoint,
                         collisionDetector: collisionDetector);
                     rules = trainingRuleController;
 
                     TrainingController trainingController = new TrainingController(rootModel, sceneSwitcher);
                     GameObject trainingUI = uiCanvas.AddChildUIPrefab("game-ui/TrainingUI");
                     log.Info("Checkpoint 30");
-                    trainingUI.GetComponent<TrainingView>().Init(levelController: _levelController, trainingController: trainingController, trainingRulesController: trainingRuleController, trainingLanePlay: trainingLanePlay, flowBuilder: flowBuilder, rootModel, backButtonManager, everyplayHelper);
+                    trainingUI.GetComponent<TrainingView>().Init(levelController: _levelController, trainingController: trainingController, laneRulesController: trainingRuleController, laneModel: trainingLanePlay, f: flowBuilder, rootModel, backButtonManager, everyplayHelper);
 
-                    new BallTrailManager(flowBuilder, clubSubject, ballSubject, levelController: _levelController, clubController: clubControls, ball.GetComponent<TrailRenderer>());
+                    new BallTrailManager(flowBuilder, clubSubject, ballSubject, levelController: _levelController, clubControls: clubControls, ball.GetComponent<TrailRenderer>());
                     log.Info("Checkpoint 31");
                 }
             }
@@ -779,7 +779,7 @@ public class LevelConfiguration
 
                     int tutorialStep = rootModel.CurrentTutorial.CurrentStep;
 
-                    new BallTrailManager(flowBuilder, clubSubject, ballSubject, levelController: _levelController, clubController: clubControls, ball.GetComponent<TrailRenderer>());
+                    new BallTrailManager(flowBuilder, clubSubject, ballSubject, levelController: _levelController, clubControls: clubControls, ball.GetComponent<TrailRenderer>());
 
                     GameObject tutorialUI = uiCanvas.AddChildUIPrefab("game-ui/TutorialUI");
                     CommonTutorialView tutorialView = tutorialUI.GetComponent<CommonTutorialView>();
@@ -790,34 +790,34 @@ public class LevelConfiguration
                     GameLanePlay gameLanePlay = new GameLanePlay(ballProperties);
                     laneModel = gameLanePlay;
 
-                    strokeCounter = new StrokeCounter(clubHitEndDetector, gameModel: gameLanePlay);
+                    strokeCounter = new StrokeCounter(clubHitEndDetector, model: gameLanePlay);
 
                     TutorialFullLaneRulesController gameLaneRulesController = new TutorialFullLaneRulesController(
                         _levelController,
-                        hitRespectsRulesProvider: strokeCounter,
+                        strokeCounter: strokeCounter,
                         clubControls,
                         clubOrientationManager,
-                        clubSwingManager: _clubSwingManager,
-                        resetArea: resetArea,
-                        repositionLineArea: repositionLineArea,
-                        repositionningLineObstaclePathEngine: repositionningLineObstaclePathEngine,
-                        repositionLineRepoPointFinder: repositionLineRepoPointFinder,
-                        resetAreaGameObject: resetAreaGameObject,
+                        swingManager: _clubSwingManager,
+                        borderLineAreaEngine: resetArea,
+                        repoLineAreaEngine: repositionLineArea,
+                        obstaclePath: repositionningLineObstaclePathEngine,
+                        lineRepoPointFinder: repositionLineRepoPointFinder,
+                        resetArea: resetAreaGameObject,
                         laneModel: gameLanePlay,
                         tutorialModel: rootModel.CurrentTutorial,
-                        flowBuilder: flowBuilder,
+                        f: flowBuilder,
                         clubSubject,
-                        ballSubject: ballSubject,
-                        nearPlaneSubject: nearPlaneSubject,
-                        holeSubject: holeSubject,
-                        logicalPlateauSubject: logicalPlateauSubject,
-                        obstaclePathEngine: obstaclePathEngine,
-                        destinationPoint: destinationPoint,
+                        ball: ballSubject,
+                        nearPlane: nearPlaneSubject,
+                        hole: holeSubject,
+                        logicalPlateau: logicalPlateauSubject,
+                        holePath: obstaclePathEngine,
+                        holeTargetPositionForOrientingClub: destinationPoint,
                         collisionDetector: collisionDetector);
                     rules = gameLaneRulesController;
 
-                    fullLanesTutorialView.Init(tutorialRuleController: gameLaneRulesController, levelController: _levelController, commonTutorialView: tutorialView, laneView: playerLaneView,
-                        laneModel: gameLanePlay, rootModel.CurrentTutorial, isTeeingOffPlacementEnabled, uiCanvas: tutorial3DCanvas, delayedMethodInvoker, swingControlsOverrider);
+                    fullLanesTutorialView.Init(laneRules: gameLaneRulesController, levelController: _levelController, commonTutView: tutorialView, commonLaneView: playerLaneView,
+                        model: gameLanePlay, rootModel.CurrentTutorial, isTeeingOffPlacementEnabled, tutorial3dCanvas: tutorial3DCanvas, delayedMethodInvoker, swingControlsOverrider);
                     log.Info("Checkpoint 34");
 
                     // This marks that the tutorial branch owns the 3D tutorial canvas, so the
@@ -853,7 +853,7 @@ public class LevelConfiguration
                 {
                     laneModel.Ball.UpdateTo(defaultBall);
                 }
-            }, fireAlreadyKnownValue: true);
+            }, callNowIfAssigned: true);
 
             log.Info("Checkpoint 35");
 
@@ -891,7 +891,7 @@ public class LevelConfiguration
 
             // The camera manager and the loading view are passed after construction because they
             // themselves depend on the level controller.
-            _levelController.SetCyclicDependencies(mainCameraManager: mainCameraManager, loadingView: loadingViewController);
+            _levelController.SetCyclicDependencies(mainCameraManager: mainCameraManager, displayReadyDetector: loadingViewController);
 
             // The tutorial's 3D canvas is hidden in every mode except the tutorial.
             if (tutorial3DCanvas != null && !isTutorialChanged)
@@ -902,16 +902,16 @@ public class LevelConfiguration
             log.Info("Checkpoint 36");
 
             StrokeNumberCalculator strokeNumberCalculator = new StrokeNumberCalculator(
-                clubHitEndDetector: clubHitEndDetector,
-                flowBuilder: flowBuilder,
-                laneModel: laneModel,
-                rules: rules);
+                ballHitDetector: clubHitEndDetector,
+                baseFlowBuilder: flowBuilder,
+                model: laneModel,
+                laneRulesController: rules);
             // isTutorial implies that CurrentTutorial is set, so the tutorial branch above has
             // already filled fullLanesTutorialView and swingControlsOverrider.
             if (isTutorial)
             {
                 TutorialSwingHintController tutorialSwingHintController = new TutorialSwingHintController(rawSwingControls, swingControlsOverrider, levelController: _levelController, flowBuilder, dispatcher, ballSubject, clubSubject, strokeCounter, strokeNumberCalculator);
-                new SwingHintHandDisplayManager(handObject: fullLanesTutorialView.Hand, swingControlsOverrider, dispatcher, hintController: tutorialSwingHintController);
+                new SwingHintHandDisplayManager(handGO: fullLanesTutorialView.Hand, swingControlsOverrider, dispatcher, tutorialSwingHintController: tutorialSwingHintController);
             }
 
             // Auto recording stops at the moment the ball goes in, whatever the mode.
@@ -923,7 +923,7 @@ public class LevelConfiguration
             ballProperties.Name.OnChange((name) => 
             {
                 everyplayHelper.SetAutorecordReplayMetadata("ball", name);
-            }, fireAlreadyKnownValue: true);
+            }, callNowIfAssigned: true);
 
             // Optimization : only load environment if not debugging physics
             if (!preferences.Physics.EnableSpeedometerTest.Value)
@@ -952,7 +952,7 @@ public class LevelConfiguration
                 PhysicMaterial mat = ball.GetComponent<Rigidbody>().collider.material;
                 mat.bounciness = val;
                 ball.GetComponent<Rigidbody>().collider.material = mat;
-            }, fireAlreadyKnownValue: true);
+            }, callNowIfAssigned: true);
 
             ballProperties.Grip.OnChange((val) =>
             {
@@ -967,19 +967,19 @@ public class LevelConfiguration
                 mat.staticFriction = val;
                 mat.dynamicFriction = val;
                 ball.GetComponent<Rigidbody>().collider.material = mat;
-            }, fireAlreadyKnownValue: true);
+            }, callNowIfAssigned: true);
 
             // The physics time step and the penetration threshold follow the preferences live,
             // starting from their current values.
             preferences.Physics.PhysicsTimeStep.OnChange((val) =>
             {
                 Time.fixedDeltaTime = val;
-            }, fireAlreadyKnownValue: true);
+            }, callNowIfAssigned: true);
 
             preferences.Physics.MinPenetrationForPenalty.OnChange((val) =>
             {
                 Physics.minPenetrationForPenalty = val;
-            }, fireAlreadyKnownValue: true);
+            }, callNowIfAssigned: true);
 
             log.Info("Checkpoint 38 (end)");
         }

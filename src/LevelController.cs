@@ -1,3 +1,4 @@
+using Talletra;
 using Talletra.Flows;
 using Talletra.Logging;
 using GolfMini;

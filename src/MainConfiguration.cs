@@ -488,7 +488,7 @@ public class MainConfiguration : MonoBehaviour
 
 			// Runs right after switching language, whether or not the locale has already reached
 			// the server.
-			Translation.OnTranslationsUpdated();
+			Translation.OnTranslationsUpdated.Invoke();
 		}, true);
 
 		preferences.Logging.InMemoryLogRepo.OnChange(delegate (bool enabled)

@@ -5,6 +5,7 @@ using Talletra.PubSub;
 using GolfMini.Model;
 using GolfMini;
 using GolfMini.Flow;
+using Talletra.Flows;
 
 /// <summary>
 /// Drives the tie-break match screen; a counter of open full-screen UI pauses the level while it is

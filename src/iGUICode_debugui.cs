@@ -315,8 +315,8 @@ public class iGUICode_debugui : MonoBehaviour
 					throw new Exception("Test exception");
 				};
 
-                addDevMenuElement<iGUIButton>("Generate language json file").clickCallback += (but) => Tools.LanguageDiffer.SaveCurrentLanguageToJSONFile();
-                addDevMenuElement<iGUIButton>("Diff lang1 and lang2").clickCallback += (but) => Tools.LanguageDiffer.DiffFiles();
+                addDevMenuElement<iGUIButton>("Generate language json file").clickCallback += (but) => GolfMini.Tools.LanguageDiffer.SaveCurrentLanguageToJSONFile();
+                addDevMenuElement<iGUIButton>("Diff lang1 and lang2").clickCallback += (but) => GolfMini.Tools.LanguageDiffer.DiffFiles();
                 addDevMenuElement<iGUIButton>("Delete all PlayerPrefs").clickCallback += (but) => PlayerPrefs.DeleteAll();
 
 

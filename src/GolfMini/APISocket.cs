@@ -974,9 +974,8 @@ namespace GolfMini
 					_log.Info("Recovery ping error");
 					return true;
 				},
-				writeCache: false,
-				timeoutMs: 9000,
-				displayErrorPanel: false
+				connectTimeoutMs: 9000,
+				responseTimeoutMs: 9000
 			);
 		}
 

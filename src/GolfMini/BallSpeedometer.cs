@@ -49,7 +49,7 @@ namespace GolfMini
             _ballStopDetectionFlow = _f.Context();
 
             _ballStopDetectionFlow
-              .When(_ball.Talletra().Stops())
+              .When(_ball.Talletra()).Stops()
               .Do( () =>
                   {
                       Time.timeScale = 1f;

@@ -5,7 +5,7 @@ using Talletra;
 using Talletra.Flows;
 using Talletra.PubSub;
 using UnityEngine;
-using MulitpleAndEnable;
+using static GolfMini.MulitpleAndEnable;
 
 namespace GolfMini
 {

@@ -65,11 +65,11 @@ namespace GolfMini
                     
                 // Either answer is reported back to the server; only "yes" goes on to ask for push
                 // registration.
-                Alert.YesNo(Translation.Get("GAME_TITLE"), message, yesClicked: () =>
+                Alert.YesNo(Translation.Get("GAME_TITLE"), message, okCallback: () =>
                 {
                     _socket.Send("push invite yes");
                     promptRegisterPushNotifications();
-                }, noClicked: noEvent);
+                }, cancelCallback: noEvent);
 
             });
         }
@@ -104,7 +104,7 @@ namespace GolfMini
                     id = id,
                     token = token
                 }, 
-                success: () =>
+                ackCallback: () =>
             {
                 // The sent flag is stored only on server success, so a failed send retries on the
                 // next launch.

@@ -1,7 +1,7 @@
 using System;
 using Talletra.Flows;
 using GolfMini.Model;
-using MulitpleAndEnable;
+using static GolfMini.MulitpleAndEnable;
 using UnityEngine;
 
 namespace GolfMini

@@ -18,7 +18,7 @@ namespace GolfMini.Model
 		/// Translated from TranslationKey on every read.
 		/// </summary>
 		public string DisplayName { get { 
-				return I2.Loc.Translation.Get(TranslationKey); 
+				return Translation.Get(TranslationKey); 
 			} 
 		}
 		public LaneType Type {get;set;}

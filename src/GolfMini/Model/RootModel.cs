@@ -10,7 +10,7 @@ namespace GolfMini.Model
     {
         private StoreManifest _storeManifest;
 
-        public List<GolfMini.Course> AllCourses { get; set; }
+        public List<Course> AllCourses { get; set; }
 
         /// <summary>
         /// Uses DefaultBalls when the account owns no balls or its list is null. Ids without a

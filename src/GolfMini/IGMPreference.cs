@@ -1,0 +1,7 @@
+namespace GolfMini
+{
+    public interface IGMPreference
+    {
+        void ResetToDefault();
+    }
+}
