@@ -3,6 +3,8 @@
 // host or a test calls the handlers.
 namespace UnityEngine.EventSystems
 {
+    /// <summary>UI components live on objects with a RectTransform.</summary>
+    [RequireComponent(typeof(RectTransform))]
     public class UIBehaviour : MonoBehaviour
     {
     }
