@@ -59,7 +59,12 @@ namespace Talletra
                 action.TimeLeft -= deltaTime;
                 if (action.TimeLeft <= 0)
                 {
-                    action.TimeLeft = action.Interval;
+                    // Keeps the overshoot so calls stay on the interval; never more than one call a frame.
+                    action.TimeLeft += action.Interval;
+                    if (action.TimeLeft <= 0)
+                    {
+                        action.TimeLeft = action.Interval;
+                    }
                     action.Action();
                 }
             }
