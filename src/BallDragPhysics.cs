@@ -1,4 +1,3 @@
-using System;
 using UnityEngine;
 using Talletra;
 using Talletra.Flows;

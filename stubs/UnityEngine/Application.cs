@@ -51,6 +51,14 @@ namespace UnityEngine
         public static void RegisterLogCallback(LogCallback handler) { _logCallback = handler; }
         public static void OpenURL(string url) { LastOpenedURL = url; }
 
+        /// <summary>Writes the frame as a PNG of the screen's size (the stand-in renderer's blank image).</summary>
+        public static void CaptureScreenshot(string filename)
+        {
+            string path = Path.GetFullPath(filename);
+            Directory.CreateDirectory(Path.GetDirectoryName(path));
+            File.WriteAllBytes(path, StandIn.Renderer.BlankPng(Screen.width, Screen.height));
+        }
+
         public static void Quit()
         {
             if (Player.QuitRequested) return;

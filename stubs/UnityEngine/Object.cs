@@ -14,8 +14,8 @@ namespace UnityEngine
 
         public string name
         {
-            get { var c = this as Component; return c != null ? c.gameObject.name : _name; }
-            set { var c = this as Component; if (c != null) c.gameObject.name = value; else _name = value; }
+            get { var c = this as Component; return c != null ? (c.gameObject != null ? c.gameObject.name : "") : _name; }
+            set { var c = this as Component; if (c != null) { if (c.gameObject != null) c.gameObject.name = value; } else _name = value; }
         }
 
         internal static bool IsNull(Object o) { return ReferenceEquals(o, null) || o.m_destroyed; }

@@ -82,7 +82,7 @@ namespace UnityEngine.StandIn
                 {
                     if (f.IsInitOnly && !isStub(t)) continue;
                     bool serialized = isStub(t) || f.IsPublic || f.IsDefined(typeof(SerializeField), false);
-                    if (!serialized || f.IsNotSerialized || typeof(Delegate).IsAssignableFrom(f.FieldType)) continue;
+                    if (!serialized || (f.Attributes & FieldAttributes.NotSerialized) != 0 || typeof(Delegate).IsAssignableFrom(f.FieldType)) continue;
                     object value = f.GetValue(src);
                     object cloned;
                     if (tryClone(value, map, out cloned)) f.SetValue(dst, cloned);
