@@ -1,0 +1,155 @@
+using iGUI;
+using GolfMini;
+using UnityEngine;
+using UnityEngine.StandIn;
+using UnityEngine.UI;
+using static GolfMini.Host.SceneKit;
+
+namespace GolfMini.Host
+{
+    /// <summary>
+    /// The menu scenes (splash, startup, shop), the additive scenes and the game-ui prefabs, built as
+    /// the plainest objects the code looks up.
+    /// </summary>
+    public static class Scenes
+    {
+        public static void Register()
+        {
+            Player.RegisterScene("splash", () => mainConfiguration());
+            Player.RegisterScene("startup", buildStartup);
+            Player.RegisterScene("shop", buildShop);
+            Player.RegisterScene("debug-ui-include", () => debugUI());
+            Player.RegisterScene("training-ui", () => { });
+            Player.RegisterScene("environment", () => new GameObject("Environment Design light", typeof(Light)));
+
+            Resources.RegisterPrefab("game-ui/AlertPanel", alertPanel);
+            Resources.RegisterPrefab("game-ui/DebugView", debugView);
+            Resources.RegisterPrefab("game-ui/LoadingContainer", () => loadingView(null).gameObject);
+            Resources.RegisterPrefab("HUDFPS", () => new GameObject("HUDFPS", typeof(GUIText), typeof(HUDFPS)));
+            Resources.RegisterPrefab("ScreenshotMachine", () => new GameObject("ScreenshotMachine", typeof(ScreenshotMachine)));
+            foreach (var coating in new[] { "kr", "kx", "kl", "clicker" })
+                Resources.RegisterAsset("ball-materials/ball-" + coating + "-material", new Material { name = "ball-" + coating + "-material" });
+        }
+
+        private static MainConfiguration mainConfiguration()
+        {
+            return new GameObject("MainConfiguration").AddComponent<MainConfiguration>();
+        }
+
+        /// <summary>The screen-space canvas tagged "main canvas" (alerts and the debug view go under it).</summary>
+        private static Transform mainCanvas()
+        {
+            var canvas = Ui("Canvas", null, typeof(Canvas), typeof(CanvasScaler));
+            canvas.tag = "main canvas";
+            return canvas.transform;
+        }
+
+        /// <summary>The loading view, tagged and named "LoadingContainer".</summary>
+        private static LoadingView loadingView(Transform canvas)
+        {
+            var go = Ui("LoadingContainer", canvas, typeof(CanvasGroup));
+            go.tag = "LoadingContainer";
+            var view = go.AddComponent<LoadingView>();
+            view.FadeoutAtStartup = true;
+            view.DisplayReadyTimeout = 2.5f;
+            view.CanvasGroup = go.GetComponent<CanvasGroup>();
+            return Fill(view);
+        }
+
+        private static void buildStartup()
+        {
+            mainConfiguration();
+            new GameObject("OpponentFoundAudioSource", typeof(AudioSource));
+            var canvas = mainCanvas();
+            var startup = Ui<StartupView>("StartupView", canvas);
+            startup.LoadingView = loadingView(canvas);
+            startup.QuickGoldCreditsPurchaseView = Fill(Ui<QuickGoldCreditsPurchaseView>("QuickGoldCreditsPurchaseView", startup.transform));
+            var unlock = Ui<CourseUnlockView>("CourseUnlockView", startup.transform);
+            unlock.QuickGoldCreditsPurchaseView = startup.QuickGoldCreditsPurchaseView;
+            unlock.StartupView = startup;
+            startup.CourseUnlockView = Fill(unlock);
+            startup.ShopButtonBannerTransform = Banner("ShopButtonBanner", startup.transform);
+            startup.LoginScreen = form("LoginScreen", startup.transform, out startup.LoginEmailField, out startup.LoginPasswordField);
+            InputField unused;
+            startup.RegisterScreen = form("RegisterScreen", startup.transform, out startup.RegisterEmailField, out startup.RegisterPasswordField);
+            startup.RegisterDisplayNameField = field(startup.RegisterScreen.transform, "DisplayName", false, out unused);
+            Fill(startup);
+            foreach (var name in new[] { "WRLinePanel", "LinePanel", "AlternateLinePanel" })
+            {
+                var row = ScoreRow(name, startup.CourseRecordsView.transform);
+                typeof(CourseRecordsView).GetField(name).SetValue(startup.CourseRecordsView, row);
+            }
+            Fill(startup.CourseRecordsView);
+            var oldStartup = new GameObject("iGUICode_startup").AddComponent<iGUICode_startup>();
+            oldStartup.StartupView = startup;
+            oldStartup.VersionLabel = new GameObject("VersionLabel").AddComponent<iGUILabel>();
+            debugUI();
+        }
+
+        /// <summary>A ValidatedForm with a required e-mail field and a required password field.</summary>
+        private static GameObject form(string name, Transform parent, out InputField email, out InputField password)
+        {
+            var screen = Ui(name, parent);
+            Fill(screen.AddComponent<ValidatedForm>());
+            field(screen.transform, "Email", true, out email);
+            field(screen.transform, "Password", false, out password);
+            return screen;
+        }
+
+        private static InputField field(Transform form, string name, bool isEmail, out InputField input)
+        {
+            var info = Ui<UIFieldInfo>(name + "Field", form);
+            info.Required = true;
+            info.Label = Ui<Text>("Label", info.transform);
+            info.Label.text = name;
+            input = info.InputField = Ui<InputField>("Input", info.transform);
+            if (isEmail) input.contentType = InputField.ContentType.EmailAddress;
+            return input;
+        }
+
+        private static void buildShop()
+        {
+            mainConfiguration();
+            var canvas = mainCanvas();
+            var shop = Ui<ShopView>("ShopView", canvas);
+            shop.LoadingView = loadingView(canvas);
+            shop.BallsBannerTransform = Banner("BallsBanner", shop.transform);
+            shop.BagsBannerTransform = Banner("BagsBanner", shop.transform);
+            shop.CreditPacksBannerTransform = Banner("CreditPacksBanner", shop.transform);
+            Fill(shop);
+        }
+
+        /// <summary>The old iGUI debug screen: the named objects iGUICode_debugui looks up in Awake.</summary>
+        private static void debugUI()
+        {
+            var root = new GameObject("debugui").AddComponent<iGUIRoot>();
+            var screen = new GameObject("DebugScreen").AddComponent<iGUIContainer>();
+            screen.transform.SetParent(root.transform, false);
+            new GameObject("DbgButton").AddComponent<iGUIButton>().transform.SetParent(root.transform, false);
+            new GameObject("LogLabel").AddComponent<iGUILabel>().transform.SetParent(screen.transform, false);
+            new GameObject("DebugContainerBackgroundImage").AddComponent<iGUIImage>().transform.SetParent(screen.transform, false);
+            new GameObject("LogsScrollView").AddComponent<IGUIScrollViewModded>().transform.SetParent(screen.transform, false);
+            new GameObject("DevMenu").AddComponent<IGUIScrollViewModded>().transform.SetParent(screen.transform, false);
+            new GameObject("CloseButton").AddComponent<iGUIButton>().transform.SetParent(screen.transform, false);
+            new GameObject("SendToSamButton").AddComponent<iGUIButton>().transform.SetParent(screen.transform, false);
+            root.gameObject.AddComponent<iGUICode_debugui>();
+        }
+
+        private static GameObject alertPanel()
+        {
+            var alert = Ui<AlertBehaviour>("AlertPanel", null);
+            var block = Ui("MessageBlock", alert.transform);
+            alert.Message = Ui<Text>("Message", Ui("MessageFrame", block.transform).transform);
+            alert.TapAnywhere = Ui("TapAnywhere", alert.transform, typeof(Text));
+            return Fill(alert).gameObject;
+        }
+
+        private static GameObject debugView()
+        {
+            var view = Ui<DebugView>("DebugView", null);
+            view.GraphView = Ui("GraphView", view.transform);
+            Fill(view.GraphView.AddComponent<GraphView>());
+            return Fill(view).gameObject;
+        }
+    }
+}

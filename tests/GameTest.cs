@@ -1,0 +1,87 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using GameServer;
+using GolfMini.Host;
+using UnityEngine;
+using UnityEngine.StandIn;
+
+namespace GolfMini.Tests
+{
+    /// <summary>
+    /// A test of the game as the host starts it: a fresh Unity stand-in, the server stand-in on a
+    /// free loopback port, preferences in a temporary file, the host's scenes.
+    /// </summary>
+    public abstract class GameTest : IDisposable
+    {
+        protected readonly GameServerStandIn Server;
+        protected readonly string PrefsFile;
+
+        protected GameTest()
+        {
+            Player.Reset();
+            Bugsnag.StandInReset();
+            Everyplay.StandInReset();
+            Application.platform = RuntimePlatform.WindowsPlayer;
+            Application.isEditor = false;
+            Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "golfmini-tests", Guid.NewGuid().ToString("N"));
+            Server = GameServerStandIn.Start(0);
+            PrefsFile = Path.Combine(Application.persistentDataPath, "prefs.json");
+            HostStart.Prepare(Server.Endpoint, PrefsFile);
+        }
+
+        public virtual void Dispose()
+        {
+            Player.Reset();
+            Server.Dispose();
+            try { Directory.Delete(Application.persistentDataPath, true); } catch (IOException) { }
+        }
+
+        /// <summary>Starts the game from splash as a returning player and waits for the menu with a logged-in account.</summary>
+        protected StartupView LaunchToMenu()
+        {
+            PlayerPrefs.SetInt("TutorialAlreadyDone", 1);
+            HostStart.LoadSplash();
+            RunUntil(() => Menu != null && Server.Accounts.Count > 0 && Game.Account.IsLoggedIn);
+            return Menu;
+        }
+
+        /// <summary>Starts the game again on the same preferences, as a second launch would.</summary>
+        protected StartupView Relaunch()
+        {
+            Player.Reset();
+            PlayerPrefs.FilePath = PrefsFile;
+            HostStart.LoadSplash();
+            RunUntil(() => Menu != null && Game.Account.IsLoggedIn);
+            return Menu;
+        }
+
+        protected static StartupView Menu { get { return UnityEngine.Object.FindObjectOfType<StartupView>(); } }
+
+        protected static GolfMini.Model.RootModel Game
+        {
+            get { return (GolfMini.Model.RootModel)typeof(MainConfiguration).GetField("_rootModel", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(MainConfiguration.Instance); }
+        }
+
+        protected static void RunFrames(int n)
+        {
+            for (int i = 0; i < n; i++) Player.Frame();
+        }
+
+        /// <summary>Runs frames until the condition holds (network replies arrive in real time), failing after the bound.</summary>
+        protected static void RunUntil(Func<bool> condition, double realSeconds = 15)
+        {
+            var clock = Stopwatch.StartNew();
+            while (!condition())
+            {
+                if (clock.Elapsed.TotalSeconds > realSeconds) throw new TimeoutException("condition not met within " + realSeconds + " s");
+                Player.Frame();
+                System.Threading.Thread.Sleep(1);
+            }
+        }
+
+        /// <summary>Tracked messages the server received, by name.</summary>
+        protected int Received(string m) { return Server.ReceivedMessages.Count(x => x.M == m); }
+    }
+}
