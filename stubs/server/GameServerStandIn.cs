@@ -132,6 +132,8 @@ namespace GameServer
 				await handleWebSocket(ctx, path);
 				return;
 			}
+			while (Settings.HoldHandshake && path == "/api/handshake")
+				await Task.Delay(5);
 			string body;
 			using (var reader = new StreamReader(ctx.Request.Body, Encoding.UTF8))
 				body = await reader.ReadToEndAsync();

@@ -53,6 +53,8 @@ namespace GameServer
 		public bool ClientIncompatible { get; set; }
 		/// <summary>LatestClientVersion of the handshake; null = the version the client sent.</summary>
 		public string LatestClientVersion { get; set; }
+		/// <summary>While true, the handshake waits unanswered (a far server: the client goes on meanwhile).</summary>
+		public bool HoldHandshake { get; set; }
 		/// <summary>Every reconnect gets "reco refused".</summary>
 		public bool RefuseReco { get; set; }
 		public bool HalfPricePromotionEnabled { get; set; }
