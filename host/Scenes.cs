@@ -80,6 +80,8 @@ namespace GolfMini.Host
                 typeof(CourseRecordsView).GetField(name).SetValue(startup.CourseRecordsView, row);
             }
             Fill(startup.CourseRecordsView);
+            startup.CourseRecordsView.NextCourseButton.AddComponent<Button>();
+            startup.CourseRecordsView.PreviousCourseButton.AddComponent<Button>();
             var oldStartup = new GameObject("iGUICode_startup").AddComponent<iGUICode_startup>();
             oldStartup.StartupView = startup;
             oldStartup.VersionLabel = new GameObject("VersionLabel").AddComponent<iGUILabel>();

@@ -1,6 +1,8 @@
 using System.Linq;
 using GolfMini.Host;
+using GameServer;
 using UnityEngine;
+using UnityEngine.UI;
 using UnityEngine.StandIn;
 using Xunit;
 
@@ -144,6 +146,76 @@ namespace GolfMini.Tests
             Assert.Equal(1, Received("auth"));
             Assert.Equal("Bob", menu.PlayerNameLabel.text);
             Assert.False(menu.LoginScreen.activeSelf);
+        }
+    
+        private static string[] Rows<T>(Transform container, System.Func<T, string> text) where T : Component
+        {
+            return container.GetComponentsInChildren<T>().Where(r => r.gameObject.activeSelf).Select(text).ToArray();
+        }
+
+        [Fact]
+        public void Job06_CourseRecords()
+        {
+            for (int i = 0; i < 80; i++)
+            {
+                var player = Server.CreateAccount("P" + i);
+                Server.AddScore(new StoredCourseScore { AccountId = player.Id, Course = 1, Version = 5, Total = 30 + i });
+            }
+            Server.AddScore(new StoredCourseScore { AccountId = 1, Course = 2, Version = 5, Total = 44 });
+            var menu = LaunchToMenu();
+            var view = menu.CourseRecordsView;
+            System.Func<GameObject, string> line = row => row.transform.GetChild(0).GetChild(0).GetComponent<Text>().text + " "
+                + row.transform.GetChild(1).GetChild(0).GetComponent<Text>().text + " " + row.transform.GetChild(2).GetChild(0).GetComponent<Text>().text;
+
+            menu.CourseRecordsButtonClick();
+            RunUntil(() => view._lines.Count == 75);
+            Assert.True(menu.CourseRecordsContainer.activeSelf);
+            Assert.Equal(Translation.Get("WORLD_RECORD_ABBREV") + " P0 30", line(view._lines[0]));
+            Assert.Equal("2 P1 31", line(view._lines[1]));
+            Assert.True(view.NextResultsButton.activeSelf);
+
+            view.LoadNextResults();
+            RunUntil(() => view._lines.Count == 6);
+            Assert.Equal("76 P75 105", line(view._lines[1]));
+            Assert.False(view.NextResultsButton.activeSelf);
+
+            view.NextCourse();
+            RunUntil(() => view._lines.Count == 1);
+            Assert.Equal(Translation.Get("WORLD_RECORD_ABBREV") + " P0 44", line(view._lines[0]));
+            Assert.Contains(Server.HttpRequests, r => r.Path == "/api/course-records" && r.Body.Contains("\"c\":2"));
+        }
+
+        [Fact]
+        public void Job07_LadderRankings()
+        {
+            Server.CreateAccount("Ann").LadderPoints = 1500;
+            Server.CreateAccount("Bob").LadderPoints = 1200;
+            Server.CreateAccount("Cy").LadderPoints = 1200;
+            var menu = LaunchToMenu();
+            menu.LeaderBoardsButtonClick();
+            var rows = menu.LadderScoresView.ScrollContentPanel.transform;
+            RunUntil(() => Rows<LadderLeaderboardLine>(rows, l => l.PlayerNameLabel.text).Length == 3);
+            Assert.True(menu.LeaderboardContainer.activeSelf);
+            Assert.Equal(new[] { "1 Ann 1500", "2 Bob 1200", "2 Cy 1200" },
+                Rows<LadderLeaderboardLine>(rows, l => l.PlayerPositionLabel.text + " " + l.PlayerNameLabel.text + " " + l.PlayerPointsLabel.text));
+            Assert.Contains(Server.HttpRequests, r => r.Path == "/api/ladder/rankings");
+        }
+
+        [Fact]
+        public void Job08_News()
+        {
+            CodeStage.AntiCheat.ObscuredTypes.ObscuredPrefs.SetBool("News", true);
+            var menu = LaunchToMenu();
+            RunUntil(() => Game.News.Version == 3);
+            Assert.True(menu.NewsButtonView.gameObject.activeSelf);
+            Assert.Equal("3", menu.NewsButtonView.UnreadCountText.text);
+
+            menu.NewsButtonView.NewsButtonClick();
+            Assert.True(menu.NewsView.gameObject.activeSelf);
+            var titles = Rows<ListRowView>(menu.NewsView.PostsContainer.transform, r => r.Title.text);
+            Assert.Equal(new[] { "New balls in the shop", "Duels", "Welcome" }, titles);
+            Assert.False(menu.NewsButtonView.UnreadBadge.activeSelf);
+            Assert.Equal(3, PlayerPrefs.GetInt("MaxReadNewsId"));
         }
     }
 }

@@ -105,6 +105,8 @@ namespace GameServer
 
 		/// <summary>Snapshot of the stored 18-holes scores, oldest first.</summary>
 		public IReadOnlyList<StoredCourseScore> Scores { get { lock (_sync) return _scores.ToList(); } }
+		/// <summary>Stores a score as "18 holes score" would (tests use it to seed course records).</summary>
+		public void AddScore(StoredCourseScore score) { lock (_sync) _scores.Add(score); }
 		/// <summary>Snapshot of the tracked socket messages received, in order.</summary>
 		public IReadOnlyList<ReceivedSocketMessage> ReceivedMessages { get { lock (_sync) return _received.ToList(); } }
 		/// <summary>Snapshot of the HTTP requests received, in order.</summary>
