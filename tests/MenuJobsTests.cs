@@ -25,6 +25,15 @@ namespace GolfMini.Tests
             return Object.FindObjectsOfType<AlertBehaviour>().First(a => a.Title.text == title);
         }
 
+        /// <summary>The menu with no alert open: the launch's prompt to fetch the manifest's ball images accepted, the images fetched.</summary>
+        private StartupView LaunchToQuietMenu()
+        {
+            var menu = LaunchToMenu();
+            WaitAlert("DOWNLOAD_CONTENT_TITLE").TapAnywhereClick();
+            RunUntil(() => Alerts().Length == 0);
+            return menu;
+        }
+
         private static APIAccessor Api
         {
             get { return (APIAccessor)typeof(MainConfiguration).GetField("_apiAccessor", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(MainConfiguration.Instance); }
@@ -216,6 +225,72 @@ namespace GolfMini.Tests
             Assert.Equal(new[] { "New balls in the shop", "Duels", "Welcome" }, titles);
             Assert.False(menu.NewsButtonView.UnreadBadge.activeSelf);
             Assert.Equal(3, PlayerPrefs.GetInt("MaxReadNewsId"));
+        }
+    
+        [Fact]
+        public void Job09_ServerPushes()
+        {
+            var menu = LaunchToMenu();
+            RunUntil(() => Received("client info") == 1);
+            Assert.False(menu.SoloBannerImage.gameObject.activeSelf);
+            Server.PushToAll("free solo games info", "{\"FreeGames\":2}");
+            Server.PushToAll("online params", "{\"HalfPricePromotionEnabled\":true}");
+            RunUntil(() => menu.DuelBannerImage.gameObject.activeSelf);
+            Assert.Equal(2, Game.Account.FreeSoloGamesLeft);
+            Assert.Same(menu.FreeBannerSprite, menu.SoloBannerImage.sprite);
+            Assert.Same(menu.FiftyPercentSprite, menu.DuelBannerImage.sprite);
+            Server.PushToAll("free ladder games info", "{\"FreeGames\":1}");
+            RunUntil(() => menu.DuelBannerImage.sprite == menu.FreeBannerSprite);
+
+            Server.PushToAll("service alert", "{\"Title\":\"Maintenance\",\"Message\":\"Back at noon\"}");
+            RunUntil(() => Alerts().Contains("Maintenance"));
+            Assert.Equal("Back at noon", Object.FindObjectsOfType<AlertBehaviour>().Single(a => a.Title.text == "Maintenance").Message.text);
+        }
+    
+        [Fact]
+        public void Job10_Reconnect()
+        {
+            var menu = LaunchToMenu();
+            RunUntil(() => Received("client info") == 1);
+            Server.DropConnections();
+            RunUntil(() => !Api.Socket.IsOpen);
+            menu.LeaderBoardsButtonClick();
+            WaitAlert("TITLE_CONNECTING_TO_SERVER");
+            Assert.False(menu.LeaderboardContainer.activeSelf);
+
+            RunUntil(() => menu.LeaderboardContainer.activeSelf, 30);
+            Assert.DoesNotContain(Translation.Get("TITLE_CONNECTING_TO_SERVER"), Alerts());
+            Assert.Contains(Server.HttpRequests, r => r.Path == "/api/auth/ping");
+            int socket = Assert.Single(Server.SocketIds);
+            Assert.True(Server.IsSocketConnected(socket));
+            RunUntil(() => Server.HttpRequests.Any(r => r.Path == "/api/ladder/rankings"));
+            Assert.Equal(2, Received("client news version"));
+        }
+    
+        private static void PressBack()
+        {
+            Devices.PressKey(KeyCode.Escape);
+            RunFrames(1);
+            Devices.ReleaseKey(KeyCode.Escape);
+            RunFrames(1);
+        }
+
+        [Fact]
+        public void Job11_Exit()
+        {
+            var menu = LaunchToQuietMenu();
+            int socket = Server.SocketIds.Single();
+            menu.LeaderBoardsButtonClick();
+            PressBack();
+            Assert.False(menu.LeaderboardContainer.activeSelf);
+            Assert.True(menu.MainPanel.activeSelf);
+            Assert.False(Player.QuitRequested);
+
+            PressBack();
+            Assert.True(menu.ExitGamePanel.activeSelf);
+            Assert.True(Player.QuitRequested);
+            Assert.False(Api.Socket.IsOpen);
+            RunUntil(() => !Server.IsSocketConnected(socket));
         }
     }
 }
