@@ -74,6 +74,8 @@ namespace GolfMini.Host
             startup.RegisterScreen = form("RegisterScreen", startup.transform, out startup.RegisterEmailField, out startup.RegisterPasswordField);
             startup.RegisterDisplayNameField = field(startup.RegisterScreen.transform, "DisplayName", false, out unused);
             Fill(startup);
+            var shopLabel = Ui<Text>("ShopButtonLabel", Ui("ShopButton", startup.MainPanel.transform, typeof(Button)).transform);
+            shopLabel.gameObject.AddComponent<LocalizedText>().LanguageKey = "SHOP";
             foreach (var name in new[] { "WRLinePanel", "LinePanel", "AlternateLinePanel" })
             {
                 var row = ScoreRow(name, startup.CourseRecordsView.transform);

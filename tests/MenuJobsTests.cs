@@ -1,6 +1,7 @@
 using System.Linq;
 using GolfMini.Host;
 using GameServer;
+using iGUI;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.StandIn;
@@ -25,12 +26,12 @@ namespace GolfMini.Tests
             return Object.FindObjectsOfType<AlertBehaviour>().First(a => a.Title.text == title);
         }
 
-        /// <summary>The menu with no alert open: the launch's prompt to fetch the manifest's ball images accepted, the images fetched.</summary>
+        /// <summary>The menu with no alert open and the store manifest in (one without ball images: no download prompt).</summary>
         private StartupView LaunchToQuietMenu()
         {
+            Server.StoreManifest["Images"] = new System.Text.Json.Nodes.JsonArray();
             var menu = LaunchToMenu();
-            WaitAlert("DOWNLOAD_CONTENT_TITLE").TapAnywhereClick();
-            RunUntil(() => Alerts().Length == 0);
+            RunUntil(() => Game.StoreManifest.Version >= 1 && Alerts().Length == 0);
             return menu;
         }
 
@@ -291,6 +292,79 @@ namespace GolfMini.Tests
             Assert.True(Player.QuitRequested);
             Assert.False(Api.Socket.IsOpen);
             RunUntil(() => !Server.IsSocketConnected(socket));
+        }
+    
+        /// <summary>The dev menu element with this label (a switch, slider or list: the control in its row).</summary>
+        private static T DevItem<T>(iGUICode_debugui ui, string label) where T : iGUIElement
+        {
+            var row = ui.DevMenu.GetComponentsInChildren<iGUIElement>().First(e => e.transform.parent == ui.DevMenu.transform && e.label.text == label);
+            return row as T ?? row.GetComponentInChildren<T>();
+        }
+
+        private static iGUICode_debugui OpenDevMenu()
+        {
+            var ui = Object.FindObjectOfType<iGUICode_debugui>();
+            ui.ShowDevMenu();
+            RunFrames(2);
+            return ui;
+        }
+
+        [Fact]
+        public void Job12_ChangeLanguage()
+        {
+            var menu = LaunchToQuietMenu();
+            var shopLabel = menu.MainPanel.GetComponentInChildren<LocalizedText>().GetComponent<Text>();
+            Assert.Equal("Shop", shopLabel.text);
+            var languages = DevItem<iGUIDropDownList>(OpenDevMenu(), "Language*");
+            languages.selectedIndex = languages.options.FindIndex(o => o.text == "FR");
+            languages.valueChangeCallback(languages);
+
+            Assert.Equal(LanguageCode.FR, Language.CurrentLanguage());
+            Assert.Equal("Boutique", shopLabel.text);
+            Assert.Equal("FR", CodeStage.AntiCheat.ObscuredTypes.ObscuredPrefs.GetString("CurrentLanguage"));
+            RunUntil(() => Server.LocaleOfSocket(Server.SocketIds.Single()) == "FR");
+        }
+
+        [Fact]
+        public void Job13_DevMenu()
+        {
+            var menu = LaunchToQuietMenu();
+            var ui = Object.FindObjectOfType<iGUICode_debugui>();
+            var debugView = Object.FindObjectOfType<Canvas>().GetComponentsInChildren<DebugView>(true).Single();
+            Assert.False(debugView.gameObject.activeSelf);
+            foreach (var tap in new[] { 7, 3, 4, 6, 1 }.Select((count, i) => new { count, x = i % 2 == 0 ? 0.25f : 0.75f }))
+                for (int i = 0; i < tap.count; i++)
+                {
+                    Devices.MoveMouse(new Vector2(Screen.width * tap.x, Screen.height * 0.25f));
+                    Devices.PressMouseButton(0);
+                    RunFrames(1);
+                    Devices.ReleaseMouseButton(0);
+                    RunFrames(1);
+                }
+            Assert.True(Game.DevCodeEntered);
+            Assert.True(debugView.gameObject.activeSelf);
+            Assert.True(ui.DbgButton.enabled);
+            ui.DbgButton_Click(ui.DbgButton);
+            RunFrames(2);
+            Assert.True(ui.DebugScreen.enabled);
+
+            DevItem<iGUISwitch>(ui, "Show FPS").setValue(true, true);
+            Assert.NotNull(Object.FindObjectOfType<HUDFPS>());
+            DevItem<iGUIFloatHorizontalSlider>(ui, "Swing Speed").setValue(2.5f);
+            Assert.Equal(2.5f, CodeStage.AntiCheat.ObscuredTypes.ObscuredPrefs.GetFloat("SwingSpeed", 0));
+
+            ui.SendToSamButton.clickCallback(ui.SendToSamButton);
+            RunUntil(() => ui.SendToSamButton.label.text == "Sent ok");
+            Assert.Contains(Server.HttpRequests, r => r.Path == "/api/auth/send-log-to-sam" && r.Body.Contains("Golf Mini Version: 1.0.0"));
+
+            Relaunch();
+            Assert.NotNull(Object.FindObjectOfType<HUDFPS>());
+            ui = OpenDevMenu();
+            DevItem<iGUIButton>(ui, "Reset tutorial state").clickCallback(null);
+            Assert.Equal(0, PlayerPrefs.GetInt("TutorialAlreadyDone"));
+            DevItem<iGUIButton>(ui, "Reset to default*").clickCallback(null);
+            Assert.Null(Object.FindObjectOfType<HUDFPS>());
+            Assert.False(CodeStage.AntiCheat.ObscuredTypes.ObscuredPrefs.HasKey("SwingSpeed"));
         }
     }
 }
