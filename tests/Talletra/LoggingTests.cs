@@ -27,9 +27,9 @@ namespace GolfMini.Tests
                 {
                     log.Info("Checkpoint {0}", 4);
                     using (log.Section("solo specific init"))
-                        log.Warning("no club {0}", 7);
+                        log.Warning("no club {0} for ball {1}", 7);
                 }
-                log.Error("Scene {0} failed at {1}", "lane");
+                log.Info("Scene {0} was loaded", "lane");
             }
             finally
             {
@@ -42,10 +42,10 @@ namespace GolfMini.Tests
             Assert.Equal("      > LevelConfiguration", lines[0]);
             Assert.Equal("INFO    Checkpoint 4", lines[1]);
             Assert.Equal("        > solo specific init", lines[2]);
-            Assert.Equal("WARN      no club 7", lines[3]);
+            Assert.Equal("WARN      no club {0} for ball {1} [7]", lines[3]);
             Assert.Matches(@"^        < solo specific init \(\d+ ms\)$", lines[4]);
             Assert.Matches(@"^      < LevelConfiguration \(\d+ ms\)$", lines[5]);
-            Assert.Equal("ERROR Scene {0} failed at {1} [lane]", lines[6]);
+            Assert.Equal("INFO  Scene lane was loaded", lines[6]);
         }
 
         [Fact]
