@@ -61,7 +61,14 @@ namespace GolfMini.Tests
 
         protected static GolfMini.Model.RootModel Game
         {
-            get { return (GolfMini.Model.RootModel)typeof(MainConfiguration).GetField("_rootModel", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(MainConfiguration.Instance); }
+            get { return (GolfMini.Model.RootModel)mainConfigurationField("_rootModel"); }
+        }
+
+        protected static APIAccessor Api { get { return (APIAccessor)mainConfigurationField("_apiAccessor"); } }
+
+        protected static object mainConfigurationField(string name)
+        {
+            return typeof(MainConfiguration).GetField(name, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(MainConfiguration.Instance);
         }
 
         protected static void RunFrames(int n)

@@ -656,6 +656,7 @@ namespace GolfMini
 							messageHandled = true;
 							_isAuthenticated = true;
 							APIUserModel user = JsonConvert.DeserializeObject<APIUserModel>(messageAndData.D);
+							_loginToken = user.Token;
 							OnSuccessfulAutoLoginOrTokenLogin(user);
 							notifyOpenAndAuthenticated();
 						}

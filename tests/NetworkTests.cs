@@ -1,0 +1,84 @@
+using System.Linq;
+using UnityEngine.StandIn;
+using Xunit;
+
+namespace GolfMini.Tests
+{
+    /// <summary>The session rules the menu jobs rest on: accounts, numbering, acks, reconnects, error reports.</summary>
+    public class NetworkTests : GameTest
+    {
+        [Fact]
+        public void AFreshStartRegistersADeviceAccountAndTheNextStartLogsInWithItsToken()
+        {
+            LaunchToMenu();
+            var account = Server.Accounts.Single();
+            Assert.Equal(1, Received("ac:tr"));
+            Assert.Equal(account.Token, Game.Account.Token);
+
+            Relaunch();
+            RunUntil(() => Server.SocketIds.Count == 2 && Server.AccountOfSocket(Server.SocketIds.Last()) != null);
+            Assert.Equal(1, Received("ac:tr"));
+            Assert.Contains(account.Token, Server.ReceivedMessages.Single(m => m.M == "ac:tl").D);
+            Assert.Same(account, Server.AccountOfSocket(Server.SocketIds.Last()));
+        }
+
+        [Fact]
+        public void MessagesAreNumberedFromOneAndAMessageSentWhileBrokenArrivesOnceAfterTheReconnect()
+        {
+            LaunchToMenu();
+            breakConnection();
+            accountController().ChangeDisplayName("Nick");
+            RunUntil(() => Game.Account.DisplayName == "Nick", 40);
+
+            var ids = Server.ReceivedMessages.Select(m => m.Id).ToList();
+            Assert.Equal(Enumerable.Range(1, ids.Count), ids);
+            Assert.Single(Server.ReceivedMessages, m => m.M == "ac:cdn");
+            Assert.Single(Server.SocketIds);
+            Assert.Contains(Server.HttpRequests, r => r.Path.EndsWith("/ping"));
+        }
+
+        [Fact]
+        public void AReconnectRefusedOpensANewSocketAndReauthenticatesTheSameAccount()
+        {
+            LaunchToMenu();
+            var account = Server.Accounts.Single();
+            Server.Settings.RefuseReco = true;
+
+            breakConnection();
+            RunUntil(() => Server.SocketIds.Count == 2 && Server.AccountOfSocket(Server.SocketIds.Last()) != null, 40);
+            Assert.Same(account, Server.AccountOfSocket(Server.SocketIds.Last()));
+            Assert.Single(Server.Accounts);
+        }
+
+        [Fact]
+        public void ASocketAuthenticationRefusedOnReconnectLogsOut()
+        {
+            Server.CreateAccount("Ann", "ann@example.org", "secret");
+            CodeStage.AntiCheat.ObscuredTypes.ObscuredPrefs.SetBool("TokenLogin", false);
+            CodeStage.AntiCheat.ObscuredTypes.ObscuredPrefs.SetBool("DisableAutologin", true);
+            UnityEngine.PlayerPrefs.SetInt("TutorialAlreadyDone", 1);
+            GolfMini.Host.HostStart.LoadSplash();
+            RunUntil(() => Menu != null && Server.SocketIds.Count == 1);
+            accountController().Login("ann@example.org", "secret", (known, title, text) => true, () => { });
+            RunUntil(() => Api.Socket.IsAuthenticated && Game.Account.DisplayName == "Ann");
+
+            Server.FindAccountByEmail("ann@example.org").Password = "changed";
+            Server.Settings.RefuseReco = true;
+            breakConnection();
+            RunUntil(() => Game.Account.DisplayName == null, 40);
+            Assert.False(CodeStage.AntiCheat.ObscuredTypes.ObscuredPrefs.HasKey("UserCredentials"));
+        }
+
+        private void breakConnection()
+        {
+            Player.BroadcastToAll("OnApplicationPause", true);
+            RunFrames(2);
+            Player.BroadcastToAll("OnApplicationPause", false);
+        }
+
+        private static AccountController accountController()
+        {
+            return (AccountController)typeof(MainConfiguration).GetField("_accountController", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(MainConfiguration.Instance);
+        }
+    }
+}
