@@ -35,11 +35,6 @@ namespace GolfMini.Tests
             return menu;
         }
 
-        private static APIAccessor Api
-        {
-            get { return (APIAccessor)typeof(MainConfiguration).GetField("_apiAccessor", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(MainConfiguration.Instance); }
-        }
-
         [Fact]
         public void Job01_LaunchAsReturningPlayer()
         {
