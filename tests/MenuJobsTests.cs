@@ -80,7 +80,7 @@ namespace GolfMini.Tests
             Assert.True(view.gameObject.activeInHierarchy);
             view.NicknameField.text = "  ";
             view.Submit();
-            Assert.Single(Alerts());
+            Assert.Contains(Translation.Get("ALERT_TITLE_VALIDATION_ERROR"), Alerts());
             Assert.Equal(0, Received("ac:cdn"));
             view.NicknameField.text = "Putter";
             view.Submit();
@@ -88,7 +88,7 @@ namespace GolfMini.Tests
             Assert.False(view.gameObject.activeSelf);
             Assert.Equal("Putter", Server.Accounts[0].DisplayName);
         }
-    
+
         /// <summary>E-mail accounts: no token login, no autologin; waits for the menu and the open socket.</summary>
         private StartupView LaunchForEmail()
         {
@@ -152,7 +152,7 @@ namespace GolfMini.Tests
             Assert.Equal("Bob", menu.PlayerNameLabel.text);
             Assert.False(menu.LoginScreen.activeSelf);
         }
-    
+
         private static string[] Rows<T>(Transform container, System.Func<T, string> text) where T : Component
         {
             return container.GetComponentsInChildren<T>().Where(r => r.gameObject.activeSelf).Select(text).ToArray();
@@ -222,7 +222,7 @@ namespace GolfMini.Tests
             Assert.False(menu.NewsButtonView.UnreadBadge.activeSelf);
             Assert.Equal(3, PlayerPrefs.GetInt("MaxReadNewsId"));
         }
-    
+
         [Fact]
         public void Job09_ServerPushes()
         {
@@ -242,7 +242,7 @@ namespace GolfMini.Tests
             RunUntil(() => Alerts().Contains("Maintenance"));
             Assert.Equal("Back at noon", Object.FindObjectsOfType<AlertBehaviour>().Single(a => a.Title.text == "Maintenance").Message.text);
         }
-    
+
         [Fact]
         public void Job10_Reconnect()
         {
@@ -262,7 +262,7 @@ namespace GolfMini.Tests
             RunUntil(() => Server.HttpRequests.Any(r => r.Path == "/api/ladder/rankings"));
             Assert.Equal(2, Received("client news version"));
         }
-    
+
         private static void PressBack()
         {
             Devices.PressKey(KeyCode.Escape);
@@ -288,7 +288,7 @@ namespace GolfMini.Tests
             Assert.False(Api.Socket.IsOpen);
             RunUntil(() => !Server.IsSocketConnected(socket));
         }
-    
+
         /// <summary>The dev menu element with this label (a switch, slider or list: the control in its row).</summary>
         private static T DevItem<T>(iGUICode_debugui ui, string label) where T : iGUIElement
         {
@@ -360,6 +360,45 @@ namespace GolfMini.Tests
             DevItem<iGUIButton>(ui, "Reset to default*").clickCallback(null);
             Assert.Null(Object.FindObjectOfType<HUDFPS>());
             Assert.False(CodeStage.AntiCheat.ObscuredTypes.ObscuredPrefs.HasKey("SwingSpeed"));
+        }
+
+        [Fact]
+        public void Job15_SocialButtons()
+        {
+            var menu = LaunchToQuietMenu();
+            var attempts = Soomla.Profile.SoomlaProfile.StandInLoginAttempts;
+            int before = attempts.Count;
+            menu.ConnectWithFacebook();
+            menu.ConnectWithGoogle();
+            RunFrames(10);
+            Assert.Equal(new[] { Soomla.Profile.Provider.FACEBOOK, Soomla.Profile.Provider.GOOGLE }, attempts.Skip(before));
+            Assert.Equal(0, Received("autologin"));
+            Assert.Null(Game.Account.DisplayName);
+            Assert.Empty(Alerts());
+            Assert.True(menu.MainPanel.activeSelf);
+            menu.LeaderBoardsButtonClick();
+            Assert.True(menu.LeaderboardContainer.activeSelf);
+        }
+    }
+
+    /// <summary>
+    /// Job 14. The game's error reporter keeps its count and its last time in statics, and every launch adds one more
+    /// reporter to the process-wide logger (the first one, of the first launch, answers first): reports reach the server
+    /// of the process's first launch only, so this test belongs to the first collection.
+    /// </summary>
+    [Collection("0 First launch of the process")]
+    public class ErrorReportingJobTest : GameTest
+    {
+        [Fact]
+        public void Job14_ErrorReporting()
+        {
+            Server.StoreManifest["Images"] = new System.Text.Json.Nodes.JsonArray();
+            LaunchToMenu();
+            Talletra.Logging.Logger.Current.Error("Lost the ball");
+            RunUntil(() => Server.HttpRequests.Any(r => r.Path == "/api/auth/error-report"));
+            var report = Server.HttpRequests.Single(r => r.Path == "/api/auth/error-report").Body;
+            Assert.Contains("Lost the ball", report);
+            Assert.Contains(Bugsnag.StandInReports, r => r.Exception.Message.StartsWith("Lost the ball"));
         }
     }
 }
