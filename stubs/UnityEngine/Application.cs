@@ -99,9 +99,16 @@ namespace UnityEngine
         public static ScreenOrientation orientation { get; set; } = ScreenOrientation.LandscapeLeft;
         public static bool fullScreen { get; set; }
 
-        public static Resolution currentResolution { get { return new Resolution { width = width, height = height, refreshRate = 60 }; } }
+        /// <summary>The display's resolution (the desktop's when windowed, as in Unity); SetResolution sizes the window only.</summary>
+        public static Resolution currentResolution { get; set; } = new Resolution { width = 1920, height = 1080, refreshRate = 60 };
 
         public static void SetResolution(int w, int h, bool full) { width = w; height = h; fullScreen = full; }
+
+        internal static void Reset()
+        {
+            width = 1280; height = 720; fullScreen = false;
+            currentResolution = new Resolution { width = 1920, height = 1080, refreshRate = 60 };
+        }
     }
 
     public static class SystemInfo

@@ -315,7 +315,7 @@ namespace UnityEngine.StandIn
                 if (!c.m_destroyed && c.IsEnabledForMessages) Messages.Send(c, message, args);
         }
 
-        /// <summary>Destroys every object (persistent ones too), clears pending loads and destroys, resets time and input.</summary>
+        /// <summary>Destroys every object (persistent ones too), clears pending loads and destroys, resets time, input and the screen.</summary>
         public static void Reset()
         {
             foreach (var go in _objects.Where(o => o.m_transform.m_parent == null).ToList()) destroyGameObject(go);
@@ -330,6 +330,7 @@ namespace UnityEngine.StandIn
             FrameCount = 0;
             Time.ResetClock();
             Input.ResetState();
+            Screen.Reset();
         }
     }
 
