@@ -53,11 +53,17 @@ namespace GolfMini.Tests
             Player.Reset();
             PlayerPrefs.FilePath = PrefsFile;
             HostStart.LoadSplash();
-            RunUntil(() => Menu != null && Game.Account.IsLoggedIn);
+            // The stored user data alone reads as logged in: wait for the server's login answer too.
+            RunUntil(() => Menu != null && Game.Account.IsLoggedIn && apiAccessor.Socket.IsAuthenticated);
             return Menu;
         }
 
         protected static StartupView Menu { get { return UnityEngine.Object.FindObjectOfType<StartupView>(); } }
+
+        private static APIAccessor apiAccessor
+        {
+            get { return (APIAccessor)typeof(MainConfiguration).GetField("_apiAccessor", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(MainConfiguration.Instance); }
+        }
 
         protected static GolfMini.Model.RootModel Game
         {
