@@ -1,0 +1,200 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net.Http;
+using System.Reflection;
+using CodeStage.AntiCheat.ObscuredTypes;
+using GolfMini.Tools;
+using iGUI;
+using Newtonsoft.Json;
+using Talletra;
+using Talletra.Logging;
+using UnityEngine;
+using UnityEngine.StandIn;
+using Xunit;
+
+namespace GolfMini.Tests
+{
+    /// <summary>Job 34. The game sets up push once a process, on its first splash launch: this collection runs first.</summary>
+    [Collection("0 First launch of the process")]
+    public class PushNotificationsTest : GameTest
+    {
+        [Fact]
+        public void PushIdsAndInviteAnswers()
+        {
+            LaunchToMenu();
+            RunUntil(() => ObscuredPrefs.GetBool("PushIdsSentCustom", false));
+            var account = Server.FindAccount(Game.Account.Id);
+            Assert.Equal(OneSignal.StandInPlayerId, account.PushId);
+            Assert.Equal(OneSignal.StandInPushToken, account.PushToken);
+            Assert.Equal(account.Id.ToString(), OneSignal.StandInTags["CustomDb_Id"]);
+
+            using (var http = new HttpClient())
+            {
+                foreach (var yes in new[] { true, false })
+                {
+                    string question = yes ? "Play now?" : "Play later?";
+                    http.PostAsync("http://" + Server.Endpoint + "/admin/push",
+                        new StringContent(JsonConvert.SerializeObject(new { M = "push invite", D = question }))).Result.EnsureSuccessStatusCode();
+                    AlertBehaviour alert = null;
+                    RunUntil(() => (alert = UnityEngine.Object.FindObjectsOfType<AlertBehaviour>().FirstOrDefault(a => a.Message.text == question)) != null);
+                    Assert.Equal("Mini Golf", alert.Title.text);
+                    Assert.Equal("Yes", alert.OkButtonText.text);
+                    if (yes) alert.OkClick(); else alert.CancelClick();
+                    RunUntil(() => Received(yes ? "push invite yes" : "push invite no") == 1);
+                }
+            }
+            Assert.Equal(1, Received("push ids"));
+        }
+    }
+
+    /// <summary>Jobs 35-37: logging, the screenshot machine and the language differ (dev tools).</summary>
+    public class ToolsJobsTests : GameTest
+    {
+        [Fact]
+        public void EditorLogFileAndInMemoryLogInDevMenu()
+        {
+            Application.isEditor = true;
+            inTempDirectory(() =>
+            {
+                try
+                {
+                    LaunchToMenu();
+                    Assert.False(File.Exists("log/Test.log"));
+                    var dev = openDevMenu();
+                    devMenuElement<iGUIContainer>(dev, "Log to file").GetComponentInChildren<iGUISwitch>().setValue(true, true);
+
+                    devButton(dev, "See in-memory logs");
+                    string memLog = TalletraContainer.GetPersistentScriptInstance<InMemoryTextLogRepo>().CurrentLogText;
+                    Assert.Contains("Scene startup was loaded", memLog);
+                    Assert.Equal(memLog, dev.LogLabel.label.text);
+                    var view = UnityEngine.Object.FindObjectOfType<DebugView>();
+                    view.ToggleDebugView();
+                    Assert.Equal(memLog, view.LogText.text);
+
+                    Relaunch();
+                    Assert.Contains("Scene startup was loaded", File.ReadAllText("log/Test.log"));
+                }
+                finally
+                {
+                    // The logger is process-wide: later tests must not write log/Test.log.
+                    var repositories = (ILogRepository[])typeof(LoggerConfig).GetProperty("Repositories", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Talletra.Logging.Logger.Config);
+                    foreach (var file in repositories.OfType<TextFileLogRepository>())
+                        Talletra.Logging.Logger.Config.RemoveRepository(file);
+                }
+            });
+        }
+
+        [Fact]
+        public void ScreenshotMachineWritesOnePngPerResolution()
+        {
+            LaunchToMenu();
+            var machine = (GameObject)UnityEngine.Object.Instantiate(Resources.Load("ScreenshotMachine"));
+            machine.SetActive(true);
+            var sm = machine.GetComponent<ScreenshotMachine>();
+            sm.BasePath = Path.Combine(Application.persistentDataPath, "Screenshots");
+            sm.Resolutions = new[]
+            {
+                new Resolution { Width = 640, Height = 480, Name = "small" },
+                new Resolution { Width = 3840, Height = 2160, Name = "beyond-display" },
+                new Resolution { Width = 1024, Height = 768, Name = "large" },
+            };
+            int finished = 0;
+            sm.TakeScreenshots(() => finished++);
+            RunUntil(() => finished == 1);
+            Assert.Equal(new[] { 640, 480 }, pngSize(Path.Combine(sm.BasePath, "small", "startup.png")));
+            Assert.Equal(new[] { 1024, 768 }, pngSize(Path.Combine(sm.BasePath, "large", "startup.png")));
+            Assert.False(Directory.Exists(Path.Combine(sm.BasePath, "beyond-display")));
+
+            // A second run keeps the first shots.
+            sm.TakeScreenshots(() => finished++);
+            RunUntil(() => finished == 2);
+            Assert.Equal(new[] { 640, 480 }, pngSize(Path.Combine(sm.BasePath, "small", "startup1.png")));
+        }
+
+        [Fact]
+        public void LanguageDifferSavesAndDiffsTables()
+        {
+            inTempDirectory(() =>
+            {
+                string folder = (string)typeof(LanguageDiffer).GetField("folder", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+                Directory.CreateDirectory(folder);
+                LaunchToMenu();
+                var dev = openDevMenu();
+                devButton(dev, "Generate language json file");
+                devButton(dev, "Generate language json file");
+                var lang2 = readTables(Path.Combine(folder, "lang2.json"));
+                Assert.Equal(new[] { "EN", "FR" }, lang2.Keys.ToArray());
+                Assert.Equal("Mini-golf", lang2["FR"]["GAME_TITLE"]);
+
+                // An older dump: one English text differs, one French key is missing.
+                string lang1Path = Path.Combine(folder, "lang1.json");
+                var lang1 = readTables(lang1Path);
+                Assert.Equal(lang2["EN"], lang1["EN"]);
+                lang1["EN"]["GAME_TITLE"] = "Golf";
+                lang1["FR"].Remove("COMMON_YES");
+                File.WriteAllText(lang1Path, JsonConvert.SerializeObject(lang1));
+
+                devButton(dev, "Diff lang1 and lang2");
+                var diff = readTables(Path.Combine(folder, "diff.json"));
+                Assert.Equal(new[] { "COMMON_YES", "GAME_TITLE" }, diff.Keys.OrderBy(k => k, StringComparer.Ordinal).ToArray());
+                Assert.Equal(new Dictionary<string, string> { { "EN", "Mini Golf" } }, diff["GAME_TITLE"]);
+                Assert.Equal(new Dictionary<string, string> { { "FR", "Oui" } }, diff["COMMON_YES"]);
+            });
+        }
+
+        /// <summary>Runs with a fresh current directory (the code names relative paths), then restores it.</summary>
+        private static void inTempDirectory(Action body)
+        {
+            string previous = Directory.GetCurrentDirectory();
+            Directory.SetCurrentDirectory(Directory.CreateDirectory(Path.Combine(Application.persistentDataPath, "cwd")).FullName);
+            try { body(); }
+            finally { Directory.SetCurrentDirectory(previous); }
+        }
+
+        /// <summary>Enters the dev tap code (7 left, 3 right, 4 left, 6 right, closed by a left tap), then taps the debug button.</summary>
+        private static iGUICode_debugui openDevMenu()
+        {
+            foreach (var (count, left) in new[] { (7, true), (3, false), (4, true), (6, false), (1, true) })
+            {
+                for (int i = 0; i < count; i++)
+                {
+                    Devices.MoveMouse(new Vector2(Screen.width * (left ? 0.25f : 0.75f), Screen.height * 0.25f));
+                    Devices.PressMouseButton(0);
+                    RunFrames(1);
+                    Devices.ReleaseMouseButton(0);
+                    RunFrames(1);
+                }
+            }
+            var dev = UnityEngine.Object.FindObjectOfType<iGUICode_debugui>();
+            Assert.True(dev.DbgButton.enabled);
+            dev.DbgButton_Click(dev.DbgButton);
+            RunUntil(() => dev.DevMenu.GetComponentsInChildren<iGUIButton>().Length > 0);
+            return dev;
+        }
+
+        private static T devMenuElement<T>(iGUICode_debugui dev, string label) where T : iGUIElement
+        {
+            return dev.DevMenu.GetComponentsInChildren<T>().Single(e => e.label.text == label);
+        }
+
+        private static void devButton(iGUICode_debugui dev, string label)
+        {
+            var button = devMenuElement<iGUIButton>(dev, label);
+            button.clickCallback(button);
+        }
+
+        private static Dictionary<string, Dictionary<string, string>> readTables(string path)
+        {
+            return JsonConvert.DeserializeObject<Dictionary<string, Dictionary<string, string>>>(File.ReadAllText(path));
+        }
+
+        /// <summary>Width and height from the PNG header.</summary>
+        private static int[] pngSize(string path)
+        {
+            var b = File.ReadAllBytes(path);
+            return new[] { b[16] << 24 | b[17] << 16 | b[18] << 8 | b[19], b[20] << 24 | b[21] << 16 | b[22] << 8 | b[23] };
+        }
+    }
+}
