@@ -54,16 +54,11 @@ namespace GolfMini.Tests
             PlayerPrefs.FilePath = PrefsFile;
             HostStart.LoadSplash();
             // The stored user data alone reads as logged in: wait for the server's login answer too.
-            RunUntil(() => Menu != null && Game.Account.IsLoggedIn && apiAccessor.Socket.IsAuthenticated);
+            RunUntil(() => Menu != null && Game.Account.IsLoggedIn && Api.Socket.IsAuthenticated);
             return Menu;
         }
 
         protected static StartupView Menu { get { return UnityEngine.Object.FindObjectOfType<StartupView>(); } }
-
-        private static APIAccessor apiAccessor
-        {
-            get { return (APIAccessor)typeof(MainConfiguration).GetField("_apiAccessor", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(MainConfiguration.Instance); }
-        }
 
         protected static GolfMini.Model.RootModel Game
         {
