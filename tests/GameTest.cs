@@ -17,6 +17,7 @@ namespace GolfMini.Tests
     {
         protected readonly GameServerStandIn Server;
         protected readonly string PrefsFile;
+        private readonly Talletra.Logging.ILogRepository[] _logRepositoriesBefore = logRepositories();
 
         protected GameTest()
         {
@@ -34,6 +35,10 @@ namespace GolfMini.Tests
         public virtual void Dispose()
         {
             Player.Reset();
+            // The game's launch registers its log repositories on the process-wide logger; they end
+            // with this run, as they would when the process ends.
+            foreach (var repository in logRepositories().Except(_logRepositoriesBefore))
+                Talletra.Logging.Logger.Config.RemoveRepository(repository);
             Server.Dispose();
             try { Directory.Delete(Application.persistentDataPath, true); } catch (IOException) { }
         }
@@ -70,6 +75,13 @@ namespace GolfMini.Tests
         protected static object mainConfigurationField(string name)
         {
             return typeof(MainConfiguration).GetField(name, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(MainConfiguration.Instance);
+        }
+
+        private static Talletra.Logging.ILogRepository[] logRepositories()
+        {
+            return (Talletra.Logging.ILogRepository[])typeof(Talletra.Logging.LoggerConfig)
+                .GetProperty("Repositories", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+                .GetValue(Talletra.Logging.Logger.Config);
         }
 
         protected static void RunFrames(int n)

@@ -81,4 +81,28 @@ namespace GolfMini.Tests
             return (AccountController)typeof(MainConfiguration).GetField("_accountController", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(MainConfiguration.Instance);
         }
     }
+
+    /// <summary>
+    /// Error reports are counted in statics for the life of the process (three a run), so this test
+    /// runs before any other test can log an error.
+    /// </summary>
+    [Collection("1 Error reports of the process")]
+    public class ErrorReportTests : GameTest
+    {
+        [Fact]
+        public void ErrorReportsStopAtThreeARun()
+        {
+            LaunchToMenu();
+            for (int i = 0; i < 5; i++)
+            {
+                UnityEngine.Debug.LogError("failure " + i);
+                RunFrames(200);
+            }
+            RunUntil(() => errorReports() >= 3);
+            RunFrames(60);
+            Assert.Equal(3, errorReports());
+        }
+
+        private int errorReports() { return Server.HttpRequests.Count(r => r.Path == "/api/auth/error-report"); }
+    }
 }
