@@ -9,7 +9,7 @@ using Xunit;
 
 namespace GolfMini.Tests
 {
-    /// <summary>Jobs 1-15 of the start and the menu (startup scene).</summary>
+    /// <summary>Jobs 1-15 of the start and the menu (startup scene); job 14 (error reports) is ErrorReportTests, the process having three reports a run.</summary>
     public class MenuJobsTests : GameTest
     {
         /// <summary>Titles of the alerts open now.</summary>
@@ -378,27 +378,6 @@ namespace GolfMini.Tests
             Assert.True(menu.MainPanel.activeSelf);
             menu.LeaderBoardsButtonClick();
             Assert.True(menu.LeaderboardContainer.activeSelf);
-        }
-    }
-
-    /// <summary>
-    /// Job 14. The game's error reporter keeps its count and its last time in statics, and every launch adds one more
-    /// reporter to the process-wide logger (the first one, of the first launch, answers first): reports reach the server
-    /// of the process's first launch only, so this test belongs to the first collection.
-    /// </summary>
-    [Collection("0 First launch of the process")]
-    public class ErrorReportingJobTest : GameTest
-    {
-        [Fact]
-        public void Job14_ErrorReporting()
-        {
-            Server.StoreManifest["Images"] = new System.Text.Json.Nodes.JsonArray();
-            LaunchToMenu();
-            Talletra.Logging.Logger.Current.Error("Lost the ball");
-            RunUntil(() => Server.HttpRequests.Any(r => r.Path == "/api/auth/error-report"));
-            var report = Server.HttpRequests.Single(r => r.Path == "/api/auth/error-report").Body;
-            Assert.Contains("Lost the ball", report);
-            Assert.Contains(Bugsnag.StandInReports, r => r.Exception.Message.StartsWith("Lost the ball"));
         }
     }
 }
