@@ -1,4 +1,5 @@
 using System.Linq;
+using CodeStage.AntiCheat.ObscuredTypes;
 using GolfMini.Host;
 using GameServer;
 using iGUI;
@@ -46,10 +47,8 @@ namespace GolfMini.Tests
             string token = Server.Accounts[0].Token;
 
             Relaunch();
-            RunUntil(() => Received("ac:tl") == 1);
-            var login = Server.ReceivedMessages.Single(m => m.M == "ac:tl");
-            Assert.Contains(token, login.D);
-            Assert.Equal(1, Server.Accounts.Count);
+            Assert.Contains(token, Server.ReceivedMessages.Single(m => m.M == "ac:tl").D);
+            Assert.Single(Server.Accounts);
             Assert.Equal("100", Menu.CreditsLabel.text);
         }
 
@@ -66,8 +65,8 @@ namespace GolfMini.Tests
             RunUntil(() => Api.IsServerVersionIncompatible && Alerts().Length > 0);
             Assert.Equal(new[] { Translation.Get("ALERT_TITLE_NEW_VERSION_AVAILABLE") }, Alerts());
             Menu.LeaderBoardsButtonClick();
-            RunFrames(2);
-            Assert.Contains(Object.FindObjectsOfType<AlertBehaviour>(), a => a.Message.text.Contains("update"));
+            Assert.Contains(Object.FindObjectsOfType<AlertBehaviour>(), a => a.Message.text == Translation.Get("ALERT_MESSAGE_UPDATE_REQUIRED_FOR_ONLINE"));
+            Assert.False(Menu.LeaderboardContainer.activeSelf);
             Assert.Empty(Server.SocketIds);
         }
 
@@ -92,8 +91,8 @@ namespace GolfMini.Tests
         /// <summary>E-mail accounts: no token login, no autologin; waits for the menu and the open socket.</summary>
         private StartupView LaunchForEmail()
         {
-            CodeStage.AntiCheat.ObscuredTypes.ObscuredPrefs.SetBool("TokenLogin", false);
-            CodeStage.AntiCheat.ObscuredTypes.ObscuredPrefs.SetBool("DisableAutologin", true);
+            ObscuredPrefs.SetBool("TokenLogin", false);
+            ObscuredPrefs.SetBool("DisableAutologin", true);
             PlayerPrefs.SetInt("TutorialAlreadyDone", 1);
             HostStart.LoadSplash();
             RunUntil(() => Menu != null && Api.Socket.IsOpen);
@@ -209,7 +208,7 @@ namespace GolfMini.Tests
         [Fact]
         public void Job08_News()
         {
-            CodeStage.AntiCheat.ObscuredTypes.ObscuredPrefs.SetBool("News", true);
+            ObscuredPrefs.SetBool("News", true);
             var menu = LaunchToMenu();
             RunUntil(() => Game.News.Version == 3);
             Assert.True(menu.NewsButtonView.gameObject.activeSelf);
@@ -316,7 +315,7 @@ namespace GolfMini.Tests
 
             Assert.Equal(LanguageCode.FR, Language.CurrentLanguage());
             Assert.Equal("Boutique", shopLabel.text);
-            Assert.Equal("FR", CodeStage.AntiCheat.ObscuredTypes.ObscuredPrefs.GetString("CurrentLanguage"));
+            Assert.Equal("FR", ObscuredPrefs.GetString("CurrentLanguage"));
             RunUntil(() => Server.LocaleOfSocket(Server.SocketIds.Single()) == "FR");
         }
 
@@ -346,7 +345,7 @@ namespace GolfMini.Tests
             DevItem<iGUISwitch>(ui, "Show FPS").setValue(true, true);
             Assert.NotNull(Object.FindObjectOfType<HUDFPS>());
             DevItem<iGUIFloatHorizontalSlider>(ui, "Swing Speed").setValue(2.5f);
-            Assert.Equal(2.5f, CodeStage.AntiCheat.ObscuredTypes.ObscuredPrefs.GetFloat("SwingSpeed", 0));
+            Assert.Equal(2.5f, ObscuredPrefs.GetFloat("SwingSpeed", 0));
 
             ui.SendToSamButton.clickCallback(ui.SendToSamButton);
             RunUntil(() => ui.SendToSamButton.label.text == "Sent ok");
@@ -359,7 +358,7 @@ namespace GolfMini.Tests
             Assert.Equal(0, PlayerPrefs.GetInt("TutorialAlreadyDone"));
             DevItem<iGUIButton>(ui, "Reset to default*").clickCallback(null);
             Assert.Null(Object.FindObjectOfType<HUDFPS>());
-            Assert.False(CodeStage.AntiCheat.ObscuredTypes.ObscuredPrefs.HasKey("SwingSpeed"));
+            Assert.False(ObscuredPrefs.HasKey("SwingSpeed"));
         }
 
         [Fact]
