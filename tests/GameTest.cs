@@ -17,6 +17,7 @@ namespace GolfMini.Tests
     {
         protected readonly GameServerStandIn Server;
         protected readonly string PrefsFile;
+        private readonly Talletra.Logging.ILogRepository[] _logRepositoriesBefore = logRepositories();
 
         protected GameTest()
         {
@@ -34,6 +35,10 @@ namespace GolfMini.Tests
         public virtual void Dispose()
         {
             Player.Reset();
+            // The game's launch registers its log repositories on the process-wide logger; they end
+            // with this run, as they would when the process ends.
+            foreach (var repository in logRepositories().Except(_logRepositoriesBefore))
+                Talletra.Logging.Logger.Config.RemoveRepository(repository);
             Server.Dispose();
             try { Directory.Delete(Application.persistentDataPath, true); } catch (IOException) { }
         }
@@ -53,7 +58,8 @@ namespace GolfMini.Tests
             Player.Reset();
             PlayerPrefs.FilePath = PrefsFile;
             HostStart.LoadSplash();
-            RunUntil(() => Menu != null && Game.Account.IsLoggedIn);
+            // The stored user data alone reads as logged in: wait for the server's login answer too.
+            RunUntil(() => Menu != null && Game.Account.IsLoggedIn && Api.Socket.IsAuthenticated);
             return Menu;
         }
 
@@ -61,7 +67,21 @@ namespace GolfMini.Tests
 
         protected static GolfMini.Model.RootModel Game
         {
-            get { return (GolfMini.Model.RootModel)typeof(MainConfiguration).GetField("_rootModel", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(MainConfiguration.Instance); }
+            get { return (GolfMini.Model.RootModel)mainConfigurationField("_rootModel"); }
+        }
+
+        protected static APIAccessor Api { get { return (APIAccessor)mainConfigurationField("_apiAccessor"); } }
+
+        protected static object mainConfigurationField(string name)
+        {
+            return typeof(MainConfiguration).GetField(name, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(MainConfiguration.Instance);
+        }
+
+        private static Talletra.Logging.ILogRepository[] logRepositories()
+        {
+            return (Talletra.Logging.ILogRepository[])typeof(Talletra.Logging.LoggerConfig)
+                .GetProperty("Repositories", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+                .GetValue(Talletra.Logging.Logger.Config);
         }
 
         protected static void RunFrames(int n)
