@@ -136,9 +136,8 @@ namespace GolfMini.Tests
 
     /// <summary>
     /// Jobs 31 and 32 go through the store stand-in, which the game initialises once per process, on its
-    /// first splash launch and only on Android/iOS: this class runs first (see TestAssembly.cs), on Android.
+    /// first splash launch, only on Android/iOS: that launch (PushNotificationsTest runs first) is an Android one.
     /// </summary>
-    [Collection(FirstLaunch.Name)]
     public class ShopStoreJobsTests : ShopTest
     {
         [Fact]
@@ -264,7 +263,6 @@ namespace GolfMini.Tests
             StoreEvents.OnMarketPurchaseStarted = StoreEvents.OnMarketPurchaseCancelled = null;
             StoreEvents.OnMarketPurchase = null;
             Relaunch();
-            // A balance other than the account's first 100 credits tells the login reply is in.
             RunUntil(() => Game.Account.Credits == credits && !Menu.LoadingView.gameObject.activeSelf);
         }
 

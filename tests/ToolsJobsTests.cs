@@ -23,6 +23,8 @@ namespace GolfMini.Tests
         [Fact]
         public void PushIdsAndInviteAnswers()
         {
+            // An Android device: this launch also initialises the game's store (the in-app purchase tests need it).
+            Application.platform = RuntimePlatform.Android;
             LaunchToMenu();
             RunUntil(() => ObscuredPrefs.GetBool("PushIdsSentCustom", false));
             var account = Server.FindAccount(Game.Account.Id);
