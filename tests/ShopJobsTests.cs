@@ -75,7 +75,7 @@ namespace GolfMini.Tests
         {
             var shop = LaunchToShop(credits: 1000, gold: 0);
             Server.Accounts[0].Balls = new System.Collections.Generic.List<int> { 1, 2, 3, 4, 5 };
-            ((System.Text.Json.Nodes.JsonObject)Server.StoreManifest["Balls"][6])["QuantityInStock"] = 0;
+            Server.StoreManifest["Balls"].AsArray().First(b => (int)b["BallProperties"]["Id"] == 7)["QuantityInStock"] = 0;
             shop.OpenBallsDepartment();
             // The client still sees stock 20: the server refuses.
             shop.ProductsView.ThumbnailClick(7);
