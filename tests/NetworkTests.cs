@@ -90,7 +90,7 @@ namespace GolfMini.Tests
     public class ErrorReportTests : GameTest
     {
         [Fact]
-        public void ErrorReportsStopAtThreeARun()
+        public void AnErrorLogIsReportedAndReportsStopAtThreeARun()
         {
             LaunchToMenu();
             for (int i = 0; i < 5; i++)
@@ -101,6 +101,8 @@ namespace GolfMini.Tests
             RunUntil(() => errorReports() >= 3);
             RunFrames(60);
             Assert.Equal(3, errorReports());
+            Assert.Contains("failure 0", Server.HttpRequests.First(r => r.Path == "/api/auth/error-report").Body);
+            Assert.Contains(Bugsnag.StandInHandledLogs, l => l.Message == "failure 0" && l.Type == UnityEngine.LogType.Error);
         }
 
         private int errorReports() { return Server.HttpRequests.Count(r => r.Path == "/api/auth/error-report"); }
