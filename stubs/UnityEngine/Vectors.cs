@@ -107,7 +107,9 @@ namespace UnityEngine
         /// <summary>Exactly 0 for parallel vectors (the ball stopper relies on it).</summary>
         public static float Angle(Vector3 from, Vector3 to)
         {
-            double d = Math.Sqrt((double)from.sqrMagnitude * to.sqrMagnitude);
+            double ff = (double)from.x * from.x + (double)from.y * from.y + (double)from.z * from.z;
+            double tt = (double)to.x * to.x + (double)to.y * to.y + (double)to.z * to.z;
+            double d = Math.Sqrt(ff * tt);
             if (d < 1e-15) return 0f;
             double c = (from.x * (double)to.x + from.y * (double)to.y + from.z * (double)to.z) / d;
             if (c >= 1.0) return 0f;
