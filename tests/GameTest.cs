@@ -81,6 +81,37 @@ namespace GolfMini.Tests
             }
         }
 
+        // ---- lanes (host/LaneScenes.cs: the ball rests at (0, r, 0), the hole lies towards -x) ----
+
+        protected static GameObject Ball { get { return GameObject.Find("ball"); } }
+
+        protected static ClubControls Club { get { return UnityEngine.Object.FindObjectOfType<ClubControls>(); } }
+
+        /// <summary>Runs until a stroke is possible: club controls on, no club reset running, club-ball contact no longer ignored.</summary>
+        protected static void WaitLaneReady(double realSeconds = 30)
+        {
+            RunUntil(() =>
+            {
+                var club = Club;
+                return club != null && club.AreClubControlsEnabled && !club.IsCurrentlyResetting
+                    && !PhysicsWorld.IsIgnored(GameObject.Find("club base").collider, Ball.collider);
+            }, realSeconds);
+        }
+
+        /// <summary>The club head meets the ball (the contact PhysX would give): the ball leaves with this velocity.</summary>
+        protected static void HitBall(Vector3 velocity)
+        {
+            PhysicsWorld.HitBall(GameObject.Find("club base").collider, Ball.collider, velocity);
+        }
+
+        /// <summary>Hits the ball along the track (negative speed: away from the hole) and runs until it rests.</summary>
+        protected static void Stroke(float speed)
+        {
+            HitBall(new Vector3(-speed, 0, 0));
+            RunFrames(2);
+            RunUntil(() => Ball.rigidbody.velocity == Vector3.zero, 60);
+        }
+
         /// <summary>Tracked messages the server received, by name.</summary>
         protected int Received(string m) { return Server.ReceivedMessages.Count(x => x.M == m); }
     }
