@@ -38,12 +38,15 @@ namespace GolfMini.Tests
             try { Directory.Delete(Application.persistentDataPath, true); } catch (IOException) { }
         }
 
-        /// <summary>Starts the game from splash as a returning player and waits for the menu with a logged-in account.</summary>
+        /// <summary>
+        /// Starts the game from splash as a returning player and waits for the menu with a logged-in
+        /// account, shown (its loading screen gone: a tap during its fade-out is lost, as it would be on a device).
+        /// </summary>
         protected StartupView LaunchToMenu()
         {
             PlayerPrefs.SetInt("TutorialAlreadyDone", 1);
             HostStart.LoadSplash();
-            RunUntil(() => Menu != null && Server.Accounts.Count > 0 && Game.Account.IsLoggedIn);
+            RunUntil(() => Menu != null && Server.Accounts.Count > 0 && Game.Account.IsLoggedIn && !Menu.LoadingView.gameObject.activeSelf);
             return Menu;
         }
 
@@ -53,7 +56,7 @@ namespace GolfMini.Tests
             Player.Reset();
             PlayerPrefs.FilePath = PrefsFile;
             HostStart.LoadSplash();
-            RunUntil(() => Menu != null && Game.Account.IsLoggedIn);
+            RunUntil(() => Menu != null && Game.Account.IsLoggedIn && !Menu.LoadingView.gameObject.activeSelf);
             return Menu;
         }
 

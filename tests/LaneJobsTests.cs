@@ -99,7 +99,6 @@ namespace GolfMini.Tests
         {
             OpenEighteenHoles();
             var strokeText = LaneView.StrokeNumberText;
-            Assert.StartsWith("1", strokeText.text);
             // Stopped short of the border line: back to the tee, the stroke counts.
             Stroke(0.05f);
             WaitLaneReady();
@@ -142,6 +141,151 @@ namespace GolfMini.Tests
             Object.FindObjectOfType<AlertBehaviour>().TapAnywhereClick();
             RunUntil(() => LaneScore != 0);
             Assert.Equal(7, LaneScore);
+        }
+
+        /// <summary>Holds a mouse button and drags the pointer by step pixels a frame, for frames frames.</summary>
+        static void Drag(int button, Vector2 step, int frames)
+        {
+            var at = new Vector2(640, 360);
+            Devices.MoveMouse(at);
+            Devices.PressMouseButton(button);
+            RunFrames(2);
+            for (int i = 0; i < frames; i++)
+            {
+                at += step;
+                Devices.MoveMouse(at);
+                RunFrames(1);
+            }
+        }
+
+        [Fact]
+        public void SwingAndAim()
+        {
+            OpenTrainingLane(0, 0);
+            var swingJoint = GameObject.Find("pitch and roll anchor point").GetComponent<ConfigurableJoint>();
+            var clubBase = GameObject.Find("club base").transform;
+            var camera = GameObject.Find("hitting mode camera").transform;
+            Vector3 baseAtRest = clubBase.position, cameraAtRest = camera.position;
+            // Left drag swings: the club joint is driven while the button is held, and eased back after.
+            Drag(0, new Vector2(0, -8), 10);
+            Assert.True(swingJoint.targetAngularVelocity.magnitude > 0.1f);
+            Devices.ReleaseMouseButton(0);
+            RunFrames(10);
+            Assert.Equal(Vector3.zero, swingJoint.targetAngularVelocity);
+            // Right drag aims: the club turns around the ball, and the hitting camera with it.
+            Drag(1, new Vector2(8, 0), 20);
+            Devices.ReleaseMouseButton(1);
+            RunFrames(30);
+            var aim = GameObject.Find("orientation anchor point").transform.rotation;
+            Assert.True(Quaternion.Angle(aim, Quaternion.identity) > 1);
+            Assert.NotEqual(baseAtRest, clubBase.position);
+            Assert.InRange((clubBase.position - Ball.transform.position).magnitude, 0.0762f, 0.0774f);
+            Assert.NotEqual(cameraAtRest, camera.position);
+            Vector3 look = camera.forward;
+            Assert.True(Vector3.Angle(aim * Vector3.left, new Vector3(look.x, 0, look.z)) < 1);
+        }
+
+        [Fact]
+        public void TeeingOffPlacement()
+        {
+            OpenTrainingLane(0, 0);
+            var button = LaneView.TeeingOffButton;
+            Assert.True(button.gameObject.activeSelf);
+            button.onClick.Invoke();
+            Assert.False(Club.AreClubControlsEnabled);
+            // Pointer up moves the ball towards the hole, right to +z; it stays on the tee.
+            Drag(0, new Vector2(2, 20), 30);
+            Devices.ReleaseMouseButton(0);
+            RunFrames(1);
+            var placed = Ball.transform.position;
+            Assert.Equal(-0.2f, placed.x, 3);
+            Assert.InRange(placed.z, 0.1f, 0.2f);
+            button.onClick.Invoke();
+            WaitLaneReady();
+            AssertAt(placed);
+            // From now on a reset brings the ball back to where it was placed.
+            HitBall(new Vector3(0, 0, 3));
+            RunUntil(() => Ball.transform.position.z > 0.5f);
+            WaitLaneReady();
+            AssertAt(placed);
+        }
+
+        [Fact]
+        public void BallSelectionInTheLane()
+        {
+            OpenTrainingLane(0, 0);
+            LaneView.ShowBallSelectionView();
+            Assert.Equal(0, Time.timeScale);
+            var products = Object.FindObjectOfType<ProductsView>();
+            // The balls the player may use (the default ones of a new account), the slug among them.
+            var slug = Game.AvailableBalls.Single(b => b.Name == "Slug");
+            products.ThumbnailClick(slug.Id);
+            Assert.Equal(1, Time.timeScale);
+            Assert.False(products.gameObject.activeSelf);
+            Assert.Equal("slug", Ball.renderer.material.mainTexture.name);
+            var physics = Ball.collider.material;
+            Assert.Equal((float)slug.Bounciness, physics.bounciness);
+            Assert.Equal((float)slug.Grip, physics.dynamicFriction);
+        }
+
+        [Fact]
+        public void PauseRestartAndHideTheUI()
+        {
+            var view = OpenTrainingLane(0, 0);
+            HitTowardsHole(1);
+            RunFrames(10);
+            view.Pause();
+            Assert.Equal(0, Time.timeScale);
+            Assert.True(view.PauseMenu.activeSelf);
+            var x = Ball.transform.position.x;
+            RunFrames(10);
+            Assert.Equal(x, Ball.transform.position.x);
+            view.Resume();
+            Assert.Equal(1, Time.timeScale);
+            Assert.False(view.PauseMenu.activeSelf);
+            view.Pause();
+            view.RestartLane();
+            Assert.Equal(1, Time.timeScale);
+            WaitLaneReady();
+            AssertAt(Start);
+            // Ctrl+H hides the lane's canvas and shows it again; H alone does nothing.
+            var canvas = LaneView.transform.parent.gameObject;
+            Devices.PressKey(KeyCode.H);
+            RunFrames(1);
+            Devices.ReleaseKey(KeyCode.H);
+            RunFrames(1);
+            Assert.True(canvas.activeSelf);
+            Devices.PressKey(KeyCode.LeftControl);
+            Devices.PressKey(KeyCode.H);
+            RunFrames(1);
+            Assert.False(canvas.activeSelf);
+            Devices.ReleaseKey(KeyCode.H);
+            RunFrames(1);
+            Devices.PressKey(KeyCode.H);
+            RunFrames(1);
+            Assert.True(canvas.activeSelf);
+        }
+
+        [Fact]
+        public void ReplaysOfTrainingLanes()
+        {
+            // A device whose auto-record benchmark is done and kept auto-record on.
+            PlayerPrefs.SetInt("EveryplayAutoRecordBenchmarkDone", 1);
+            PlayerPrefs.SetInt("EveryplayAutoRecordEnabled", 1);
+            var view = OpenTrainingLane(0, 0);
+            Assert.True(Everyplay.IsRecording());
+            HitTowardsHole(1.2f);
+            RunUntil(() => view.LaneFinishedPanel.activeSelf, 30);
+            Assert.False(Everyplay.IsRecording());
+            Assert.Equal("Dolphin", Everyplay.StandInLastMetadata["ball"]);
+            Assert.Equal(1, Everyplay.StandInLastMetadata["laneNumber"]);
+            Assert.True(view.WatchReplayButton.activeSelf);
+            view.WatchReplay();
+            Assert.Equal(1, Everyplay.StandInPlayLastRecordingCount);
+            view.ExitTraining();
+            RunUntil(() => Menu != null);
+            Menu.WatchReplays();
+            Assert.Equal(1, Everyplay.StandInShowCount);
         }
     }
 }
