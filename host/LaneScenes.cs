@@ -47,6 +47,9 @@ namespace GolfMini.Host
             Resources.RegisterPrefab("game-ui/ProductsView/ThumbnailsWindow", () => Fill(Ui<ProductsViewNon3D>("ThumbnailsWindow", null)).gameObject);
             Resources.RegisterPrefab("game-ui/TrainingUI", () => Fill(Ui<TrainingView>("TrainingUI", null)).gameObject);
             Resources.RegisterPrefab("game-ui/EighteenHolesChallengeUI", eighteenHolesUI);
+            Resources.RegisterPrefab("game-ui/SuddenDeathMatchUI", suddenDeathUI);
+            Resources.RegisterPrefab("game-ui/TutorialUI", tutorialUI);
+            Resources.RegisterPrefab("game-ui/DuelLoadingView", duelLoadingView);
         }
 
         private static GameObject box(string name, Vector3 min, Vector3 max, Transform parent = null, bool trigger = false)
@@ -175,6 +178,43 @@ namespace GolfMini.Host
             view.CourseUnlockView.Message = Ui<Text>("Message", view.CourseUnlockView.transform);
             view.CourseUnlockView.UnlockPriceLabel = Ui<Text>("UnlockPriceLabel", view.CourseUnlockView.transform);
             return Fill(view).gameObject;
+        }
+
+        /// <summary>The duel UI: its 16 texts each two levels under a row of their own.</summary>
+        private static GameObject suddenDeathUI()
+        {
+            var view = Ui<SuddenDeathMatchView>("SuddenDeathMatchUI", null);
+            foreach (var f in typeof(SuddenDeathMatchView).GetFields())
+                if (f.FieldType == typeof(Text))
+                    f.SetValue(view, Ui<Text>(f.Name, Ui("Frame", Ui(f.Name + "Row", view.transform).transform).transform));
+            return Fill(view).gameObject;
+        }
+
+        /// <summary>The tutorial UI: message containers with a Text (child 0) and an OK button (child 1), the full-lanes view below.</summary>
+        private static GameObject tutorialUI()
+        {
+            var view = Ui<CommonTutorialView>("TutorialUI", null);
+            view.TopTutorialMessageContainer = Ui("TopTutorialMessageContainer", view.transform);
+            view.BottomTutorialMessageContainer = Ui("BottomTutorialMessageContainer", view.transform);
+            foreach (var box in new[] { view.TopTutorialMessageContainer, view.BottomTutorialMessageContainer })
+            {
+                Ui("Message", box.transform, typeof(Text));
+                Ui("OkButton", box.transform, typeof(Button));
+            }
+            Fill(Ui<FullLanesTutorialView>("FullLanesTutorialView", view.transform));
+            return Fill(view).gameObject;
+        }
+
+        /// <summary>The duel's loading view: the two player cards and a loading view that fades out once the lane is ready.</summary>
+        private static GameObject duelLoadingView()
+        {
+            var go = Ui("DuelLoadingView", null, typeof(CanvasGroup));
+            Fill(go.AddComponent<DuelLoadingView>());
+            var loading = go.AddComponent<LoadingView>();
+            loading.FadeoutAtStartup = true;
+            loading.DisplayReadyTimeout = 2.5f;
+            loading.CanvasGroup = go.GetComponent<CanvasGroup>();
+            return Fill(loading).gameObject;
         }
 
         private static GameObject productsView3D()
