@@ -99,11 +99,15 @@ namespace GolfMini.Tests
         {
             OpenEighteenHoles();
             var strokeText = LaneView.StrokeNumberText;
-            // Stopped short of the border line: back to the tee, the stroke counts.
+            Assert.True(LaneView.BallSelectionButton.gameObject.activeSelf);
+            // Stopped short of the border line: back to the tee, the stroke counts; the ball may
+            // be changed before the first stroke only.
             Stroke(0.05f);
             WaitLaneReady();
             AssertAt(Start);
             Assert.StartsWith("2", strokeText.text);
+            Assert.False(LaneView.BallSelectionButton.gameObject.activeSelf);
+            Assert.True(LaneView.TeeingOffButton.gameObject.activeSelf);
             // Stopped on the lane: the next stroke starts where the ball lies.
             Stroke(0.5f);
             var lies = Ball.transform.position;
