@@ -24,21 +24,30 @@ namespace GolfMini.Host
         /// <summary>Distance of the club base from the ball centre at rest (club reset band 0.0762–0.0774).</summary>
         public const float ClubBaseDistance = 0.0768f;
 
-        /// <summary>The lane names of the four courses (MainConfiguration.initCourses).</summary>
-        private static readonly string[] _courseLanes =
+        /// <summary>The lane names of the four courses (MainConfiguration.initCourses), the tutorial's third step, the speedometer lane.</summary>
+        private static readonly string[] _laneNames =
         {
-            "pyramids", "lightning", "window", "volcano", "pipe", "middle hill", "labyrinthe", "double waves", "double wedges",
-            "sticks", "flat loop", "angle", "passages", "net", "truncated cones", "straight", "kidney", "bridge",
+            "pyramids", "lightning", "window", "volcano", "pipe", "middle hill", "labyrinthe", "double waves",
+            "double wedges", "sticks", "flat loop", "angle", "passages", "net", "truncated cones", "straight", "kidney",
+            "bridge", "pyramids france", "rhombus france", "window france", "double wedges france", "labyrinthe france",
+            "bridge france", "double waves france", "middle hill france", "angle france", "flat loop france", "pipe france",
+            "sticks france", "kidney france", "straight france", "net france", "lightning france", "volcano france",
+            "passages france", "pyramids portugal", "kidney portugal", "sticks portugal", "labyrinthe portugal",
+            "angle portugal", "truncated cones portugal", "pipe portugal", "double wedges portugal", "passages portugal",
+            "net portugal", "loop portugal", "wedge window portugal", "flat loop portugal", "bridge portugal",
+            "target hill portugal", "double waves portugal", "lightning portugal", "middle hill portugal",
+            "pyramids netherlands", "plateau netherlands", "middle hill netherlands", "bridge netherlands",
+            "rhombus netherlands", "flat loop netherlands", "angle netherlands", "lightning netherlands",
+            "diablo netherlands", "truncated cones netherlands", "pipe netherlands", "kidney netherlands",
+            "loop netherlands", "passages netherlands", "net netherlands", "straight netherlands",
+            "double wedges netherlands", "labyrinthe netherlands",
+            "loop", "straight-long",
         };
 
         public static void Register()
         {
-            foreach (var lane in _courseLanes)
-                foreach (var suffix in new[] { "", " france", " portugal", " netherlands" })
-                    Player.RegisterScene(lane + suffix, buildLane);
-            // The tutorial's third step, and the speedometer test lane.
-            Player.RegisterScene("loop", buildLane);
-            Player.RegisterScene("straight-long", buildLane);
+            foreach (var lane in _laneNames)
+                Player.RegisterScene(lane, buildLane);
 
             Resources.RegisterPrefab("game-ui/CanvasAndCamera", canvasAndCamera);
             Resources.RegisterPrefab("game-ui/EventSystem", () => new GameObject("EventSystem"));
