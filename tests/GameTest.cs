@@ -43,12 +43,15 @@ namespace GolfMini.Tests
             try { Directory.Delete(Application.persistentDataPath, true); } catch (IOException) { }
         }
 
-        /// <summary>Starts the game from splash as a returning player and waits for the menu with a logged-in account.</summary>
+        /// <summary>
+        /// Starts the game from splash as a returning player and waits for the menu with a logged-in
+        /// account, shown (its loading screen gone: a tap during its fade-out is lost, as it would be on a device).
+        /// </summary>
         protected StartupView LaunchToMenu()
         {
             PlayerPrefs.SetInt("TutorialAlreadyDone", 1);
             HostStart.LoadSplash();
-            RunUntil(() => Menu != null && Server.Accounts.Count > 0 && Game.Account.IsLoggedIn);
+            RunUntil(() => Menu != null && Server.Accounts.Count > 0 && Game.Account.IsLoggedIn && !Menu.LoadingView.gameObject.activeSelf);
             return Menu;
         }
 
@@ -59,7 +62,7 @@ namespace GolfMini.Tests
             PlayerPrefs.FilePath = PrefsFile;
             HostStart.LoadSplash();
             // The stored user data alone reads as logged in: wait for the server's login answer too.
-            RunUntil(() => Menu != null && Game.Account.IsLoggedIn && Api.Socket.IsAuthenticated);
+            RunUntil(() => Menu != null && Game.Account.IsLoggedIn && Api.Socket.IsAuthenticated && !Menu.LoadingView.gameObject.activeSelf);
             return Menu;
         }
 
@@ -99,6 +102,37 @@ namespace GolfMini.Tests
                 Player.Frame();
                 System.Threading.Thread.Sleep(1);
             }
+        }
+
+        // ---- lanes (host/LaneScenes.cs: the ball rests at (0, r, 0), the hole lies towards -x) ----
+
+        protected static GameObject Ball { get { return GameObject.Find("ball"); } }
+
+        protected static ClubControls Club { get { return UnityEngine.Object.FindObjectOfType<ClubControls>(); } }
+
+        /// <summary>Runs until a stroke is possible: club controls on, no club reset running, club-ball contact no longer ignored.</summary>
+        protected static void WaitLaneReady(double realSeconds = 30)
+        {
+            RunUntil(() =>
+            {
+                var club = Club;
+                return club != null && club.AreClubControlsEnabled && !club.IsCurrentlyResetting
+                    && !PhysicsWorld.IsIgnored(GameObject.Find("club base").collider, Ball.collider);
+            }, realSeconds);
+        }
+
+        /// <summary>The club head meets the ball (the contact PhysX would give): the ball leaves with this velocity.</summary>
+        protected static void HitBall(Vector3 velocity)
+        {
+            PhysicsWorld.HitBall(GameObject.Find("club base").collider, Ball.collider, velocity);
+        }
+
+        /// <summary>Hits the ball along the track (negative speed: away from the hole) and runs until it rests.</summary>
+        protected static void Stroke(float speed)
+        {
+            HitBall(new Vector3(-speed, 0, 0));
+            RunFrames(2);
+            RunUntil(() => Ball.rigidbody.velocity == Vector3.zero, 60);
         }
 
         /// <summary>Tracked messages the server received, by name.</summary>
