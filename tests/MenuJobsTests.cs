@@ -122,7 +122,7 @@ namespace GolfMini.Tests
             menu.RegisterPasswordField.text = "secret";
             Submit(menu.RegisterScreen);
             WaitAlert("ALERT_TITLE_REGISTER_SUCCEEDED").TapAnywhereClick();
-            Assert.Equal(1, Received("auth"));
+            RunUntil(() => Received("auth") == 1);
             Assert.Equal("Ann", Server.FindAccountByEmail("ann@example.org").DisplayName);
             RunUntil(() => Api.Socket.IsAuthenticated);
             Assert.Equal("Ann", menu.PlayerNameLabel.text);
@@ -259,7 +259,7 @@ namespace GolfMini.Tests
             int socket = Assert.Single(Server.SocketIds);
             Assert.True(Server.IsSocketConnected(socket));
             RunUntil(() => Server.HttpRequests.Any(r => r.Path == "/api/ladder/rankings"));
-            Assert.Equal(2, Received("client news version"));
+            RunUntil(() => Received("client news version") == 2);
         }
 
         private static void PressBack()
