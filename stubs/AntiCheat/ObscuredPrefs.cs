@@ -17,7 +17,7 @@ namespace CodeStage.AntiCheat.ObscuredTypes
         public static void Save() { PlayerPrefs.Save(); }
 
         public static string GetString(string key) { return GetString(key, ""); }
-        public static string GetString(string key, string defaultValue) { return PlayerPrefs.HasKey(key) ? PlayerPrefs.GetString(key, defaultValue) : defaultValue; }
+        public static string GetString(string key, string defaultValue) { return PlayerPrefs.GetString(key, defaultValue); }
         public static void SetString(string key, string value) { PlayerPrefs.SetString(key, value); }
 
         public static int GetInt(string key, int defaultValue) { return PlayerPrefs.GetInt(key, defaultValue); }

@@ -79,10 +79,12 @@ public static class Language
         return _systemLanguageCodes.TryGetValue(name.ToString(), out code) ? code : LanguageCode.EN;
     }
 
+    private static readonly Dictionary<string, string> _noTable = new Dictionary<string, string>();
+
     private static Dictionary<string, string> table(LanguageCode code)
     {
         Dictionary<string, string> t;
-        return tables().TryGetValue(code, out t) ? t : new Dictionary<string, string>();
+        return tables().TryGetValue(code, out t) ? t : _noTable;
     }
 
     private static Dictionary<LanguageCode, Dictionary<string, string>> tables()

@@ -85,7 +85,6 @@ namespace UnityEngine
         }
 
         public static void DrawLine(Vector3 start, Vector3 end, Color color) { }
-        public static void DrawRay(Vector3 start, Vector3 dir, Color color) { }
 
         private static string str(object message) { return message == null ? "Null" : message.ToString(); }
     }

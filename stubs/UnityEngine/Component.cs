@@ -53,16 +53,12 @@ namespace UnityEngine
             }
         }
 
-        public bool isActiveAndEnabled { get { return m_enabled && m_gameObject != null && m_gameObject.activeInHierarchy; } }
-
         internal override bool IsEnabledForMessages { get { return m_enabled; } }
     }
 
     public class MonoBehaviour : Behaviour
     {
         public Coroutine StartCoroutine(IEnumerator routine) { return Coroutines.Start(this, routine); }
-
-        public void StopAllCoroutines() { Coroutines.StopAll(this); }
 
         public void Invoke(string methodName, float time)
         {
@@ -75,8 +71,6 @@ namespace UnityEngine
             yield return new WaitForSeconds(time);
             Messages.Send(target, methodName);
         }
-
-        public static void print(object message) { Debug.Log(message); }
     }
 
     public class YieldInstruction { }

@@ -114,8 +114,8 @@ namespace UnityEngine
         {
             for (Transform t = m_transform; t != null; t = t.m_parent)
             {
-                var found = t.m_gameObject.GetComponents<T>();
-                if (found.Length > 0) return found[0];
+                var found = t.m_gameObject.GetComponent(typeof(T));
+                if (found != null) return (T)(object)found;
             }
             return default(T);
         }

@@ -26,7 +26,7 @@ namespace UnityEngine
 
     public static class Input
     {
-        private static readonly HashSet<KeyCode> _keys = new HashSet<KeyCode>(), _keysDown = new HashSet<KeyCode>(), _keysUp = new HashSet<KeyCode>();
+        private static readonly HashSet<KeyCode> _keys = new HashSet<KeyCode>(), _keysDown = new HashSet<KeyCode>();
         private static readonly bool[] _buttons = new bool[3], _buttonsDown = new bool[3], _buttonsUp = new bool[3];
         private static Vector3 _mousePosition, _previousMousePosition;
         private static Touch[] _touches = new Touch[0];
@@ -37,7 +37,6 @@ namespace UnityEngine
 
         public static bool GetKey(KeyCode key) { return _keys.Contains(key); }
         public static bool GetKeyDown(KeyCode key) { return _keysDown.Contains(key); }
-        public static bool GetKeyUp(KeyCode key) { return _keysUp.Contains(key); }
         public static bool GetMouseButton(int button) { return _buttons[button]; }
         public static bool GetMouseButtonDown(int button) { return _buttonsDown[button]; }
         public static bool GetMouseButtonUp(int button) { return _buttonsUp[button]; }
@@ -60,9 +59,9 @@ namespace UnityEngine
         internal static void NewFrame()
         {
             var d = StandIn.Devices.Take();
-            _keysDown.Clear(); _keysUp.Clear();
+            _keysDown.Clear();
             foreach (var k in d.KeysPressed) { if (_keys.Add(k)) _keysDown.Add(k); }
-            foreach (var k in d.KeysReleased) { if (_keys.Remove(k)) _keysUp.Add(k); }
+            foreach (var k in d.KeysReleased) _keys.Remove(k);
             for (int i = 0; i < 3; i++)
             {
                 _buttonsDown[i] = d.ButtonsPressed.Contains(i) && !_buttons[i];
@@ -77,7 +76,7 @@ namespace UnityEngine
 
         internal static void ResetState()
         {
-            _keys.Clear(); _keysDown.Clear(); _keysUp.Clear();
+            _keys.Clear(); _keysDown.Clear();
             for (int i = 0; i < 3; i++) _buttons[i] = _buttonsDown[i] = _buttonsUp[i] = false;
             _mousePosition = _previousMousePosition = Vector3.zero;
             _touches = new Touch[0];
@@ -109,6 +108,5 @@ namespace UnityEngine.StandIn
         public static void ReleaseMouseButton(int button) { _pending.ButtonsReleased.Add(button); }
         public static void MoveMouse(Vector2 screenPosition) { _pending.MousePosition = new Vector3(screenPosition.x, screenPosition.y, 0); }
         public static void SetTouches(params Touch[] touches) { _pending.Touches = touches.ToArray(); }
-        public static Gyroscope Gyro { get { return Input.gyro; } }
     }
 }

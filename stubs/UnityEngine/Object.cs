@@ -33,9 +33,8 @@ namespace UnityEngine
 
         public override bool Equals(object other)
         {
-            var o = other as Object;
-            if (o == null && other != null) return false;
-            return this == o;
+            if (other != null && !(other is Object)) return false;
+            return this == (Object)other;
         }
 
         public override int GetHashCode() { return System.Runtime.CompilerServices.RuntimeHelpers.GetHashCode(this); }
@@ -50,12 +49,6 @@ namespace UnityEngine
             Player.ScheduleDestroy(obj, Time.time + t);
         }
 
-        public static void DestroyImmediate(Object obj)
-        {
-            if (IsNull(obj)) return;
-            Player.DestroyNow(obj);
-        }
-
         public static void DontDestroyOnLoad(Object target)
         {
             GameObject go = target as GameObject ?? (target as Component)?.gameObject;
@@ -65,14 +58,6 @@ namespace UnityEngine
         public static Object Instantiate(Object original)
         {
             return Cloner.Instantiate(original);
-        }
-
-        public static Object Instantiate(Object original, Vector3 position, Quaternion rotation)
-        {
-            Object copy = Cloner.Instantiate(original);
-            GameObject go = copy as GameObject ?? (copy as Component)?.gameObject;
-            if (go != null) { go.transform.position = position; go.transform.rotation = rotation; }
-            return copy;
         }
 
         public static T Instantiate<T>(T original) where T : Object { return (T)Cloner.Instantiate(original); }

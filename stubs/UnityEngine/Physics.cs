@@ -155,13 +155,9 @@ namespace UnityEngine
         public JointDriveMode mode { get; set; }
         public float positionSpring { get; set; }
         public float positionDamper { get; set; }
-        public float maximumForce { get; set; }
     }
 
-    public class Joint : Component
-    {
-        public Rigidbody connectedBody { get; set; }
-    }
+    public class Joint : Component { }
 
     public class FixedJoint : Joint { }
 
@@ -216,25 +212,44 @@ namespace UnityEngine.StandIn
         private class Contact { public Collider A, B; public bool Trigger; public int ForcedSteps; }
 
         private static readonly List<Contact> _contacts = new List<Contact>();
-        private static readonly List<KeyValuePair<Collider, Collider>> _ignored = new List<KeyValuePair<Collider, Collider>>();
+        private static readonly HashSet<(Collider, Collider)> _ignored = new HashSet<(Collider, Collider)>(new PairComparer());
 
-        internal static IEnumerable<Collider> ActiveColliders()
+        private class PairComparer : IEqualityComparer<(Collider, Collider)>
         {
-            return Player.LiveObjects().Where(o => o.activeInHierarchy)
-                .SelectMany(o => o.m_components.OfType<Collider>()).Where(c => c.enabled && !c.m_destroyed).ToList();
+            public bool Equals((Collider, Collider) x, (Collider, Collider) y)
+            {
+                return (ReferenceEquals(x.Item1, y.Item1) && ReferenceEquals(x.Item2, y.Item2)) || (ReferenceEquals(x.Item1, y.Item2) && ReferenceEquals(x.Item2, y.Item1));
+            }
+
+            public int GetHashCode((Collider, Collider) p)
+            {
+                return System.Runtime.CompilerServices.RuntimeHelpers.GetHashCode(p.Item1) ^ System.Runtime.CompilerServices.RuntimeHelpers.GetHashCode(p.Item2);
+            }
+        }
+
+        internal static List<Collider> ActiveColliders()
+        {
+            var list = new List<Collider>();
+            foreach (var go in Player.LiveObjects())
+            {
+                if (!go.activeInHierarchy) continue;
+                foreach (var c in go.m_components)
+                {
+                    var collider = c as Collider;
+                    if (collider != null && collider.enabled && !collider.m_destroyed) list.Add(collider);
+                }
+            }
+            return list;
         }
 
         internal static void SetIgnored(Collider a, Collider b, bool ignore)
         {
             if (a == null || b == null) return;
-            _ignored.RemoveAll(p => (ReferenceEquals(p.Key, a) && ReferenceEquals(p.Value, b)) || (ReferenceEquals(p.Key, b) && ReferenceEquals(p.Value, a)));
-            if (ignore) _ignored.Add(new KeyValuePair<Collider, Collider>(a, b));
+            if (ignore) _ignored.Add((a, b));
+            else _ignored.Remove((a, b));
         }
 
-        public static bool IsIgnored(Collider a, Collider b)
-        {
-            return _ignored.Any(p => (ReferenceEquals(p.Key, a) && ReferenceEquals(p.Value, b)) || (ReferenceEquals(p.Key, b) && ReferenceEquals(p.Value, a)));
-        }
+        public static bool IsIgnored(Collider a, Collider b) { return _ignored.Contains((a, b)); }
 
         internal static Vector3 BoxNormal(Bounds b, Vector3 p)
         {
@@ -271,11 +286,14 @@ namespace UnityEngine.StandIn
 
         internal static void Step(float dt)
         {
-            foreach (var go in Player.LiveObjects())
+            var live = Player.LiveObjects();
+            foreach (var go in live)
             {
                 if (!go.activeInHierarchy) continue;
-                foreach (var rb in go.m_components.OfType<Rigidbody>())
+                foreach (var c in go.m_components)
                 {
+                    var rb = c as Rigidbody;
+                    if (rb == null) continue;
                     if (rb.isKinematic) { rb.m_accumulatedAcceleration = Vector3.zero; continue; }
                     rb.velocity += rb.m_accumulatedAcceleration * dt;
                     rb.m_accumulatedAcceleration = Vector3.zero;
@@ -318,19 +336,23 @@ namespace UnityEngine.StandIn
 
         private static void updateContacts()
         {
-            var colliders = ActiveColliders().ToList();
+            var colliders = ActiveColliders();
+            var bodies = colliders.Select(c => c.attachedRigidbody).ToList();
             var current = new List<Contact>();
             for (int i = 0; i < colliders.Count; i++)
             {
                 var a = colliders[i];
-                var ra = a.attachedRigidbody;
+                var ra = bodies[i];
                 for (int j = i + 1; j < colliders.Count; j++)
                 {
                     var b = colliders[j];
-                    var rb = b.attachedRigidbody;
+                    var rb = bodies[j];
                     if ((ra == null && rb == null) || (ra != null && ReferenceEquals(ra, rb))) continue;
+                    bool trigger = a.isTrigger || b.isTrigger;
+                    // PhysX reports a collision (not a trigger) only when one of the bodies is dynamic.
+                    if (!trigger && (ra == null || ra.isKinematic) && (rb == null || rb.isKinematic)) continue;
                     if (IsIgnored(a, b) || !overlaps(a, b)) continue;
-                    current.Add(new Contact { A = a, B = b, Trigger = a.isTrigger || b.isTrigger });
+                    current.Add(new Contact { A = a, B = b, Trigger = trigger });
                 }
             }
             foreach (var old in _contacts.ToList())
@@ -374,7 +396,7 @@ namespace UnityEngine.StandIn
         {
             if (go == null || !go.activeInHierarchy) return;
             foreach (var comp in go.m_components.ToList())
-                if (comp is Behaviour && ((Behaviour)comp).enabled && comp.m_awoken) Messages.Send(comp, message, arg);
+                if (comp is Behaviour && comp.m_awoken) Messages.Send(comp, message, arg);
         }
 
         private static void sendTrigger(Collider a, Collider b, string message)

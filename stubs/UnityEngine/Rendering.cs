@@ -20,7 +20,6 @@ namespace UnityEngine
         private Material[] _materials = { new Material() };
         public bool enabled { get; set; } = true;
         public Material material { get { return _materials.Length > 0 ? _materials[0] : null; } set { if (_materials.Length == 0) _materials = new Material[1]; _materials[0] = value; } }
-        public Material sharedMaterial { get { return material; } set { material = value; } }
         public Material[] materials { get { return (Material[])_materials.Clone(); } set { _materials = value == null ? new Material[0] : (Material[])value.Clone(); } }
 
         /// <summary>The collider's bounds on the same object, else a point at the object's position.</summary>

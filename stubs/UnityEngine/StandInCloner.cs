@@ -29,7 +29,7 @@ namespace UnityEngine.StandIn
                 copy.transform.rotation = srcRoot.transform.rotation;
                 foreach (var pair in new List<KeyValuePair<object, object>>(map))
                     if (pair.Key is Component && !(pair.Key is Transform))
-                        copyFields(pair.Key, pair.Value, map, true);
+                        copyFields(pair.Key, pair.Value, map);
             });
             if (original is GameObject) return copy;
             return (Object)map[original];
@@ -38,7 +38,7 @@ namespace UnityEngine.StandIn
         private static Object cloneAsset(Object original)
         {
             var copy = (Object)Activator.CreateInstance(original.GetType(), true);
-            copyFields(original, copy, new Dictionary<object, object>(ReferenceEqualityComparer.Instance), true);
+            copyFields(original, copy, new Dictionary<object, object>(ReferenceEqualityComparer.Instance));
             copy.name = original.name + "(Clone)";
             return copy;
         }
@@ -73,7 +73,7 @@ namespace UnityEngine.StandIn
 
         private static bool isStub(Type t) { return t.Assembly == _stubs; }
 
-        private static void copyFields(object src, object dst, Dictionary<object, object> map, bool top)
+        private static void copyFields(object src, object dst, Dictionary<object, object> map)
         {
             for (Type t = src.GetType(); t != null && t != typeof(object); t = t.BaseType)
             {
@@ -82,7 +82,7 @@ namespace UnityEngine.StandIn
                 {
                     if (f.IsInitOnly && !isStub(t)) continue;
                     bool serialized = isStub(t) || f.IsPublic || f.IsDefined(typeof(SerializeField), false);
-                    if (!serialized || (f.Attributes & FieldAttributes.NotSerialized) != 0 || typeof(Delegate).IsAssignableFrom(f.FieldType)) continue;
+                    if (!serialized || f.IsDefined(typeof(NonSerializedAttribute), false) || typeof(Delegate).IsAssignableFrom(f.FieldType)) continue;
                     object value = f.GetValue(src);
                     object cloned;
                     if (tryClone(value, map, out cloned)) f.SetValue(dst, cloned);
@@ -104,7 +104,7 @@ namespace UnityEngine.StandIn
                 var src = (Array)value;
                 var arr = Array.CreateInstance(type.GetElementType(), src.Length);
                 map[value] = arr;
-                for (int i = 0; i < src.Length; i++) { object e; tryClone(src.GetValue(i), map, out e); arr.SetValue(e, i); }
+                for (int i = 0; i < src.Length; i++) { object e; if (tryClone(src.GetValue(i), map, out e)) arr.SetValue(e, i); }
                 result = arr;
                 return true;
             }
@@ -112,7 +112,7 @@ namespace UnityEngine.StandIn
             {
                 var list = (IList)Activator.CreateInstance(type);
                 map[value] = list;
-                foreach (var item in (IList)value) { object e; tryClone(item, map, out e); list.Add(e); }
+                foreach (var item in (IList)value) { object e; if (tryClone(item, map, out e)) list.Add(e); }
                 result = list;
                 return true;
             }
@@ -124,7 +124,7 @@ namespace UnityEngine.StandIn
                 var ctor = type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null);
                 if (ctor != null) ctor.Invoke(copy, null);
                 map[value] = copy;
-                copyFields(value, copy, map, false);
+                copyFields(value, copy, map);
                 result = copy;
                 return true;
             }

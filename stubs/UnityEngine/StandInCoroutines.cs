@@ -1,6 +1,6 @@
 // The Unity stand-in's coroutine scheduler (not Unity API): runs a routine's first step at once,
-// then resumes it after Update each frame (yield null), when WaitForSeconds has passed (scaled time),
-// at the end of the frame, or when a yielded Coroutine or WWW has finished.
+// then resumes it after Update on a later frame (yield null), when WaitForSeconds has passed (scaled
+// time), at the end of the frame, or when a yielded Coroutine or WWW has finished.
 using System.Collections;
 using System.Collections.Generic;
 
@@ -14,6 +14,7 @@ namespace UnityEngine.StandIn
             public Stack<IEnumerator> Stack = new Stack<IEnumerator>();
             public object Waiting;
             public float WakeTime;
+            public int YieldFrame;
             public Coroutine Handle;
         }
 
@@ -52,7 +53,7 @@ namespace UnityEngine.StandIn
         {
             object w = r.Waiting;
             if (w is WaitForEndOfFrame) return endOfFrame;
-            if (endOfFrame) return false;
+            if (endOfFrame || r.YieldFrame == Player.FrameCount) return false;
             if (w is WaitForSeconds) return Time.time >= r.WakeTime;
             if (w is Coroutine) return ((Coroutine)w).m_done;
             if (w is WWW) return ((WWW)w).isDone;
@@ -77,6 +78,7 @@ namespace UnityEngine.StandIn
                 object y = top.Current;
                 if (y is IEnumerator) { r.Stack.Push((IEnumerator)y); continue; }
                 r.Waiting = y;
+                r.YieldFrame = Player.FrameCount;
                 if (y is WaitForSeconds) r.WakeTime = Time.time + ((WaitForSeconds)y).m_seconds;
                 return;
             }

@@ -35,8 +35,6 @@ namespace UnityEngine.StandIn
 
         public static void RegisterScene(string name, Action build) { _sceneBuilders[name] = build; }
 
-        public static bool HasScene(string name) { return _sceneBuilders.ContainsKey(name); }
-
         internal static IEnumerable<GameObject> LiveObjects()
         {
             return _objects.Where(o => !o.m_destroyed).ToList();
@@ -210,10 +208,12 @@ namespace UnityEngine.StandIn
             _objects.RemoveAll(o => o.m_destroyed);
         }
 
-        private static void processDestroyQueue(bool all)
+        private static void processDestroyQueue()
         {
-            var due = _destroyQueue.Where(e => all || e.Value <= Time.time).ToList();
-            foreach (var e in due) _destroyQueue.Remove(e);
+            if (_destroyQueue.Count == 0) return;
+            float now = Time.time;
+            var due = _destroyQueue.Where(e => e.Value <= now).ToList();
+            _destroyQueue.RemoveAll(e => e.Value <= now);
             foreach (var e in due) DestroyNow(e.Key);
         }
 
@@ -240,7 +240,6 @@ namespace UnityEngine.StandIn
                 {
                     foreach (var go in _objects.Where(o => o.m_transform.m_parent == null && !o.m_persistent).ToList())
                         destroyGameObject(go);
-                    _destroyQueue.RemoveAll(e => Object.IsNull(e.Key));
                     Application.loadedLevelName = load.Key;
                     Time.levelLoadTime = Time.time;
                 }
@@ -258,7 +257,8 @@ namespace UnityEngine.StandIn
             FrameCount++;
             Input.NewFrame();
 
-            foreach (var c in messageTargets())
+            var targets = messageTargets();
+            foreach (var c in targets)
             {
                 if (c.m_started || c.m_destroyed || !c.IsEnabledForMessages || !c.m_gameObject.activeInHierarchy) continue;
                 c.m_started = true;
@@ -272,36 +272,37 @@ namespace UnityEngine.StandIn
                 InFixedStep = true;
                 try
                 {
-                    broadcast("FixedUpdate");
+                    broadcast(targets, "FixedUpdate");
                     PhysicsWorld.Step(fdt);
                 }
                 finally { InFixedStep = false; }
                 fdt = Time.fixedDeltaTime;
             }
 
-            broadcast("Update");
+            broadcast(targets, "Update");
             Coroutines.Resume(false);
-            broadcast("LateUpdate");
-            broadcast("OnGUI");
+            broadcast(targets, "LateUpdate");
+            broadcast(targets, "OnGUI");
             Coroutines.Resume(true);
-            processDestroyQueue(false);
+            processDestroyQueue();
             processLoads();
         }
 
+        /// <summary>Awoken components of live objects, in creation order; activity is checked when a message is sent.</summary>
         private static List<Component> messageTargets()
         {
             var list = new List<Component>();
-            foreach (var go in _objects.ToList())
+            foreach (var go in _objects)
             {
-                if (go.m_destroyed || !go.activeInHierarchy) continue;
+                if (go.m_destroyed) continue;
                 foreach (var c in go.m_components) if (c.m_awoken && !(c is Transform)) list.Add(c);
             }
             return list;
         }
 
-        private static void broadcast(string message)
+        private static void broadcast(List<Component> targets, string message)
         {
-            foreach (var c in messageTargets())
+            foreach (var c in targets)
             {
                 if (!c.m_started || c.m_destroyed || !c.IsEnabledForMessages || !c.m_gameObject.activeInHierarchy) continue;
                 Messages.Send(c, message);
@@ -312,7 +313,7 @@ namespace UnityEngine.StandIn
         public static void BroadcastToAll(string message, params object[] args)
         {
             foreach (var c in messageTargets())
-                if (!c.m_destroyed && c.IsEnabledForMessages) Messages.Send(c, message, args);
+                if (!c.m_destroyed && c.IsEnabledForMessages && c.m_gameObject.activeInHierarchy) Messages.Send(c, message, args);
         }
 
         /// <summary>Destroys every object (persistent ones too), clears pending loads and destroys, resets time, input and the screen.</summary>
@@ -354,8 +355,6 @@ namespace UnityEngine.StandIn
             byName[name] = m;
             return m;
         }
-
-        public static bool Has(Component c, string name) { return find(c.GetType(), name) != null; }
 
         /// <summary>Calls the message if the component declares it; an exception is logged, as Unity does.</summary>
         public static void Send(Component c, string name, params object[] args)

@@ -11,7 +11,6 @@ namespace UnityEngine
         public static float timeScale { get; set; } = 1f;
         public static float fixedDeltaTime { get; set; } = 0.02f;
         public static float fixedTime { get; internal set; }
-        public static float maximumDeltaTime { get; set; } = 0.3333333f;
 
         public static float time { get { return StandIn.Player.InFixedStep ? fixedTime : _time; } }
         public static float deltaTime { get { return StandIn.Player.InFixedStep ? fixedDeltaTime : _deltaTime; } }

@@ -38,9 +38,7 @@ namespace UnityEngine
         }
 
         public Vector3 localPosition { get { return _localPosition; } set { _localPosition = value; } }
-        public Quaternion localRotation { get { return _localRotation; } set { _localRotation = value; } }
         public Vector3 localScale { get { return _localScale; } set { _localScale = value; } }
-        public Vector3 localEulerAngles { get { return _localRotation.eulerAngles; } set { _localRotation = Quaternion.Euler(value); } }
 
         public Vector3 lossyScale
         {
@@ -73,8 +71,6 @@ namespace UnityEngine
             return new Vector3(s.x == 0 ? 0 : local.x / s.x, s.y == 0 ? 0 : local.y / s.y, s.z == 0 ? 0 : local.z / s.z);
         }
 
-        public Vector3 TransformDirection(Vector3 d) { return rotation * d; }
-        public Vector3 InverseTransformDirection(Vector3 d) { return Quaternion.Inverse(rotation) * d; }
 
         public Transform parent { get { return m_parent; } set { SetParent(value, true); } }
 
@@ -119,7 +115,6 @@ namespace UnityEngine
         }
 
         public void SetAsLastSibling() { SetSiblingIndex(int.MaxValue); }
-        public void SetAsFirstSibling() { SetSiblingIndex(0); }
 
         /// <summary>Direct child by name, or a "a/b" path below this transform (inactive ones too).</summary>
         public Transform Find(string name)
@@ -134,14 +129,6 @@ namespace UnityEngine
             }
             return t;
         }
-
-        public bool IsChildOf(Transform other)
-        {
-            for (Transform t = this; t != null; t = t.m_parent) if (t == other) return true;
-            return false;
-        }
-
-        public void Translate(Vector3 translation) { position += rotation * translation; }
 
         public void Rotate(Vector3 axis, float angle, Space relativeTo)
         {

@@ -1,4 +1,4 @@
-// Stand-in for Unity's UnityEngine.Vector2/Vector3/Vector4: real math with Unity's conventions
+// Stand-in for Unity's UnityEngine.Vector2/Vector3: real math with Unity's conventions
 // (left-handed, y up, angles in degrees). Only the members the game and the other stand-ins use.
 using System;
 
@@ -98,11 +98,6 @@ namespace UnityEngine
         public static Vector3 Scale(Vector3 a, Vector3 b) { return new Vector3(a.x * b.x, a.y * b.y, a.z * b.z); }
         public static Vector3 Min(Vector3 a, Vector3 b) { return new Vector3(Math.Min(a.x, b.x), Math.Min(a.y, b.y), Math.Min(a.z, b.z)); }
         public static Vector3 Max(Vector3 a, Vector3 b) { return new Vector3(Math.Max(a.x, b.x), Math.Max(a.y, b.y), Math.Max(a.z, b.z)); }
-        public static Vector3 Project(Vector3 v, Vector3 onNormal)
-        {
-            float n = Dot(onNormal, onNormal);
-            return n < 1e-15f ? zero : onNormal * (Dot(v, onNormal) / n);
-        }
 
         /// <summary>Exactly 0 for parallel vectors (the ball stopper relies on it).</summary>
         public static float Angle(Vector3 from, Vector3 to)
@@ -136,12 +131,5 @@ namespace UnityEngine
         public override bool Equals(object obj) { return obj is Vector3 && Equals((Vector3)obj); }
         public override int GetHashCode() { return x.GetHashCode() ^ (y.GetHashCode() << 2) ^ (z.GetHashCode() >> 2); }
         public override string ToString() { return string.Format("({0:F1}, {1:F1}, {2:F1})", x, y, z); }
-    }
-
-    public struct Vector4
-    {
-        public float x, y, z, w;
-        public Vector4(float x, float y, float z, float w) { this.x = x; this.y = y; this.z = z; this.w = w; }
-        public override string ToString() { return string.Format("({0:F1}, {1:F1}, {2:F1}, {3:F1})", x, y, z, w); }
     }
 }

@@ -28,12 +28,7 @@ namespace iGUI
     {
         public string value = "";
 
-        public void setValue(string newValue)
-        {
-            bool changed = value != newValue;
-            value = newValue;
-            if (changed && valueChangeCallback != null) valueChangeCallback(this);
-        }
+        public void setValue(string newValue) { setAndNotify(ref value, newValue, true); }
     }
 
     public class iGUIPasswordField : iGUIElement
@@ -41,36 +36,21 @@ namespace iGUI
         public string value = "";
         public string maskCharacter = "*";
 
-        public void setValue(string newValue)
-        {
-            bool changed = value != newValue;
-            value = newValue;
-            if (changed && valueChangeCallback != null) valueChangeCallback(this);
-        }
+        public void setValue(string newValue) { setAndNotify(ref value, newValue, true); }
     }
 
     public class iGUITextarea : iGUIElement
     {
         public string value = "";
 
-        public void setValue(string newValue)
-        {
-            bool changed = value != newValue;
-            value = newValue;
-            if (changed && valueChangeCallback != null) valueChangeCallback(this);
-        }
+        public void setValue(string newValue) { setAndNotify(ref value, newValue, true); }
     }
 
     public class iGUISwitch : iGUIElement
     {
         public bool value;
 
-        public void setValue(bool newValue, bool callCallback)
-        {
-            bool changed = value != newValue;
-            value = newValue;
-            if (changed && callCallback && valueChangeCallback != null) valueChangeCallback(this);
-        }
+        public void setValue(bool newValue, bool callCallback) { setAndNotify(ref value, newValue, callCallback); }
     }
 
     public class iGUIFloatHorizontalSlider : iGUIElement
@@ -80,12 +60,7 @@ namespace iGUI
         public float max = 1f;
         public float valueTipDuration;
 
-        public void setValue(float newValue)
-        {
-            bool changed = value != newValue;
-            value = newValue;
-            if (changed && valueChangeCallback != null) valueChangeCallback(this);
-        }
+        public void setValue(float newValue) { setAndNotify(ref value, newValue, true); }
     }
 
     public class iGUIDropDownList : iGUIElement

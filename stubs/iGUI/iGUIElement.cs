@@ -25,6 +25,14 @@ namespace iGUI
 
         private bool _hasFocus;
 
+        /// <summary>Sets a control's value; valueChangeCallback runs when it changed and notify is true.</summary>
+        protected void setAndNotify<T>(ref T field, T newValue, bool notify)
+        {
+            bool changed = !System.Collections.Generic.EqualityComparer<T>.Default.Equals(field, newValue);
+            field = newValue;
+            if (changed && notify && valueChangeCallback != null) valueChangeCallback(this);
+        }
+
         /// <summary>The rect of the enclosing container (the screen for a root or a loose element).</summary>
         public Rect containerRect
         {

@@ -85,10 +85,10 @@ namespace GameServer
 
 		/// <summary>Snapshot of the accounts (the objects are live: tests may change their fields).</summary>
 		public IReadOnlyList<ServerAccount> Accounts { get { lock (_sync) return _accounts.ToList(); } }
-		public ServerAccount FindAccount(int id) { lock (_sync) return _accounts.Find(a => a.Id == id); }
-		public ServerAccount FindAccountByToken(string token) { lock (_sync) return _accounts.Find(a => a.Token == token); }
+		public ServerAccount FindAccount(int id) { lock (_sync) return findById(id); }
 		public ServerAccount FindAccountByEmail(string email) { lock (_sync) return findByEmail(email); }
-		public ServerAccount FindAccountByName(string displayName) { lock (_sync) return _accounts.Find(a => a.DisplayName == displayName); }
+
+		ServerAccount findById(int id) { return _accounts.Find(a => a.Id == id); }
 
 		/// <summary>Adds an account as "ac:tr" would (tests use it to seed rankings or logins).</summary>
 		public ServerAccount CreateAccount(string displayName = null, string email = null, string password = null)
@@ -155,9 +155,8 @@ namespace GameServer
 					if (answer != null)
 						reply = JsonSerializer.Serialize<object>(answer, Json);
 				}
-				else if (path == "/admin/push" && ctx.Request.Method == "POST" && Str(Parse(body), "M") != null)
+				else if (path == "/admin/push" && ctx.Request.Method == "POST" && Parse(body) is var push && Str(push, "M") != null)
 				{
-					var push = Parse(body);
 					pushToAll(Str(push, "M"), push.TryGetProperty("D", out var d) && d.ValueKind != JsonValueKind.Null ? d.GetRawText() : null);
 					reply = "true";
 				}
@@ -253,7 +252,7 @@ namespace GameServer
 			return new
 			{
 				TotalCount = best.Count,
-				ScoresPerPlayer = page(best, body).Select(s => new { PlayerName = _accounts.Find(a => a.Id == s.AccountId)?.DisplayName ?? s.PlayerName, s.LaneScores, s.Total })
+				ScoresPerPlayer = page(best, body).Select(s => new { PlayerName = findById(s.AccountId)?.DisplayName ?? s.PlayerName, s.LaneScores, s.Total })
 			};
 		}
 

@@ -227,10 +227,10 @@ namespace GameServer
 			});
 		}
 
-		/// <summary>1-based place among all accounts by ladder points (ties: older account first).</summary>
+		/// <summary>1-based place in the ladder rankings (0 for a nameless account, which is not ranked).</summary>
 		int rankOf(ServerAccount account)
 		{
-			return 1 + _accounts.Count(x => x.LadderPoints > account.LadderPoints || x.LadderPoints == account.LadderPoints && x.Id < account.Id);
+			return rankedAccounts().IndexOf(account) + 1;
 		}
 	}
 }

@@ -1,6 +1,4 @@
 // Stand-in for the game's server: the shop (store manifest from data/store-manifest.json, its images, purchases).
-using System.IO.Compression;
-using System.Text;
 using System.Text.Json;
 using System.Text.Json.Nodes;
 
@@ -24,12 +22,14 @@ namespace GameServer
 			return manifest;
 		}
 
+		static readonly byte[] _blankImage = UnityEngine.StandIn.Renderer.BlankPng(8, 8);
+
 		/// <summary>"/images/{id}.png" of a manifest image: a small blank PNG.</summary>
 		byte[] answerFile(string path)
 		{
 			if (!path.StartsWith("/images/") || !path.EndsWith(".png") || !int.TryParse(path[8..^4], out int id))
 				return null;
-			return items("Images").Any(i => Num(i, "Id") == id) ? blankPng(8) : null;
+			return items("Images").Any(i => Num(i, "Id") == id) ? _blankImage : null;
 		}
 
 		void registerShopHandlers()
@@ -212,51 +212,6 @@ namespace GameServer
 		IEnumerable<JsonNode> items(string list, JsonNode manifest = null)
 		{
 			return ((manifest ?? StoreManifest)[list] as JsonArray ?? new JsonArray()).Where(n => n != null);
-		}
-
-		/// <summary>A blank white size x size RGBA PNG.</summary>
-		static byte[] blankPng(int size)
-		{
-			var pixels = new MemoryStream();
-			using (var z = new ZLibStream(pixels, CompressionLevel.Optimal, true))
-			{
-				for (int y = 0; y < size; y++)
-				{
-					z.WriteByte(0);
-					for (int x = 0; x < size * 4; x++)
-						z.WriteByte(255);
-				}
-			}
-			var png = new MemoryStream();
-			png.Write(new byte[] { 137, 80, 78, 71, 13, 10, 26, 10 });
-			var header = new byte[13];
-			header[3] = header[7] = (byte)size;
-			header[8] = 8;
-			header[9] = 6;
-			chunk(png, "IHDR", header);
-			chunk(png, "IDAT", pixels.ToArray());
-			chunk(png, "IEND", Array.Empty<byte>());
-			return png.ToArray();
-		}
-
-		static void chunk(Stream png, string type, byte[] data)
-		{
-			var typed = Encoding.ASCII.GetBytes(type).Concat(data).ToArray();
-			writeBigEndian(png, (uint)data.Length);
-			png.Write(typed);
-			uint crc = 0xFFFFFFFF;
-			foreach (byte b in typed)
-			{
-				crc ^= b;
-				for (int k = 0; k < 8; k++)
-					crc = (crc & 1) != 0 ? (crc >> 1) ^ 0xEDB88320 : crc >> 1;
-			}
-			writeBigEndian(png, ~crc);
-		}
-
-		static void writeBigEndian(Stream s, uint v)
-		{
-			s.Write(new[] { (byte)(v >> 24), (byte)(v >> 16), (byte)(v >> 8), (byte)v });
 		}
 	}
 }

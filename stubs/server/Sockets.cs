@@ -47,9 +47,6 @@ namespace GameServer
 		/// <summary>Sends message m (dJson = its payload JSON, or null) to every connected socket.</summary>
 		public void PushToAll(string m, string dJson) { lock (_sync) pushToAll(m, dJson); }
 
-		/// <summary>Sends message m to one socket id (kept for its reconnect when not connected).</summary>
-		public void PushTo(int socketId, string m, string dJson) { lock (_sync) { var s = session(socketId); if (s != null) sendJson(s, m, dJson); } }
-
 		/// <summary>Aborts every WebSocket from the server side (sessions stay, so the client can reconnect).</summary>
 		public void DropConnections()
 		{
@@ -250,7 +247,7 @@ namespace GameServer
 
 		ServerAccount accountOf(Session s)
 		{
-			return s.AccountId > 0 ? _accounts.Find(a => a.Id == s.AccountId) : null;
+			return s.AccountId > 0 ? findById(s.AccountId) : null;
 		}
 	}
 }
