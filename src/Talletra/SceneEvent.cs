@@ -9,97 +9,61 @@ namespace Talletra
     /// </summary>
     public class SceneEvent
     {
-        private SceneEventSubscriptions<Action> _subscriptions = new SceneEventSubscriptions<Action>();
-        private bool _processPastEvents;
-        private bool _wasInvoked;
+        private readonly SceneEventSubscriptions<Action> _subscriptions;
 
         public SceneEvent(bool persistent = false, bool processPastEvents = false, bool auto = false)
         {
-            _processPastEvents = processPastEvents;
+            _subscriptions = new SceneEventSubscriptions<Action>(processPastEvents);
         }
 
         public void Subscribe(Action action)
         {
             _subscriptions.Add(action);
-            if (_processPastEvents && _wasInvoked)
-            {
-                action();
-            }
         }
 
         public void Invoke()
         {
-            _wasInvoked = true;
-            foreach (var action in _subscriptions.GetLiveHandlers())
-            {
-                action();
-            }
+            _subscriptions.Invoke(action => action());
         }
     }
 
     public class SceneEvent<T>
     {
-        private SceneEventSubscriptions<Action<T>> _subscriptions = new SceneEventSubscriptions<Action<T>>();
-        private bool _processPastEvents;
-        private bool _wasInvoked;
-        private T _lastArg;
+        private readonly SceneEventSubscriptions<Action<T>> _subscriptions;
 
         public SceneEvent(bool persistent = false, bool processPastEvents = false, bool auto = false)
         {
-            _processPastEvents = processPastEvents;
+            _subscriptions = new SceneEventSubscriptions<Action<T>>(processPastEvents);
         }
 
         public void Subscribe(Action<T> action)
         {
             _subscriptions.Add(action);
-            if (_processPastEvents && _wasInvoked)
-            {
-                action(_lastArg);
-            }
         }
 
         public void Invoke(T arg)
         {
-            _wasInvoked = true;
-            _lastArg = arg;
-            foreach (var action in _subscriptions.GetLiveHandlers())
-            {
-                action(arg);
-            }
+            _subscriptions.Invoke(action => action(arg));
         }
     }
 
     public class SceneEvent<T1, T2>
     {
-        private SceneEventSubscriptions<Action<T1, T2>> _subscriptions = new SceneEventSubscriptions<Action<T1, T2>>();
-        private bool _processPastEvents;
-        private bool _wasInvoked;
-        private T1 _lastArg1;
-        private T2 _lastArg2;
+        private readonly SceneEventSubscriptions<Action<T1, T2>> _subscriptions;
 
         public SceneEvent(bool persistent = false, bool processPastEvents = false, bool auto = false)
         {
-            _processPastEvents = processPastEvents;
+            _subscriptions = new SceneEventSubscriptions<Action<T1, T2>>(processPastEvents);
         }
 
         public void Subscribe(Action<T1, T2> action)
         {
             _subscriptions.Add(action);
-            if (_processPastEvents && _wasInvoked)
-            {
-                action(_lastArg1, _lastArg2);
-            }
         }
 
         public void Invoke(T1 arg1, T2 arg2)
         {
-            _wasInvoked = true;
-            _lastArg1 = arg1;
-            _lastArg2 = arg2;
-            foreach (var action in _subscriptions.GetLiveHandlers())
-            {
-                action(arg1, arg2);
-            }
+            _subscriptions.Invoke(action => action(arg1, arg2));
         }
     }
 }

@@ -60,20 +60,38 @@ namespace Talletra
     internal class SceneEventSubscriptions<THandler>
     {
         private List<KeyValuePair<THandler, SceneUnloadNotifier>> _subscriptions = new List<KeyValuePair<THandler, SceneUnloadNotifier>>();
+        private readonly bool _processPastEvents;
+        private Action<THandler> _lastCall;
 
+        public SceneEventSubscriptions(bool processPastEvents)
+        {
+            _processPastEvents = processPastEvents;
+        }
+
+        /// <summary>
+        /// With processPastEvents, a handler added after an invocation gets that invocation at once.
+        /// </summary>
         public void Add(THandler handler)
         {
             removeDead();
             _subscriptions.Add(new KeyValuePair<THandler, SceneUnloadNotifier>(handler, SceneUnloadNotifier.Current));
+            if (_processPastEvents && _lastCall != null)
+            {
+                _lastCall(handler);
+            }
         }
 
         /// <summary>
-        /// A copy of the live handlers, so handlers may subscribe while the event is invoked.
+        /// Calls the live handlers, over a copy, so handlers may subscribe while the event is invoked.
         /// </summary>
-        public List<THandler> GetLiveHandlers()
+        public void Invoke(Action<THandler> call)
         {
+            _lastCall = call;
             removeDead();
-            return _subscriptions.ConvertAll(s => s.Key);
+            foreach (var handler in _subscriptions.ConvertAll(s => s.Key))
+            {
+                call(handler);
+            }
         }
 
         private void removeDead()
