@@ -227,7 +227,8 @@ namespace UnityEngine.StandIn
         internal static void SetIgnored(Collider a, Collider b, bool ignore)
         {
             if (a == null || b == null) return;
-            _ignored.RemoveAll(p => (ReferenceEquals(p.Key, a) && ReferenceEquals(p.Value, b)) || (ReferenceEquals(p.Key, b) && ReferenceEquals(p.Value, a)));
+            // Pairs of colliders destroyed since (earlier scenes) go too.
+            _ignored.RemoveAll(p => p.Key.m_destroyed || p.Value.m_destroyed || (ReferenceEquals(p.Key, a) && ReferenceEquals(p.Value, b)) || (ReferenceEquals(p.Key, b) && ReferenceEquals(p.Value, a)));
             if (ignore) _ignored.Add(new KeyValuePair<Collider, Collider>(a, b));
         }
 
@@ -319,17 +320,20 @@ namespace UnityEngine.StandIn
         private static void updateContacts()
         {
             var colliders = ActiveColliders().ToList();
+            // Each collider's bounds once a step, a little enlarged: pairs whose bounds are apart are skipped.
+            var near = colliders.Select(c => { var b = c.bounds; b.extents += new Vector3(1e-4f, 1e-4f, 1e-4f); return b; }).ToList();
+            var bodies = colliders.Select(c => c.attachedRigidbody).ToList();
             var current = new List<Contact>();
             for (int i = 0; i < colliders.Count; i++)
             {
                 var a = colliders[i];
-                var ra = a.attachedRigidbody;
+                var ra = bodies[i];
                 for (int j = i + 1; j < colliders.Count; j++)
                 {
                     var b = colliders[j];
-                    var rb = b.attachedRigidbody;
+                    var rb = bodies[j];
                     if ((ra == null && rb == null) || (ra != null && ReferenceEquals(ra, rb))) continue;
-                    if (IsIgnored(a, b) || !overlaps(a, b)) continue;
+                    if (!near[i].Intersects(near[j]) || IsIgnored(a, b) || !overlaps(a, b)) continue;
                     current.Add(new Contact { A = a, B = b, Trigger = a.isTrigger || b.isTrigger });
                 }
             }
