@@ -29,6 +29,133 @@ namespace GolfMini.Tests
             }
         }
 
+        static EighteenHolesChallengeView Challenge { get { return Object.FindObjectOfType<EighteenHolesChallengeView>(); } }
+
+        /// <summary>Waits for an open alert with the translated title.</summary>
+        static AlertBehaviour WaitAlert(string titleKey)
+        {
+            AlertBehaviour alert = null;
+            RunUntil(() => (alert = Object.FindObjectsOfType<AlertBehaviour>().FirstOrDefault(a => a.Title.text == Translation.Get(titleKey))) != null, 30);
+            return alert;
+        }
+
+        /// <summary>
+        /// Runs until the lane is loaded and a stroke is possible, the player tapping through the
+        /// opening camera glide (it then runs four times faster).
+        /// </summary>
+        static void EnterLane(string scene)
+        {
+            RunUntil(() => Application.loadedLevelName == scene && GameObject.Find("main camera") != null);
+            Devices.PressMouseButton(0);
+            RunUntil(() => GameObject.Find("main camera") == null);
+            Devices.ReleaseMouseButton(0);
+            WaitLaneReady();
+        }
+
+        /// <summary>Menu → 18 holes → course (a guest picks a nickname first).</summary>
+        StartupView RequestChallenge(StartupView menu, int course = 0)
+        {
+            menu.EighteenHolesButtonClick();
+            menu.CourseSelectionView.SelectCourse(course);
+            menu.ChooseNicknameView.NicknameField.text = "Ace";
+            menu.ChooseNicknameView.Submit();
+            return menu;
+        }
+
+        [Fact]
+        public void Job18_EighteenHolesChallenge()
+        {
+            RequestChallenge(LaunchToMenu());
+            var lanes = Game.AllCourses[0].Lanes;
+            for (int i = 0; i < 18; i++)
+            {
+                EnterLane(lanes[i].SceneName);
+                Assert.Equal((i + 1) + " - " + lanes[i].DisplayName, Challenge.LaneName.text);
+                Stroke(1.2f);
+                if (i == 17) break;
+                // The scorecard after each lane: this lane's ace, the lanes to come unplayed.
+                RunUntil(() => Challenge.Scorecard.activeSelf, 30);
+                var rows = Challenge.ScorecardView.LanesContainer.GetComponentsInChildren<ListRowView>();
+                Assert.Equal(new[] { "1", "-" }, new[] { rows[i].Value.text, rows[i + 1].Value.text });
+                Assert.Equal(i + 1 + "", Challenge.ScorecardView.TotalText.text);
+                Challenge.SkipScoreCard();
+            }
+            // The results: fee, reward under par, world record (the first score of the course), the next course unlocked.
+            var view = Challenge;
+            RunUntil(() => view.EndGamePanelContainer.activeSelf && view.TotalValueText.text != "", 30);
+            Assert.False(view.Scorecard.activeSelf);
+            Assert.Equal("18", view.EndScorecardView.TotalText.text);
+            Assert.Contains("-10", view.RegistrationFeeValueText.text);
+            Assert.Contains("+36", view.ScoreRewardValueText.text);
+            Assert.Contains("+50", view.WorldRecordRewardValueText.text);
+            Assert.Contains("+76", view.TotalValueText.text);
+            Assert.Equal(Translation.Get("ALERT_MESSAGE_NEW_WORLD_RECORD").ToUpper(), view.SubtitleText.text);
+            Assert.Equal(Translation.Get("NEW_COURSE_UNLOCKED"), view.UnderCourseDetailText.text);
+            Assert.True(view.NextCourseButtonGO.activeSelf);
+            Assert.Equal(176, Game.Account.Credits);
+            Assert.Contains(2, Game.Account.Courses);
+            var score = Server.Scores.Single();
+            Assert.Equal(Enumerable.Repeat(1, 18), score.LaneScores);
+
+            // The next course, straight from the results; left again through Abort.
+            view.PlayNextCourse();
+            EnterLane("pyramids france");
+            Assert.Same(Game.AllCourses[1], Game.CurrentLocalGame.Course);
+            view = Challenge;
+            view.Abort();
+            WaitAlert("ALERT_ARE_YOU_SURE_TITLE").OkClick();
+            RunUntil(() => view.EndGamePanelContainer.activeSelf);
+            view.BackToMenu();
+            RunUntil(() => Menu != null && Menu.CourseRecordsView._lines.Count == 0);
+            Menu.CourseRecordsButtonClick();
+            RunUntil(() => Menu.CourseRecordsView._lines.Count == 1);
+            var row = Menu.CourseRecordsView._lines[0].transform;
+            Assert.Equal("Ace 18", row.GetChild(1).GetChild(0).GetComponent<Text>().text + " " + row.GetChild(2).GetChild(0).GetComponent<Text>().text);
+        }
+
+        [Fact]
+        public void AnAbortedChallengeKeepsTheFeeAndCanBeTriedAgain()
+        {
+            RequestChallenge(LaunchToMenu());
+            EnterLane("pyramids");
+            Challenge.Pause();
+            Challenge.Abort();
+            WaitAlert("ALERT_ARE_YOU_SURE_TITLE").OkClick();
+            var view = Challenge;
+            Assert.True(view.WaitingForServerPanel.activeSelf);
+            RunUntil(() => view.EndGamePanelContainer.activeSelf && view.TotalValueText.text != "");
+            Assert.Equal(1, Received("18 holes abandonned"));
+            Assert.False(view.WaitingForServerPanel.activeSelf);
+            Assert.Contains("-10", view.TotalValueText.text);
+            Assert.Equal(90, Game.Account.Credits);
+            Assert.True(view.TryAgainButtonGO.activeSelf);
+            Assert.False(view.NextCourseButtonGO.activeSelf);
+            Assert.Empty(Server.Scores);
+
+            view.TryAgain();
+            RunUntil(() => Challenge != view);
+            EnterLane("pyramids");
+            Assert.Equal(2, Received("request 18 holes challenge"));
+            Assert.Equal("1 - " + Game.AllCourses[0].Lanes[0].DisplayName, Challenge.LaneName.text);
+        }
+
+        [Fact]
+        public void EighteenHolesWithTooFewCreditsConvertsGoldThenStarts()
+        {
+            LaunchToMenu();
+            var account = Server.Accounts.Single();
+            account.Credits = 5;
+            account.GoldCredits = 1;
+            var menu = RequestChallenge(Relaunch());
+            var alert = WaitAlert("ALERT_INSUFFICIENT_FUNDS_TITLE");
+            Assert.StartsWith(Translation.Get("ALERT_INSUFFICIENT_FUNDS_FOR_18HOLES"), alert.Message.text);
+            Assert.Equal(1, Received("request 18 holes challenge"));
+            alert.OkClick();
+            EnterLane("pyramids");
+            Assert.Equal(2, Received("request 18 holes challenge"));
+            Assert.Equal(new[] { 5, 0 }, new[] { account.Credits, account.GoldCredits });
+        }
+
         [Fact]
         public void Job16_TutorialOnTheFirstLaunch()
         {
