@@ -76,7 +76,8 @@ namespace GameServer
 					PlayersInMatch = 2 * _sessions.Values.Count(x => x.Duel != null && x.Duel.Started),
 					C = Settings.DuelCourse
 				});
-				send(s, "match", new { OtherPlayerName = Settings.OpponentName, OpponentLadderPoints = Settings.OpponentLadderPoints, LaneIndex = s.Duel.Lane, C = Settings.DuelCourse });
+				if (!Settings.NoOpponent)
+					send(s, "match", new { OtherPlayerName = Settings.OpponentName, OpponentLadderPoints = Settings.OpponentLadderPoints, LaneIndex = s.Duel.Lane, C = Settings.DuelCourse });
 			};
 			_handlers["cancel matchmaking"] = (s, d) =>
 			{

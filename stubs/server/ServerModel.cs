@@ -65,6 +65,8 @@ namespace GameServer
 		public int CourseUnlockGoldPrice { get; set; } = 10;
 		/// <summary>Course ids that exist (18 holes unlocks the next one, "unlock course" accepts these).</summary>
 		public List<int> Courses { get; set; } = new List<int> { 1, 2, 3, 4 };
+		/// <summary>"find opponent" gets the matchmaking info only: nobody else is looking for an opponent.</summary>
+		public bool NoOpponent { get; set; }
 		/// <summary>"accept match" is answered with "accept timeout" instead of "start match".</summary>
 		public bool AnswerAcceptTimeout { get; set; }
 		public string OpponentName { get; set; } = "Bot";
