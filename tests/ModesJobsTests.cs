@@ -156,6 +156,101 @@ namespace GolfMini.Tests
             Assert.Equal(new[] { 5, 0 }, new[] { account.Credits, account.GoldCredits });
         }
 
+        static SuddenDeathMatchView Duel { get { return Object.FindObjectOfType<SuddenDeathMatchView>(); } }
+
+        /// <summary>Menu → online duel (a guest picks a nickname first).</summary>
+        static StartupView StartMatchmaking(StartupView menu)
+        {
+            menu.SuddenDeathButton();
+            if (menu.ChooseNicknameView.gameObject.activeSelf)
+            {
+                menu.ChooseNicknameView.NicknameField.text = "Duelist";
+                menu.ChooseNicknameView.Submit();
+            }
+            return menu;
+        }
+
+        /// <summary>Matchmaking until the stand-in opponent is found.</summary>
+        static StartupView FindOpponent(StartupView menu)
+        {
+            StartMatchmaking(menu);
+            RunUntil(() => Game.CurrentLadderMatch != null);
+            Assert.True(menu.LetsGoButton.activeSelf);
+            return menu;
+        }
+
+        [Fact]
+        public void Job19_OnlineDuel()
+        {
+            // The stand-in opponent aces the first lane (a draw) and takes three strokes on the next.
+            Server.Settings.OpponentStrokesPerLane[0] = 1;
+            var menu = FindOpponent(LaunchToMenu());
+            Assert.Equal("2 players online" + System.Environment.NewLine + "2 players looking for an opponent" + System.Environment.NewLine + "0 players in a match", menu.MatchMakingInfoLabel.text);
+            Assert.Equal(Translation.Get(Game.AllCourses[0].TranslationKey), menu.DuelCourseText.text);
+            Assert.Equal(Translation.Get("OPPONENT_FOUND_TITLE"), menu.MatchMakingSmallTitle.text);
+            menu.AcceptMatch();
+            RunUntil(() => Application.loadedLevelName == "pyramids" && Object.FindObjectOfType<DuelLoadingView>() != null);
+            var loading = Object.FindObjectOfType<DuelLoadingView>();
+            Assert.Equal(new[] { "Duelist", "Bot" }, new[] { loading.PlayerCard.PlayerNameText.text, loading.OpponentCard.PlayerNameText.text });
+            EnterLane("pyramids");
+            Assert.Null(Object.FindObjectOfType<DuelLoadingView>());
+            Assert.Equal(Game.AllCourses[0].Lanes[0].DisplayName, Duel.LaneName.text);
+            Stroke(1.2f);
+            WaitAlert("LADDER_LANE_DRAW_TITLE").TapAnywhereClick();
+            EnterLane("lightning");
+            Stroke(1.2f);
+            var view = Duel;
+            RunUntil(() => view.EndMatchPanel.activeSelf && view.ScoresLabel.text != "", 30);
+            Assert.Equal(new[] { "1", "1" }, Server.ReceivedMessages.Where(m => m.M == "lane finished").Select(m => m.D));
+            Assert.True(view.VictoryTitleBanner.activeSelf);
+            Assert.Equal("Scores: 1-1 / 1-3", view.ScoresLabel.text);
+            Assert.Equal(1020, Game.Account.LadderPoints);
+            // Fee 10, winner's prize 20, two aces 5 each.
+            Assert.Equal(120, Game.Account.Credits);
+            Assert.Contains("+20", view.TotalLabel.text);
+            view.BackToMenu();
+            RunUntil(() => Menu != null);
+            Assert.Null(Game.CurrentLadderMatch);
+        }
+
+        [Fact]
+        public void ADuelSurrenderedFromThePauseMenuIsLost()
+        {
+            FindOpponent(LaunchToMenu()).AcceptMatch();
+            EnterLane("pyramids");
+            var view = Duel;
+            view.Pause();
+            view.Surrender();
+            WaitAlert("ALERT_ARE_YOU_SURE_TITLE").OkClick();
+            RunUntil(() => view.EndMatchPanel.activeSelf && view.ScoresLabel.text != "");
+            Assert.True(view.DefeatTitle.activeSelf);
+            Assert.Equal("Scores: X-X (" + Translation.Get("YOU_SURRENDERED_MINI_EXPLANATION") + ")", view.ScoresLabel.text);
+            Assert.Equal(new[] { 90, 980 }, new[] { Game.Account.Credits, Game.Account.LadderPoints });
+            view.BackToMenu();
+            RunUntil(() => Menu != null);
+        }
+
+        [Fact]
+        public void MatchmakingCanBeCancelledAndAnUnansweredMatchTimesOut()
+        {
+            Server.Settings.NoOpponent = true;
+            var menu = StartMatchmaking(LaunchToMenu());
+            RunUntil(() => menu.MatchMakingInfoLabel.text.StartsWith("2 players online"));
+            Assert.True(menu.DuelBackButton.activeSelf);
+            menu.CancelMatchMaking();
+            Assert.True(menu.MainPanel.activeSelf);
+            Assert.False(menu.MatchMakingPanel.activeSelf);
+            RunUntil(() => Received("cancel matchmaking") == 1);
+
+            Server.Settings.NoOpponent = false;
+            Server.Settings.AnswerAcceptTimeout = true;
+            FindOpponent(menu).AcceptMatch();
+            WaitAlert("ALERT_MATCH_CANCELED_TITLE").TapAnywhereClick();
+            Assert.Null(Game.CurrentLadderMatch);
+            Assert.True(menu.MainPanel.activeSelf);
+            Assert.Equal(100, Server.Accounts.Single().Credits);
+        }
+
         [Fact]
         public void Job16_TutorialOnTheFirstLaunch()
         {
