@@ -682,6 +682,7 @@ public class LevelConfiguration
                     else
                     {
                         laneMultiplayerSupervisor = new HotseatController(rootModel, sceneSwitcher);
+                        localRulesController.AllPlayersAreFinished += laneMultiplayerSupervisor.GoToNextLevel;
                     }
                     log.Info("Checkpoint 25");
                 }
