@@ -252,6 +252,30 @@ namespace GolfMini.Tests
         }
 
         [Fact]
+        public void Job20_HotseatGame()
+        {
+            var menu = LaunchToMenu();
+            var hotseat = (HotseatController)typeof(StartupView).GetField("_hotseatController", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(menu);
+            hotseat.StartLocalMultiplayerGame(new System.Collections.Generic.List<string> { "Ann", "Bob" });
+            EnterLane("pyramids");
+            var game = Game.CurrentLocalGame;
+            var strokes = game.CurrentLaneResults.ResultsPerPlayer;
+            // Ann holes out in one; the lane starts again for Bob, who takes two.
+            Stroke(1.2f);
+            WaitLaneReady();
+            Assert.Equal(new[] { 1, 0 }, strokes.Select(r => r.Strokes));
+            Assert.Equal(new Vector3(0, LaneScenes.R, 0), Ball.transform.position);
+            Assert.StartsWith("1", Object.FindObjectOfType<CommonLaneView>().StrokeNumberText.text);
+            Stroke(0.5f);
+            WaitLaneReady();
+            HitBall((LaneScenes.HolePosition - Ball.transform.position).normalized * 0.8f);
+            // Both done: on to the next lane.
+            EnterLane("lightning");
+            Assert.Equal(new[] { 1, 2 }, strokes.Select(r => r.Strokes));
+            Assert.Same(game.Course.Lanes[1], game.CurrentLane);
+        }
+
+        [Fact]
         public void Job16_TutorialOnTheFirstLaunch()
         {
             HostStart.LoadSplash();
