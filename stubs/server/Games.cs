@@ -216,7 +216,7 @@ namespace GameServer
 			{
 				OtherPlayerStrokeCount = otherStrokes,
 				Rank = rank,
-				RankDiff = rankBefore - rank,
+				RankDiff = rank - rankBefore,
 				Points = account.LadderPoints,
 				PointsDiff = pointsDiff,
 				EndMatchReason = reason,
