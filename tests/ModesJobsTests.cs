@@ -184,6 +184,7 @@ namespace GolfMini.Tests
         {
             // The stand-in opponent aces the first lane (a draw) and takes three strokes on the next.
             Server.Settings.OpponentStrokesPerLane[0] = 1;
+            Server.CreateAccount("Rival").LadderPoints = 1010;
             var menu = FindOpponent(LaunchToMenu());
             Assert.Equal("2 players online" + System.Environment.NewLine + "2 players looking for an opponent" + System.Environment.NewLine + "0 players in a match", menu.MatchMakingInfoLabel.text);
             Assert.Equal(Translation.Get(Game.AllCourses[0].TranslationKey), menu.DuelCourseText.text);
@@ -205,6 +206,8 @@ namespace GolfMini.Tests
             Assert.True(view.VictoryTitleBanner.activeSelf);
             Assert.Equal("Scores: 1-1 / 1-3", view.ScoresLabel.text);
             Assert.Equal(1020, Game.Account.LadderPoints);
+            // Up from second place to first.
+            Assert.EndsWith("(<color=#96D890FF>▲1</color>)", view.RankingLabel.text);
             // Fee 10, winner's prize 20, two aces 5 each.
             Assert.Equal(120, Game.Account.Credits);
             Assert.Contains("+20", view.TotalLabel.text);
