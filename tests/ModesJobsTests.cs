@@ -29,8 +29,6 @@ namespace GolfMini.Tests
             }
         }
 
-        static EighteenHolesChallengeView Challenge { get { return Object.FindObjectOfType<EighteenHolesChallengeView>(); } }
-
         /// <summary>Waits for an open alert with the translated title.</summary>
         static AlertBehaviour WaitAlert(string titleKey)
         {
@@ -52,11 +50,84 @@ namespace GolfMini.Tests
             WaitLaneReady();
         }
 
+        [Fact]
+        public void Job16_TutorialOnTheFirstLaunch()
+        {
+            HostStart.LoadSplash();
+            EnterLane("straight");
+            var view = Tutorial;
+            Assert.Equal("Tutorial - Step 1 of 3", view.TutorialTitle.text);
+            Assert.Equal(Translation.Get("TUT_INTRO_STEP1"), MessageText(view.TopTutorialMessageContainer));
+            Assert.True(view.SkipButton.activeSelf);
+            // Step 1 has no OK button: the player swings at once (the swing hint gives way to real input).
+            var swingJoint = GameObject.Find("pitch and roll anchor point").GetComponent<ConfigurableJoint>();
+            Drag(0, new Vector2(0, -8), 15);
+            Assert.True(swingJoint.targetAngularVelocity.magnitude > 0.1f);
+            Devices.ReleaseMouseButton(0);
+            WaitLaneReady();
+            Stroke(1.2f);
+            RunUntil(() => view.StepFinishedContainer.activeSelf, 30);
+            Assert.Equal(Translation.Get("TUT_STEP_SUCCEEDED_SMALL"), view.StepFinishedMessageLabel.text);
+            view.FinishTutorialStep();
+            RunUntil(() => Application.loadedLevelName == "angle");
+            Assert.Equal(2, PlayerPrefs.GetInt("CurrentTutorialStep"));
+
+            // The next launch resumes at the unfinished step.
+            Player.Reset();
+            PlayerPrefs.FilePath = PrefsFile;
+            HostStart.LoadSplash();
+            EnterLane("angle");
+            view = Tutorial;
+            Assert.Equal(2, Game.CurrentTutorial.CurrentStep);
+            Assert.True(GameObject.Find("tutorial 3d canvas").activeSelf);
+            // Two hint pages, then the view is turned, then the swing.
+            view.CheckTutorialMessage();
+            Assert.Equal("Turn the view to aim before you swing.", MessageText(view.TopTutorialMessageContainer));
+            Drag(1, new Vector2(8, 0), 20);
+            Devices.ReleaseMouseButton(1);
+            RunUntil(() => view.BottomTutorialMessageContainer.activeSelf);
+            Assert.Equal(Translation.Get("TUT_INTRO_STEP2_PART2"), MessageText(view.BottomTutorialMessageContainer));
+            WaitLaneReady();
+            Stroke(1.2f);
+            RunUntil(() => view.StepFinishedContainer.activeSelf, 30);
+            Assert.Equal(Translation.Get("TUT_STEP_SUCCEEDED"), view.StepFinishedMessageLabel.text);
+            view.FinishTutorialStep();
+
+            // The last step: no skip button; its end message, then the menu.
+            EnterLane("loop");
+            view = Tutorial;
+            Assert.False(view.SkipButton.activeSelf);
+            Assert.Equal(Translation.Get("TUT_END_TUTORIAL"), view.SkipButtonText.text);
+            Stroke(1.2f);
+            RunUntil(() => view.StepFinishedContainer.activeSelf, 30);
+            view.FinishTutorialStep();
+            Assert.Equal(Translation.Get("TUTORIAL_FINISH_MESSAGE"), MessageText(view.BottomTutorialMessageContainer));
+            view.CheckTutorialMessage();
+            RunUntil(() => Menu != null);
+            Assert.Null(Game.CurrentTutorial);
+            Assert.Equal(1, PlayerPrefs.GetInt("TutorialAlreadyDone"));
+        }
+
+        [Fact]
+        public void TutorialStepsAndTheWholeTutorialCanBeSkipped()
+        {
+            LaunchToMenu().StartTutorial();
+            EnterLane("straight");
+            Tutorial.SkipTutorialStep();
+            EnterLane("angle");
+            Assert.Equal(2, PlayerPrefs.GetInt("CurrentTutorialStep"));
+            Tutorial.SkipTutorial();
+            RunUntil(() => Menu != null);
+            Assert.Null(Game.CurrentTutorial);
+        }
+
+        static EighteenHolesChallengeView Challenge { get { return Object.FindObjectOfType<EighteenHolesChallengeView>(); } }
+
         /// <summary>Menu → 18 holes → course (a guest picks a nickname first).</summary>
-        StartupView RequestChallenge(StartupView menu, int course = 0)
+        static StartupView RequestChallenge(StartupView menu)
         {
             menu.EighteenHolesButtonClick();
-            menu.CourseSelectionView.SelectCourse(course);
+            menu.CourseSelectionView.SelectCourse(0);
             menu.ChooseNicknameView.NicknameField.text = "Ace";
             menu.ChooseNicknameView.Submit();
             return menu;
@@ -146,7 +217,7 @@ namespace GolfMini.Tests
             var account = Server.Accounts.Single();
             account.Credits = 5;
             account.GoldCredits = 1;
-            var menu = RequestChallenge(Relaunch());
+            RequestChallenge(Relaunch());
             var alert = WaitAlert("ALERT_INSUFFICIENT_FUNDS_TITLE");
             Assert.StartsWith(Translation.Get("ALERT_INSUFFICIENT_FUNDS_FOR_18HOLES"), alert.Message.text);
             Assert.Equal(1, Received("request 18 holes challenge"));
@@ -278,79 +349,5 @@ namespace GolfMini.Tests
             Assert.Same(game.Course.Lanes[1], game.CurrentLane);
         }
 
-        [Fact]
-        public void Job16_TutorialOnTheFirstLaunch()
-        {
-            HostStart.LoadSplash();
-            RunUntil(() => Application.loadedLevelName == "straight");
-            WaitLaneReady();
-            var view = Tutorial;
-            Assert.Equal("Tutorial - Step 1 of 3", view.TutorialTitle.text);
-            Assert.Equal(Translation.Get("TUT_INTRO_STEP1"), MessageText(view.TopTutorialMessageContainer));
-            Assert.True(view.SkipButton.activeSelf);
-            // Step 1 has no OK button: the player swings at once (the swing hint gives way to real input).
-            var swingJoint = GameObject.Find("pitch and roll anchor point").GetComponent<ConfigurableJoint>();
-            Drag(0, new Vector2(0, -8), 15);
-            Assert.True(swingJoint.targetAngularVelocity.magnitude > 0.1f);
-            Devices.ReleaseMouseButton(0);
-            WaitLaneReady();
-            Stroke(1.2f);
-            RunUntil(() => view.StepFinishedContainer.activeSelf, 30);
-            Assert.Equal(Translation.Get("TUT_STEP_SUCCEEDED_SMALL"), view.StepFinishedMessageLabel.text);
-            view.FinishTutorialStep();
-            RunUntil(() => Application.loadedLevelName == "angle");
-
-            // The next launch resumes at the unfinished step.
-            Player.Reset();
-            PlayerPrefs.FilePath = PrefsFile;
-            HostStart.LoadSplash();
-            RunUntil(() => Application.loadedLevelName == "angle");
-            WaitLaneReady();
-            view = Tutorial;
-            Assert.Equal(2, Game.CurrentTutorial.CurrentStep);
-            Assert.True(GameObject.Find("tutorial 3d canvas").activeSelf);
-            // Two hint pages, then the view is turned, then the swing.
-            view.CheckTutorialMessage();
-            Assert.Equal("Turn the view to aim before you swing.", MessageText(view.TopTutorialMessageContainer));
-            Drag(1, new Vector2(8, 0), 20);
-            Devices.ReleaseMouseButton(1);
-            RunUntil(() => view.BottomTutorialMessageContainer.activeSelf);
-            Assert.Equal(Translation.Get("TUT_INTRO_STEP2_PART2"), MessageText(view.BottomTutorialMessageContainer));
-            WaitLaneReady();
-            Stroke(1.2f);
-            RunUntil(() => view.StepFinishedContainer.activeSelf, 30);
-            Assert.Equal(Translation.Get("TUT_STEP_SUCCEEDED"), view.StepFinishedMessageLabel.text);
-            view.FinishTutorialStep();
-            RunUntil(() => Application.loadedLevelName == "loop");
-
-            // The last step: no skip button; its end message, then the menu.
-            WaitLaneReady();
-            view = Tutorial;
-            Assert.False(view.SkipButton.activeSelf);
-            Assert.Equal(Translation.Get("TUT_END_TUTORIAL"), view.SkipButtonText.text);
-            Stroke(1.2f);
-            RunUntil(() => view.StepFinishedContainer.activeSelf, 30);
-            view.FinishTutorialStep();
-            Assert.Equal(Translation.Get("TUTORIAL_FINISH_MESSAGE"), MessageText(view.BottomTutorialMessageContainer));
-            view.CheckTutorialMessage();
-            RunUntil(() => Menu != null);
-            Assert.Null(Game.CurrentTutorial);
-            Assert.Equal(1, PlayerPrefs.GetInt("TutorialAlreadyDone"));
-        }
-
-        [Fact]
-        public void TutorialStepsAndTheWholeTutorialCanBeSkipped()
-        {
-            LaunchToMenu().StartTutorial();
-            RunUntil(() => Application.loadedLevelName == "straight");
-            WaitLaneReady();
-            Tutorial.SkipTutorialStep();
-            RunUntil(() => Application.loadedLevelName == "angle");
-            Assert.Equal(2, PlayerPrefs.GetInt("CurrentTutorialStep"));
-            WaitLaneReady();
-            Tutorial.SkipTutorial();
-            RunUntil(() => Menu != null);
-            Assert.Null(Game.CurrentTutorial);
-        }
     }
 }
