@@ -245,6 +245,8 @@ namespace UnityEngine.StandIn
         internal static void SetIgnored(Collider a, Collider b, bool ignore)
         {
             if (a == null || b == null) return;
+            // Pairs of colliders destroyed since (earlier scenes) go too.
+            _ignored.RemoveWhere(p => p.Item1.m_destroyed || p.Item2.m_destroyed);
             if (ignore) _ignored.Add((a, b));
             else _ignored.Remove((a, b));
         }
@@ -337,6 +339,8 @@ namespace UnityEngine.StandIn
         private static void updateContacts()
         {
             var colliders = ActiveColliders();
+            // Each collider's bounds once a step, a little enlarged: pairs whose bounds are apart are skipped.
+            var near = colliders.Select(c => { var b = c.bounds; b.extents += new Vector3(1e-4f, 1e-4f, 1e-4f); return b; }).ToList();
             var bodies = colliders.Select(c => c.attachedRigidbody).ToList();
             var current = new List<Contact>();
             for (int i = 0; i < colliders.Count; i++)
@@ -351,7 +355,7 @@ namespace UnityEngine.StandIn
                     bool trigger = a.isTrigger || b.isTrigger;
                     // PhysX reports a collision (not a trigger) only when one of the bodies is dynamic.
                     if (!trigger && (ra == null || ra.isKinematic) && (rb == null || rb.isKinematic)) continue;
-                    if (IsIgnored(a, b) || !overlaps(a, b)) continue;
+                    if (!near[i].Intersects(near[j]) || IsIgnored(a, b) || !overlaps(a, b)) continue;
                     current.Add(new Contact { A = a, B = b, Trigger = trigger });
                 }
             }

@@ -1,0 +1,353 @@
+using System.Linq;
+using GolfMini.Host;
+using UnityEngine;
+using UnityEngine.StandIn;
+using UnityEngine.UI;
+using Xunit;
+
+namespace GolfMini.Tests
+{
+    /// <summary>Jobs 16, 18, 19 and 20 (game modes), and the mode rules they rest on.</summary>
+    public class ModesJobsTests : GameTest
+    {
+        static CommonTutorialView Tutorial { get { return Object.FindObjectOfType<CommonTutorialView>(); } }
+
+        static string MessageText(GameObject container) { return container.transform.GetChild(0).GetComponent<Text>().text; }
+
+        /// <summary>Holds a mouse button and drags the pointer by step pixels a frame, for frames frames, then lets go.</summary>
+        static void Drag(int button, Vector2 step, int frames)
+        {
+            var at = new Vector2(640, 360);
+            Devices.MoveMouse(at);
+            Devices.PressMouseButton(button);
+            RunFrames(2);
+            for (int i = 0; i < frames; i++)
+            {
+                at += step;
+                Devices.MoveMouse(at);
+                RunFrames(1);
+            }
+        }
+
+        /// <summary>Waits for an open alert with the translated title.</summary>
+        static AlertBehaviour WaitAlert(string titleKey)
+        {
+            AlertBehaviour alert = null;
+            RunUntil(() => (alert = Object.FindObjectsOfType<AlertBehaviour>().FirstOrDefault(a => a.Title.text == Translation.Get(titleKey))) != null, 30);
+            return alert;
+        }
+
+        /// <summary>
+        /// Runs until the lane is loaded and a stroke is possible, the player tapping through the
+        /// opening camera glide (it then runs four times faster).
+        /// </summary>
+        static void EnterLane(string scene)
+        {
+            RunUntil(() => Application.loadedLevelName == scene && GameObject.Find("main camera") != null);
+            Devices.PressMouseButton(0);
+            RunUntil(() => GameObject.Find("main camera") == null);
+            Devices.ReleaseMouseButton(0);
+            WaitLaneReady();
+        }
+
+        [Fact]
+        public void Job16_TutorialOnTheFirstLaunch()
+        {
+            HostStart.LoadSplash();
+            EnterLane("straight");
+            var view = Tutorial;
+            Assert.Equal("Tutorial - Step 1 of 3", view.TutorialTitle.text);
+            Assert.Equal(Translation.Get("TUT_INTRO_STEP1"), MessageText(view.TopTutorialMessageContainer));
+            Assert.True(view.SkipButton.activeSelf);
+            // Step 1 has no OK button: the player swings at once (the swing hint gives way to real input).
+            var swingJoint = GameObject.Find("pitch and roll anchor point").GetComponent<ConfigurableJoint>();
+            Drag(0, new Vector2(0, -8), 15);
+            Assert.True(swingJoint.targetAngularVelocity.magnitude > 0.1f);
+            Devices.ReleaseMouseButton(0);
+            WaitLaneReady();
+            Stroke(1.2f);
+            RunUntil(() => view.StepFinishedContainer.activeSelf, 30);
+            Assert.Equal(Translation.Get("TUT_STEP_SUCCEEDED_SMALL"), view.StepFinishedMessageLabel.text);
+            view.FinishTutorialStep();
+            RunUntil(() => Application.loadedLevelName == "angle");
+            Assert.Equal(2, PlayerPrefs.GetInt("CurrentTutorialStep"));
+
+            // The next launch resumes at the unfinished step.
+            Player.Reset();
+            PlayerPrefs.FilePath = PrefsFile;
+            HostStart.LoadSplash();
+            EnterLane("angle");
+            view = Tutorial;
+            Assert.Equal(2, Game.CurrentTutorial.CurrentStep);
+            Assert.True(GameObject.Find("tutorial 3d canvas").activeSelf);
+            // Two hint pages, then the view is turned, then the swing.
+            view.CheckTutorialMessage();
+            Assert.Equal("Turn the view to aim before you swing.", MessageText(view.TopTutorialMessageContainer));
+            Drag(1, new Vector2(8, 0), 20);
+            Devices.ReleaseMouseButton(1);
+            RunUntil(() => view.BottomTutorialMessageContainer.activeSelf);
+            Assert.Equal(Translation.Get("TUT_INTRO_STEP2_PART2"), MessageText(view.BottomTutorialMessageContainer));
+            WaitLaneReady();
+            Stroke(1.2f);
+            RunUntil(() => view.StepFinishedContainer.activeSelf, 30);
+            Assert.Equal(Translation.Get("TUT_STEP_SUCCEEDED"), view.StepFinishedMessageLabel.text);
+            view.FinishTutorialStep();
+
+            // The last step: no skip button; its end message, then the menu.
+            EnterLane("loop");
+            view = Tutorial;
+            Assert.False(view.SkipButton.activeSelf);
+            Assert.Equal(Translation.Get("TUT_END_TUTORIAL"), view.SkipButtonText.text);
+            Stroke(1.2f);
+            RunUntil(() => view.StepFinishedContainer.activeSelf, 30);
+            view.FinishTutorialStep();
+            Assert.Equal(Translation.Get("TUTORIAL_FINISH_MESSAGE"), MessageText(view.BottomTutorialMessageContainer));
+            view.CheckTutorialMessage();
+            RunUntil(() => Menu != null);
+            Assert.Null(Game.CurrentTutorial);
+            Assert.Equal(1, PlayerPrefs.GetInt("TutorialAlreadyDone"));
+        }
+
+        [Fact]
+        public void TutorialStepsAndTheWholeTutorialCanBeSkipped()
+        {
+            LaunchToMenu().StartTutorial();
+            EnterLane("straight");
+            Tutorial.SkipTutorialStep();
+            EnterLane("angle");
+            Assert.Equal(2, PlayerPrefs.GetInt("CurrentTutorialStep"));
+            Tutorial.SkipTutorial();
+            RunUntil(() => Menu != null);
+            Assert.Null(Game.CurrentTutorial);
+        }
+
+        static EighteenHolesChallengeView Challenge { get { return Object.FindObjectOfType<EighteenHolesChallengeView>(); } }
+
+        /// <summary>Menu → 18 holes → course (a guest picks a nickname first).</summary>
+        static StartupView RequestChallenge(StartupView menu)
+        {
+            menu.EighteenHolesButtonClick();
+            menu.CourseSelectionView.SelectCourse(0);
+            menu.ChooseNicknameView.NicknameField.text = "Ace";
+            menu.ChooseNicknameView.Submit();
+            return menu;
+        }
+
+        [Fact]
+        public void Job18_EighteenHolesChallenge()
+        {
+            RequestChallenge(LaunchToMenu());
+            var lanes = Game.AllCourses[0].Lanes;
+            for (int i = 0; i < 18; i++)
+            {
+                EnterLane(lanes[i].SceneName);
+                Assert.Equal((i + 1) + " - " + lanes[i].DisplayName, Challenge.LaneName.text);
+                Stroke(1.2f);
+                if (i == 17) break;
+                // The scorecard after each lane: this lane's ace, the lanes to come unplayed.
+                RunUntil(() => Challenge.Scorecard.activeSelf, 30);
+                var rows = Challenge.ScorecardView.LanesContainer.GetComponentsInChildren<ListRowView>();
+                Assert.Equal(new[] { "1", "-" }, new[] { rows[i].Value.text, rows[i + 1].Value.text });
+                Assert.Equal(i + 1 + "", Challenge.ScorecardView.TotalText.text);
+                Challenge.SkipScoreCard();
+            }
+            // The results: fee, reward under par, world record (the first score of the course), the next course unlocked.
+            var view = Challenge;
+            RunUntil(() => view.EndGamePanelContainer.activeSelf && view.TotalValueText.text != "", 30);
+            Assert.False(view.Scorecard.activeSelf);
+            Assert.Equal("18", view.EndScorecardView.TotalText.text);
+            Assert.Contains("-10", view.RegistrationFeeValueText.text);
+            Assert.Contains("+36", view.ScoreRewardValueText.text);
+            Assert.Contains("+50", view.WorldRecordRewardValueText.text);
+            Assert.Contains("+76", view.TotalValueText.text);
+            Assert.Equal(Translation.Get("ALERT_MESSAGE_NEW_WORLD_RECORD").ToUpper(), view.SubtitleText.text);
+            Assert.Equal(Translation.Get("NEW_COURSE_UNLOCKED"), view.UnderCourseDetailText.text);
+            Assert.True(view.NextCourseButtonGO.activeSelf);
+            Assert.Equal(176, Game.Account.Credits);
+            Assert.Contains(2, Game.Account.Courses);
+            var score = Server.Scores.Single();
+            Assert.Equal(Enumerable.Repeat(1, 18), score.LaneScores);
+
+            // The next course, straight from the results; left again through Abort.
+            view.PlayNextCourse();
+            EnterLane("pyramids france");
+            Assert.Same(Game.AllCourses[1], Game.CurrentLocalGame.Course);
+            view = Challenge;
+            view.Abort();
+            WaitAlert("ALERT_ARE_YOU_SURE_TITLE").OkClick();
+            RunUntil(() => view.EndGamePanelContainer.activeSelf);
+            view.BackToMenu();
+            RunUntil(() => Menu != null && Menu.CourseRecordsView._lines.Count == 0);
+            Menu.CourseRecordsButtonClick();
+            RunUntil(() => Menu.CourseRecordsView._lines.Count == 1);
+            var row = Menu.CourseRecordsView._lines[0].transform;
+            Assert.Equal("Ace 18", row.GetChild(1).GetChild(0).GetComponent<Text>().text + " " + row.GetChild(2).GetChild(0).GetComponent<Text>().text);
+        }
+
+        [Fact]
+        public void AnAbortedChallengeKeepsTheFeeAndCanBeTriedAgain()
+        {
+            RequestChallenge(LaunchToMenu());
+            EnterLane("pyramids");
+            Challenge.Pause();
+            Challenge.Abort();
+            WaitAlert("ALERT_ARE_YOU_SURE_TITLE").OkClick();
+            var view = Challenge;
+            Assert.True(view.WaitingForServerPanel.activeSelf);
+            RunUntil(() => view.EndGamePanelContainer.activeSelf && view.TotalValueText.text != "");
+            Assert.Equal(1, Received("18 holes abandonned"));
+            Assert.False(view.WaitingForServerPanel.activeSelf);
+            Assert.Contains("-10", view.TotalValueText.text);
+            Assert.Equal(90, Game.Account.Credits);
+            Assert.True(view.TryAgainButtonGO.activeSelf);
+            Assert.False(view.NextCourseButtonGO.activeSelf);
+            Assert.Empty(Server.Scores);
+
+            view.TryAgain();
+            RunUntil(() => Challenge != view);
+            EnterLane("pyramids");
+            Assert.Equal(2, Received("request 18 holes challenge"));
+            Assert.Equal("1 - " + Game.AllCourses[0].Lanes[0].DisplayName, Challenge.LaneName.text);
+        }
+
+        [Fact]
+        public void EighteenHolesWithTooFewCreditsConvertsGoldThenStarts()
+        {
+            LaunchToMenu();
+            var account = Server.Accounts.Single();
+            account.Credits = 5;
+            account.GoldCredits = 1;
+            RequestChallenge(Relaunch());
+            var alert = WaitAlert("ALERT_INSUFFICIENT_FUNDS_TITLE");
+            Assert.StartsWith(Translation.Get("ALERT_INSUFFICIENT_FUNDS_FOR_18HOLES"), alert.Message.text);
+            Assert.Equal(1, Received("request 18 holes challenge"));
+            alert.OkClick();
+            EnterLane("pyramids");
+            Assert.Equal(2, Received("request 18 holes challenge"));
+            Assert.Equal(new[] { 5, 0 }, new[] { account.Credits, account.GoldCredits });
+        }
+
+        static SuddenDeathMatchView Duel { get { return Object.FindObjectOfType<SuddenDeathMatchView>(); } }
+
+        /// <summary>Menu → online duel (a guest picks a nickname first).</summary>
+        static StartupView StartMatchmaking(StartupView menu)
+        {
+            menu.SuddenDeathButton();
+            if (menu.ChooseNicknameView.gameObject.activeSelf)
+            {
+                menu.ChooseNicknameView.NicknameField.text = "Duelist";
+                menu.ChooseNicknameView.Submit();
+            }
+            return menu;
+        }
+
+        /// <summary>Matchmaking until the stand-in opponent is found.</summary>
+        static StartupView FindOpponent(StartupView menu)
+        {
+            StartMatchmaking(menu);
+            RunUntil(() => Game.CurrentLadderMatch != null);
+            Assert.True(menu.LetsGoButton.activeSelf);
+            return menu;
+        }
+
+        [Fact]
+        public void Job19_OnlineDuel()
+        {
+            // The stand-in opponent aces the first lane (a draw) and takes three strokes on the next.
+            Server.Settings.OpponentStrokesPerLane[0] = 1;
+            Server.CreateAccount("Rival").LadderPoints = 1010;
+            var menu = FindOpponent(LaunchToMenu());
+            Assert.Equal("2 players online" + System.Environment.NewLine + "2 players looking for an opponent" + System.Environment.NewLine + "0 players in a match", menu.MatchMakingInfoLabel.text);
+            Assert.Equal(Translation.Get(Game.AllCourses[0].TranslationKey), menu.DuelCourseText.text);
+            Assert.Equal(Translation.Get("OPPONENT_FOUND_TITLE"), menu.MatchMakingSmallTitle.text);
+            menu.AcceptMatch();
+            RunUntil(() => Application.loadedLevelName == "pyramids" && Object.FindObjectOfType<DuelLoadingView>() != null);
+            var loading = Object.FindObjectOfType<DuelLoadingView>();
+            Assert.Equal(new[] { "Duelist", "Bot" }, new[] { loading.PlayerCard.PlayerNameText.text, loading.OpponentCard.PlayerNameText.text });
+            EnterLane("pyramids");
+            Assert.Null(Object.FindObjectOfType<DuelLoadingView>());
+            Assert.Equal(Game.AllCourses[0].Lanes[0].DisplayName, Duel.LaneName.text);
+            Stroke(1.2f);
+            WaitAlert("LADDER_LANE_DRAW_TITLE").TapAnywhereClick();
+            EnterLane("lightning");
+            Stroke(1.2f);
+            var view = Duel;
+            RunUntil(() => view.EndMatchPanel.activeSelf && view.ScoresLabel.text != "", 30);
+            Assert.Equal(new[] { "1", "1" }, Server.ReceivedMessages.Where(m => m.M == "lane finished").Select(m => m.D));
+            Assert.True(view.VictoryTitleBanner.activeSelf);
+            Assert.Equal("Scores: 1-1 / 1-3", view.ScoresLabel.text);
+            Assert.Equal(1020, Game.Account.LadderPoints);
+            // Up from second place to first.
+            Assert.EndsWith("(<color=#96D890FF>▲1</color>)", view.RankingLabel.text);
+            // Fee 10, winner's prize 20, two aces 5 each.
+            Assert.Equal(120, Game.Account.Credits);
+            Assert.Contains("+20", view.TotalLabel.text);
+            view.BackToMenu();
+            RunUntil(() => Menu != null);
+            Assert.Null(Game.CurrentLadderMatch);
+        }
+
+        [Fact]
+        public void ADuelSurrenderedFromThePauseMenuIsLost()
+        {
+            FindOpponent(LaunchToMenu()).AcceptMatch();
+            EnterLane("pyramids");
+            var view = Duel;
+            view.Pause();
+            view.Surrender();
+            WaitAlert("ALERT_ARE_YOU_SURE_TITLE").OkClick();
+            RunUntil(() => view.EndMatchPanel.activeSelf && view.ScoresLabel.text != "");
+            Assert.True(view.DefeatTitle.activeSelf);
+            Assert.Equal("Scores: X-X (" + Translation.Get("YOU_SURRENDERED_MINI_EXPLANATION") + ")", view.ScoresLabel.text);
+            Assert.Equal(new[] { 90, 980 }, new[] { Game.Account.Credits, Game.Account.LadderPoints });
+            view.BackToMenu();
+            RunUntil(() => Menu != null);
+        }
+
+        [Fact]
+        public void MatchmakingCanBeCancelledAndAnUnansweredMatchTimesOut()
+        {
+            Server.Settings.NoOpponent = true;
+            var menu = StartMatchmaking(LaunchToMenu());
+            RunUntil(() => menu.MatchMakingInfoLabel.text.StartsWith("2 players online"));
+            Assert.True(menu.DuelBackButton.activeSelf);
+            menu.CancelMatchMaking();
+            Assert.True(menu.MainPanel.activeSelf);
+            Assert.False(menu.MatchMakingPanel.activeSelf);
+            RunUntil(() => Received("cancel matchmaking") == 1);
+
+            Server.Settings.NoOpponent = false;
+            Server.Settings.AnswerAcceptTimeout = true;
+            FindOpponent(menu).AcceptMatch();
+            WaitAlert("ALERT_MATCH_CANCELED_TITLE").TapAnywhereClick();
+            Assert.Null(Game.CurrentLadderMatch);
+            Assert.True(menu.MainPanel.activeSelf);
+            Assert.Equal(100, Server.Accounts.Single().Credits);
+        }
+
+        [Fact]
+        public void Job20_HotseatGame()
+        {
+            var menu = LaunchToMenu();
+            var hotseat = (HotseatController)typeof(StartupView).GetField("_hotseatController", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(menu);
+            hotseat.StartLocalMultiplayerGame(new System.Collections.Generic.List<string> { "Ann", "Bob" });
+            EnterLane("pyramids");
+            var game = Game.CurrentLocalGame;
+            var strokes = game.CurrentLaneResults.ResultsPerPlayer;
+            // Ann holes out in one; the lane starts again for Bob, who takes two.
+            Stroke(1.2f);
+            WaitLaneReady();
+            Assert.Equal(new[] { 1, 0 }, strokes.Select(r => r.Strokes));
+            Assert.Equal(new Vector3(0, LaneScenes.R, 0), Ball.transform.position);
+            Assert.StartsWith("1", Object.FindObjectOfType<CommonLaneView>().StrokeNumberText.text);
+            Stroke(0.5f);
+            WaitLaneReady();
+            HitBall((LaneScenes.HolePosition - Ball.transform.position).normalized * 0.8f);
+            // Both done: on to the next lane.
+            EnterLane("lightning");
+            Assert.Equal(new[] { 1, 2 }, strokes.Select(r => r.Strokes));
+            Assert.Same(game.Course.Lanes[1], game.CurrentLane);
+        }
+
+    }
+}
