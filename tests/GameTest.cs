@@ -24,6 +24,7 @@ namespace GolfMini.Tests
             Player.Reset();
             Bugsnag.StandInReset();
             Everyplay.StandInReset();
+            Soomla.Store.SoomlaStore.StandInReset();
             Application.platform = RuntimePlatform.WindowsPlayer;
             Application.isEditor = false;
             Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "golfmini-tests", Guid.NewGuid().ToString("N"));
@@ -34,11 +35,11 @@ namespace GolfMini.Tests
 
         public virtual void Dispose()
         {
-            Player.Reset();
             // The game's launch registers its log repositories on the process-wide logger; they end
             // with this run, as they would when the process ends.
             foreach (var repository in logRepositories().Except(_logRepositoriesBefore))
                 Talletra.Logging.Logger.Config.RemoveRepository(repository);
+            Player.Reset();
             Server.Dispose();
             try { Directory.Delete(Application.persistentDataPath, true); } catch (IOException) { }
         }
@@ -59,6 +60,7 @@ namespace GolfMini.Tests
         protected StartupView Relaunch()
         {
             Player.Reset();
+            Soomla.Store.SoomlaStore.StandInReset();
             PlayerPrefs.FilePath = PrefsFile;
             HostStart.LoadSplash();
             // The stored user data alone reads as logged in: wait for the server's login answer too.
@@ -66,7 +68,51 @@ namespace GolfMini.Tests
             return Menu;
         }
 
+        /// <summary>E-mail accounts: no token login, no autologin; waits for the menu and the open socket.</summary>
+        protected StartupView LaunchForEmail()
+        {
+            CodeStage.AntiCheat.ObscuredTypes.ObscuredPrefs.SetBool("TokenLogin", false);
+            CodeStage.AntiCheat.ObscuredTypes.ObscuredPrefs.SetBool("DisableAutologin", true);
+            PlayerPrefs.SetInt("TutorialAlreadyDone", 1);
+            HostStart.LoadSplash();
+            RunUntil(() => Menu != null && Api.Socket.IsOpen);
+            return Menu;
+        }
+
         protected static StartupView Menu { get { return UnityEngine.Object.FindObjectOfType<StartupView>(); } }
+
+        protected static AlertBehaviour[] Alerts { get { return UnityEngine.Object.FindObjectsOfType<AlertBehaviour>(); } }
+
+        protected static string[] AlertTitles() { return Alerts.Select(a => a.Title.text).ToArray(); }
+
+        /// <summary>Waits for an open alert with the translated title (the latest of them).</summary>
+        protected static AlertBehaviour WaitForAlert(string titleKey, double realSeconds = 30)
+        {
+            string title = Translation.Get(titleKey);
+            RunUntil(() => Alerts.Any(a => a.Title.text == title), realSeconds);
+            return Alerts.Last(a => a.Title.text == title);
+        }
+
+        /// <summary>The dev tap code: 7 taps left, 3 right, 4 left, 6 right, closed by a left tap (DebugModeTouchInvoker).</summary>
+        protected static void EnterDevCode()
+        {
+            foreach (var (count, left) in new[] { (7, true), (3, false), (4, true), (6, false), (1, true) })
+                for (int i = 0; i < count; i++)
+                {
+                    Devices.MoveMouse(new Vector2(Screen.width * (left ? 0.25f : 0.75f), Screen.height * 0.25f));
+                    Devices.PressMouseButton(0);
+                    RunFrames(1);
+                    Devices.ReleaseMouseButton(0);
+                    RunFrames(1);
+                }
+        }
+
+        /// <summary>The dev menu element with this label (a switch, slider or list: the control in its row).</summary>
+        protected static T DevItem<T>(iGUICode_debugui ui, string label) where T : iGUI.iGUIElement
+        {
+            var row = ui.DevMenu.GetComponentsInChildren<iGUI.iGUIElement>().First(e => e.transform.parent == ui.DevMenu.transform && e.label.text == label);
+            return row as T ?? row.GetComponentInChildren<T>();
+        }
 
         protected static GolfMini.Model.RootModel Game
         {
@@ -74,6 +120,8 @@ namespace GolfMini.Tests
         }
 
         protected static APIAccessor Api { get { return (APIAccessor)mainConfigurationField("_apiAccessor"); } }
+
+        protected static AccountController AccountController { get { return (AccountController)mainConfigurationField("_accountController"); } }
 
         protected static object mainConfigurationField(string name)
         {

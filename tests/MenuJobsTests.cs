@@ -13,26 +13,12 @@ namespace GolfMini.Tests
     /// <summary>Jobs 1-15 of the start and the menu (startup scene); job 14 (error reports) is ErrorReportTests, the process having three reports a run.</summary>
     public class MenuJobsTests : GameTest
     {
-        /// <summary>Titles of the alerts open now.</summary>
-        private static string[] Alerts()
-        {
-            return Object.FindObjectsOfType<AlertBehaviour>().Select(a => a.Title.text).ToArray();
-        }
-
-        /// <summary>Waits for an open alert with the translated title.</summary>
-        private static AlertBehaviour WaitAlert(string titleKey)
-        {
-            string title = Translation.Get(titleKey);
-            RunUntil(() => Object.FindObjectsOfType<AlertBehaviour>().Any(a => a.Title.text == title));
-            return Object.FindObjectsOfType<AlertBehaviour>().First(a => a.Title.text == title);
-        }
-
         /// <summary>The menu with no alert open and the store manifest in (one without ball images: no download prompt).</summary>
         private StartupView LaunchToQuietMenu()
         {
             Server.StoreManifest["Images"] = new System.Text.Json.Nodes.JsonArray();
             var menu = LaunchToMenu();
-            RunUntil(() => Game.StoreManifest.Version >= 1 && Alerts().Length == 0);
+            RunUntil(() => Game.StoreManifest.Version >= 1 && AlertTitles().Length == 0);
             return menu;
         }
 
@@ -62,8 +48,8 @@ namespace GolfMini.Tests
             HostStart.LoadSplash();
             RunUntil(() => Menu != null);
             Server.Settings.HoldHandshake = false;
-            RunUntil(() => Api.IsServerVersionIncompatible && Alerts().Length > 0);
-            Assert.Equal(new[] { Translation.Get("ALERT_TITLE_NEW_VERSION_AVAILABLE") }, Alerts());
+            RunUntil(() => Api.IsServerVersionIncompatible && AlertTitles().Length > 0);
+            Assert.Equal(new[] { Translation.Get("ALERT_TITLE_NEW_VERSION_AVAILABLE") }, AlertTitles());
             Menu.LeaderBoardsButtonClick();
             Assert.Contains(Object.FindObjectsOfType<AlertBehaviour>(), a => a.Message.text == Translation.Get("ALERT_MESSAGE_UPDATE_REQUIRED_FOR_ONLINE"));
             Assert.False(Menu.LeaderboardContainer.activeSelf);
@@ -79,24 +65,13 @@ namespace GolfMini.Tests
             Assert.True(view.gameObject.activeInHierarchy);
             view.NicknameField.text = "  ";
             view.Submit();
-            Assert.Contains(Translation.Get("ALERT_TITLE_VALIDATION_ERROR"), Alerts());
+            Assert.Contains(Translation.Get("ALERT_TITLE_VALIDATION_ERROR"), AlertTitles());
             Assert.Equal(0, Received("ac:cdn"));
             view.NicknameField.text = "Putter";
             view.Submit();
             RunUntil(() => menu.PlayerNameLabel.text == "Putter");
             Assert.False(view.gameObject.activeSelf);
             Assert.Equal("Putter", Server.Accounts[0].DisplayName);
-        }
-
-        /// <summary>E-mail accounts: no token login, no autologin; waits for the menu and the open socket.</summary>
-        private StartupView LaunchForEmail()
-        {
-            ObscuredPrefs.SetBool("TokenLogin", false);
-            ObscuredPrefs.SetBool("DisableAutologin", true);
-            PlayerPrefs.SetInt("TutorialAlreadyDone", 1);
-            HostStart.LoadSplash();
-            RunUntil(() => Menu != null && Api.Socket.IsOpen);
-            return Menu;
         }
 
         private static void Submit(GameObject screen)
@@ -117,11 +92,11 @@ namespace GolfMini.Tests
             menu.RegisterDisplayNameField.text = "Ann";
             menu.RegisterPasswordField.text = "";
             Submit(menu.RegisterScreen);
-            WaitAlert("ALERT_TITLE_VALIDATION_ERROR").TapAnywhereClick();
-            Assert.Empty(Server.HttpRequests.Where(r => r.Path.EndsWith("/register")));
+            WaitForAlert("ALERT_TITLE_VALIDATION_ERROR").TapAnywhereClick();
+            Assert.DoesNotContain(Server.HttpRequests, r => r.Path.EndsWith("/register"));
             menu.RegisterPasswordField.text = "secret";
             Submit(menu.RegisterScreen);
-            WaitAlert("ALERT_TITLE_REGISTER_SUCCEEDED").TapAnywhereClick();
+            WaitForAlert("ALERT_TITLE_REGISTER_SUCCEEDED").TapAnywhereClick();
             RunUntil(() => Received("auth") == 1);
             Assert.Equal("Ann", Server.FindAccountByEmail("ann@example.org").DisplayName);
             RunUntil(() => Api.Socket.IsAuthenticated);
@@ -141,7 +116,7 @@ namespace GolfMini.Tests
             menu.LoginEmailField.text = "bob@example.org";
             menu.LoginPasswordField.text = "wrong";
             Submit(menu.LoginScreen);
-            RunUntil(() => Alerts().Contains("Mot de passe incorrect"));
+            RunUntil(() => AlertTitles().Contains("Mot de passe incorrect"));
             Assert.False(Game.Account.IsLoggedIn);
 
             menu.LoginPasswordField.text = "right";
@@ -238,7 +213,7 @@ namespace GolfMini.Tests
             RunUntil(() => menu.DuelBannerImage.sprite == menu.FreeBannerSprite);
 
             Server.PushToAll("service alert", "{\"Title\":\"Maintenance\",\"Message\":\"Back at noon\"}");
-            RunUntil(() => Alerts().Contains("Maintenance"));
+            RunUntil(() => AlertTitles().Contains("Maintenance"));
             Assert.Equal("Back at noon", Object.FindObjectsOfType<AlertBehaviour>().Single(a => a.Title.text == "Maintenance").Message.text);
         }
 
@@ -250,11 +225,11 @@ namespace GolfMini.Tests
             Server.DropConnections();
             RunUntil(() => !Api.Socket.IsOpen);
             menu.LeaderBoardsButtonClick();
-            WaitAlert("TITLE_CONNECTING_TO_SERVER");
+            WaitForAlert("TITLE_CONNECTING_TO_SERVER");
             Assert.False(menu.LeaderboardContainer.activeSelf);
 
             RunUntil(() => menu.LeaderboardContainer.activeSelf, 30);
-            Assert.DoesNotContain(Translation.Get("TITLE_CONNECTING_TO_SERVER"), Alerts());
+            Assert.DoesNotContain(Translation.Get("TITLE_CONNECTING_TO_SERVER"), AlertTitles());
             Assert.Contains(Server.HttpRequests, r => r.Path == "/api/auth/ping");
             int socket = Assert.Single(Server.SocketIds);
             Assert.True(Server.IsSocketConnected(socket));
@@ -288,13 +263,6 @@ namespace GolfMini.Tests
             RunUntil(() => !Server.IsSocketConnected(socket));
         }
 
-        /// <summary>The dev menu element with this label (a switch, slider or list: the control in its row).</summary>
-        private static T DevItem<T>(iGUICode_debugui ui, string label) where T : iGUIElement
-        {
-            var row = ui.DevMenu.GetComponentsInChildren<iGUIElement>().First(e => e.transform.parent == ui.DevMenu.transform && e.label.text == label);
-            return row as T ?? row.GetComponentInChildren<T>();
-        }
-
         private static iGUICode_debugui OpenDevMenu()
         {
             var ui = Object.FindObjectOfType<iGUICode_debugui>();
@@ -326,15 +294,7 @@ namespace GolfMini.Tests
             var ui = Object.FindObjectOfType<iGUICode_debugui>();
             var debugView = Object.FindObjectOfType<Canvas>().GetComponentsInChildren<DebugView>(true).Single();
             Assert.False(debugView.gameObject.activeSelf);
-            foreach (var tap in new[] { 7, 3, 4, 6, 1 }.Select((count, i) => new { count, x = i % 2 == 0 ? 0.25f : 0.75f }))
-                for (int i = 0; i < tap.count; i++)
-                {
-                    Devices.MoveMouse(new Vector2(Screen.width * tap.x, Screen.height * 0.25f));
-                    Devices.PressMouseButton(0);
-                    RunFrames(1);
-                    Devices.ReleaseMouseButton(0);
-                    RunFrames(1);
-                }
+            EnterDevCode();
             Assert.True(Game.DevCodeEntered);
             Assert.True(debugView.gameObject.activeSelf);
             Assert.True(ui.DbgButton.enabled);
@@ -373,7 +333,7 @@ namespace GolfMini.Tests
             Assert.Equal(new[] { Soomla.Profile.Provider.FACEBOOK, Soomla.Profile.Provider.GOOGLE }, attempts.Skip(before));
             Assert.Equal(0, Received("autologin"));
             Assert.Null(Game.Account.DisplayName);
-            Assert.Empty(Alerts());
+            Assert.Empty(AlertTitles());
             Assert.True(menu.MainPanel.activeSelf);
             menu.LeaderBoardsButtonClick();
             Assert.True(menu.LeaderboardContainer.activeSelf);

@@ -29,14 +29,6 @@ namespace GolfMini.Tests
             }
         }
 
-        /// <summary>Waits for an open alert with the translated title.</summary>
-        static AlertBehaviour WaitAlert(string titleKey)
-        {
-            AlertBehaviour alert = null;
-            RunUntil(() => (alert = Object.FindObjectsOfType<AlertBehaviour>().FirstOrDefault(a => a.Title.text == Translation.Get(titleKey))) != null, 30);
-            return alert;
-        }
-
         /// <summary>
         /// Runs until the lane is loaded and a stroke is possible, the player tapping through the
         /// opening camera glide (it then runs four times faster).
@@ -174,7 +166,7 @@ namespace GolfMini.Tests
             Assert.Same(Game.AllCourses[1], Game.CurrentLocalGame.Course);
             view = Challenge;
             view.Abort();
-            WaitAlert("ALERT_ARE_YOU_SURE_TITLE").OkClick();
+            WaitForAlert("ALERT_ARE_YOU_SURE_TITLE").OkClick();
             RunUntil(() => view.EndGamePanelContainer.activeSelf);
             view.BackToMenu();
             RunUntil(() => Menu != null && Menu.CourseRecordsView._lines.Count == 0);
@@ -191,7 +183,7 @@ namespace GolfMini.Tests
             EnterLane("pyramids");
             Challenge.Pause();
             Challenge.Abort();
-            WaitAlert("ALERT_ARE_YOU_SURE_TITLE").OkClick();
+            WaitForAlert("ALERT_ARE_YOU_SURE_TITLE").OkClick();
             var view = Challenge;
             Assert.True(view.WaitingForServerPanel.activeSelf);
             RunUntil(() => view.EndGamePanelContainer.activeSelf && view.TotalValueText.text != "");
@@ -218,7 +210,7 @@ namespace GolfMini.Tests
             account.Credits = 5;
             account.GoldCredits = 1;
             RequestChallenge(Relaunch());
-            var alert = WaitAlert("ALERT_INSUFFICIENT_FUNDS_TITLE");
+            var alert = WaitForAlert("ALERT_INSUFFICIENT_FUNDS_TITLE");
             Assert.StartsWith(Translation.Get("ALERT_INSUFFICIENT_FUNDS_FOR_18HOLES"), alert.Message.text);
             Assert.Equal(1, Received("request 18 holes challenge"));
             alert.OkClick();
@@ -268,7 +260,7 @@ namespace GolfMini.Tests
             Assert.Null(Object.FindObjectOfType<DuelLoadingView>());
             Assert.Equal(Game.AllCourses[0].Lanes[0].DisplayName, Duel.LaneName.text);
             Stroke(1.2f);
-            WaitAlert("LADDER_LANE_DRAW_TITLE").TapAnywhereClick();
+            WaitForAlert("LADDER_LANE_DRAW_TITLE").TapAnywhereClick();
             EnterLane("lightning");
             Stroke(1.2f);
             var view = Duel;
@@ -295,7 +287,7 @@ namespace GolfMini.Tests
             var view = Duel;
             view.Pause();
             view.Surrender();
-            WaitAlert("ALERT_ARE_YOU_SURE_TITLE").OkClick();
+            WaitForAlert("ALERT_ARE_YOU_SURE_TITLE").OkClick();
             RunUntil(() => view.EndMatchPanel.activeSelf && view.ScoresLabel.text != "");
             Assert.True(view.DefeatTitle.activeSelf);
             Assert.Equal("Scores: X-X (" + Translation.Get("YOU_SURRENDERED_MINI_EXPLANATION") + ")", view.ScoresLabel.text);
@@ -319,7 +311,7 @@ namespace GolfMini.Tests
             Server.Settings.NoOpponent = false;
             Server.Settings.AnswerAcceptTimeout = true;
             FindOpponent(menu).AcceptMatch();
-            WaitAlert("ALERT_MATCH_CANCELED_TITLE").TapAnywhereClick();
+            WaitForAlert("ALERT_MATCH_CANCELED_TITLE").TapAnywhereClick();
             Assert.Null(Game.CurrentLadderMatch);
             Assert.True(menu.MainPanel.activeSelf);
             Assert.Equal(100, Server.Accounts.Single().Credits);

@@ -8,26 +8,11 @@ namespace GolfMini.Tests
     public class NetworkTests : GameTest
     {
         [Fact]
-        public void AFreshStartRegistersADeviceAccountAndTheNextStartLogsInWithItsToken()
-        {
-            LaunchToMenu();
-            var account = Server.Accounts.Single();
-            Assert.Equal(1, Received("ac:tr"));
-            Assert.Equal(account.Token, Game.Account.Token);
-
-            Relaunch();
-            RunUntil(() => Server.SocketIds.Count == 2 && Server.AccountOfSocket(Server.SocketIds.Last()) != null);
-            Assert.Equal(1, Received("ac:tr"));
-            Assert.Contains(account.Token, Server.ReceivedMessages.Single(m => m.M == "ac:tl").D);
-            Assert.Same(account, Server.AccountOfSocket(Server.SocketIds.Last()));
-        }
-
-        [Fact]
         public void MessagesAreNumberedFromOneAndAMessageSentWhileBrokenArrivesOnceAfterTheReconnect()
         {
             LaunchToMenu();
             breakConnection();
-            accountController().ChangeDisplayName("Nick");
+            AccountController.ChangeDisplayName("Nick");
             RunUntil(() => Game.Account.DisplayName == "Nick", 40);
 
             var ids = Server.ReceivedMessages.Select(m => m.Id).ToList();
@@ -54,12 +39,8 @@ namespace GolfMini.Tests
         public void ASocketAuthenticationRefusedOnReconnectLogsOut()
         {
             Server.CreateAccount("Ann", "ann@example.org", "secret");
-            CodeStage.AntiCheat.ObscuredTypes.ObscuredPrefs.SetBool("TokenLogin", false);
-            CodeStage.AntiCheat.ObscuredTypes.ObscuredPrefs.SetBool("DisableAutologin", true);
-            UnityEngine.PlayerPrefs.SetInt("TutorialAlreadyDone", 1);
-            GolfMini.Host.HostStart.LoadSplash();
-            RunUntil(() => Menu != null && Server.SocketIds.Count == 1);
-            accountController().Login("ann@example.org", "secret", (known, title, text) => true, () => { });
+            LaunchForEmail();
+            AccountController.Login("ann@example.org", "secret", (known, title, text) => true, () => { });
             RunUntil(() => Api.Socket.IsAuthenticated && Game.Account.DisplayName == "Ann");
 
             Server.FindAccountByEmail("ann@example.org").Password = "changed";
@@ -74,11 +55,6 @@ namespace GolfMini.Tests
             Player.BroadcastToAll("OnApplicationPause", true);
             RunFrames(2);
             Player.BroadcastToAll("OnApplicationPause", false);
-        }
-
-        private static AccountController accountController()
-        {
-            return (AccountController)typeof(MainConfiguration).GetField("_accountController", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(MainConfiguration.Instance);
         }
     }
 
@@ -96,10 +72,11 @@ namespace GolfMini.Tests
             for (int i = 0; i < 5; i++)
             {
                 UnityEngine.Debug.LogError("failure " + i);
-                RunFrames(200);
+                RunFrames(200); // reports are sent at least 3 s apart
             }
             RunUntil(() => errorReports() >= 3);
-            RunFrames(60);
+            var settled = System.DateTime.UtcNow.AddSeconds(1);
+            RunUntil(() => System.DateTime.UtcNow > settled);
             Assert.Equal(3, errorReports());
             Assert.Contains("failure 0", Server.HttpRequests.First(r => r.Path == "/api/auth/error-report").Body);
             Assert.Contains(Bugsnag.StandInHandledLogs, l => l.Message == "failure 0" && l.Type == UnityEngine.LogType.Error);

@@ -203,15 +203,6 @@ namespace GolfMini.Tests
     /// <summary>The shop tests' steps: alerts, product tiles, the shop scene, a launch with given balances.</summary>
     public abstract class ShopTest : GameTest
     {
-        protected static AlertBehaviour[] Alerts { get { return UnityEngine.Object.FindObjectsOfType<AlertBehaviour>(); } }
-
-        protected static AlertBehaviour WaitForAlert(string titleKey)
-        {
-            string title = Translation.Get(titleKey);
-            RunUntil(() => Alerts.Any(a => a.Title.text == title));
-            return Alerts.Last(a => a.Title.text == title);
-        }
-
         protected static void TapAlert(string titleKey, string message = null)
         {
             var alert = WaitForAlert(titleKey);
@@ -259,9 +250,6 @@ namespace GolfMini.Tests
             AcceptDownloadPrompt();
             Server.Accounts[0].Credits = credits;
             Server.Accounts[0].GoldCredits = gold;
-            // Earlier launches' ShopControllers stay subscribed to the store's static events.
-            StoreEvents.OnMarketPurchaseStarted = StoreEvents.OnMarketPurchaseCancelled = null;
-            StoreEvents.OnMarketPurchase = null;
             Relaunch();
             RunUntil(() => Game.Account.Credits == credits && !Menu.LoadingView.gameObject.activeSelf);
         }

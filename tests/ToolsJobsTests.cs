@@ -40,7 +40,7 @@ namespace GolfMini.Tests
                     http.PostAsync("http://" + Server.Endpoint + "/admin/push",
                         new StringContent(JsonConvert.SerializeObject(new { M = "push invite", D = question }))).Result.EnsureSuccessStatusCode();
                     AlertBehaviour alert = null;
-                    RunUntil(() => (alert = UnityEngine.Object.FindObjectsOfType<AlertBehaviour>().FirstOrDefault(a => a.Message.text == question)) != null);
+                    RunUntil(() => (alert = Alerts.FirstOrDefault(a => a.Message.text == question)) != null);
                     Assert.Equal("Mini Golf", alert.Title.text);
                     Assert.Equal("Yes", alert.OkButtonText.text);
                     if (yes) alert.OkClick(); else alert.CancelClick();
@@ -60,31 +60,21 @@ namespace GolfMini.Tests
             Application.isEditor = true;
             inTempDirectory(() =>
             {
-                try
-                {
-                    LaunchToMenu();
-                    Assert.False(File.Exists("log/Test.log"));
-                    var dev = openDevMenu();
-                    devMenuElement<iGUIContainer>(dev, "Log to file").GetComponentInChildren<iGUISwitch>().setValue(true, true);
+                LaunchToMenu();
+                Assert.False(File.Exists("log/Test.log"));
+                var dev = openDevMenu();
+                DevItem<iGUIContainer>(dev, "Log to file").GetComponentInChildren<iGUISwitch>().setValue(true, true);
 
-                    devButton(dev, "See in-memory logs");
-                    string memLog = TalletraContainer.GetPersistentScriptInstance<InMemoryTextLogRepo>().CurrentLogText;
-                    Assert.Contains("Scene startup was loaded", memLog);
-                    Assert.Equal(memLog, dev.LogLabel.label.text);
-                    var view = UnityEngine.Object.FindObjectOfType<DebugView>();
-                    view.ToggleDebugView();
-                    Assert.Equal(memLog, view.LogText.text);
+                devButton(dev, "See in-memory logs");
+                string memLog = TalletraContainer.GetPersistentScriptInstance<InMemoryTextLogRepo>().CurrentLogText;
+                Assert.Contains("Scene startup was loaded", memLog);
+                Assert.Equal(memLog, dev.LogLabel.label.text);
+                var view = UnityEngine.Object.FindObjectOfType<DebugView>();
+                view.ToggleDebugView();
+                Assert.Equal(memLog, view.LogText.text);
 
-                    Relaunch();
-                    Assert.Contains("Scene startup was loaded", File.ReadAllText("log/Test.log"));
-                }
-                finally
-                {
-                    // The logger is process-wide: later tests must not write log/Test.log.
-                    var repositories = (ILogRepository[])typeof(LoggerConfig).GetProperty("Repositories", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Talletra.Logging.Logger.Config);
-                    foreach (var file in repositories.OfType<TextFileLogRepository>())
-                        Talletra.Logging.Logger.Config.RemoveRepository(file);
-                }
+                Relaunch();
+                Assert.Contains("Scene startup was loaded", File.ReadAllText("log/Test.log"));
             });
         }
 
@@ -158,17 +148,7 @@ namespace GolfMini.Tests
         /// <summary>Enters the dev tap code (7 left, 3 right, 4 left, 6 right, closed by a left tap), then taps the debug button.</summary>
         private static iGUICode_debugui openDevMenu()
         {
-            foreach (var (count, left) in new[] { (7, true), (3, false), (4, true), (6, false), (1, true) })
-            {
-                for (int i = 0; i < count; i++)
-                {
-                    Devices.MoveMouse(new Vector2(Screen.width * (left ? 0.25f : 0.75f), Screen.height * 0.25f));
-                    Devices.PressMouseButton(0);
-                    RunFrames(1);
-                    Devices.ReleaseMouseButton(0);
-                    RunFrames(1);
-                }
-            }
+            EnterDevCode();
             var dev = UnityEngine.Object.FindObjectOfType<iGUICode_debugui>();
             Assert.True(dev.DbgButton.enabled);
             dev.DbgButton_Click(dev.DbgButton);
@@ -176,14 +156,9 @@ namespace GolfMini.Tests
             return dev;
         }
 
-        private static T devMenuElement<T>(iGUICode_debugui dev, string label) where T : iGUIElement
-        {
-            return dev.DevMenu.GetComponentsInChildren<T>().Single(e => e.label.text == label);
-        }
-
         private static void devButton(iGUICode_debugui dev, string label)
         {
-            var button = devMenuElement<iGUIButton>(dev, label);
+            var button = DevItem<iGUIButton>(dev, label);
             button.clickCallback(button);
         }
 

@@ -35,6 +35,19 @@ namespace Soomla.Store
             _nextPaid = new KeyValuePair<string, string>(purchaseToken, orderId);
         }
 
+        /// <summary>
+        /// Stand-in only (tests): drops the store event listeners and a pending paid purchase, as the
+        /// end of the process would; the catalogue given to Initialize stays.
+        /// </summary>
+        public static void StandInReset()
+        {
+            _nextPaid = null;
+            StandInPurchaseRequests.Clear();
+            StoreEvents.OnMarketPurchaseStarted = StoreEvents.OnMarketPurchaseCancelled = null;
+            StoreEvents.OnMarketPurchase = null;
+            StoreEvents.OnBillingNotSupported = null;
+        }
+
         /// <summary>Stand-in only: the catalogue given to Initialize (null before).</summary>
         public static IStoreAssets StandInAssets { get { return _assets; } }
 
