@@ -12,16 +12,13 @@ namespace Talletra.Flows
         where TContext : IFlowBaseKeyword
         where TSubject : IFlowSubject
     {
-        private TContext _context;
         private IObservable<bool> _predicate;
         private List<Func<bool>> _delegatePredicates = new List<Func<bool>>();
         private List<IEvent> _events = new List<IEvent>();
-        private List<EventActionManager> _managers = new List<EventActionManager>();
 
         public EventActionKeyword(TContext context, TSubject subject)
             : base(context, subject)
         {
-            _context = context;
         }
 
         public override string GetName()
@@ -32,9 +29,7 @@ namespace Talletra.Flows
 
         protected override IFiniteActionManager instantiateActionManager(IFlowBuilder flowBuilder)
         {
-            var manager = new EventActionManager(flowBuilder);
-            _managers.Add(manager);
-            return manager;
+            return new EventActionManager(flowBuilder);
         }
 
         void IExpectEventBase<IEventActionKeyword<TContext, TSubject>, TSubject>.AddEvent(IEvent anEvent)
@@ -65,12 +60,12 @@ namespace Talletra.Flows
 
         string IFlowBaseKeyword.GetFlowName()
         {
-            return _context.GetFlowName();
+            return getContext().GetFlowName();
         }
 
         IFlowBuilder IExposeFlowBuilder.GetFlowBuilder()
         {
-            return _context.GetFlowBuilder();
+            return getContext().GetFlowBuilder();
         }
 
         void IEventObserver.ProcessEvent(IEvent eventWhichOccured)
@@ -88,7 +83,7 @@ namespace Talletra.Flows
                 if (!delegatePredicate())
                     return;
             }
-            foreach (var manager in _managers.ToArray())
+            foreach (EventActionManager manager in new List<IFiniteActionManager>(getActionManagers()))
                 manager.ReleaseWaitingExecutions();
         }
 

@@ -34,6 +34,17 @@ namespace Talletra.Flows
             ((IAcceptOutputFiniteActionManager)context).AddOutputFiniteAction(this);
         }
 
+        protected TContext getContext()
+        {
+            return _context;
+        }
+
+        /// <summary>The managers made so far, one per flow builder.</summary>
+        protected IEnumerable<IFiniteActionManager> getActionManagers()
+        {
+            return _actionManagers.Values;
+        }
+
         protected TSubject getSubject()
         {
             return _subject;
