@@ -92,7 +92,7 @@ namespace GolfMini.Host
 
         private static void buildLane()
         {
-            new GameObject("MainConfiguration").AddComponent<MainConfiguration>();
+            Scenes.mainConfiguration();
 
             box("track", new Vector3(-3, -0.1f, -0.5f), new Vector3(0.5f, 0, 0.5f)).tag = "track";
             var h = HolePosition;
@@ -151,9 +151,7 @@ namespace GolfMini.Host
         private static GameObject canvasAndCamera()
         {
             var root = new GameObject("CanvasAndCamera");
-            var canvas = Ui("Canvas", root.transform, typeof(Canvas), typeof(CanvasScaler));
-            canvas.tag = "main canvas";
-            canvas.SetActive(false);
+            Scenes.mainCanvas(root.transform).gameObject.SetActive(false);
             new GameObject("UICamera", typeof(Camera)).transform.SetParent(root.transform, false);
             return root;
         }
@@ -217,13 +215,9 @@ namespace GolfMini.Host
         /// <summary>The duel's loading view: the two player cards and a loading view that fades out once the lane is ready.</summary>
         private static GameObject duelLoadingView()
         {
-            var go = Ui("DuelLoadingView", null, typeof(CanvasGroup));
+            var go = Ui("DuelLoadingView", null);
             Fill(go.AddComponent<DuelLoadingView>());
-            var loading = go.AddComponent<LoadingView>();
-            loading.FadeoutAtStartup = true;
-            loading.DisplayReadyTimeout = 2.5f;
-            loading.CanvasGroup = go.GetComponent<CanvasGroup>();
-            return Fill(loading).gameObject;
+            return Scenes.AddLoadingView(go).gameObject;
         }
 
         private static GameObject productsView3D()

@@ -80,12 +80,6 @@ namespace GolfMini.Host
             filling.Remove(component.GetType());
         }
 
-        /// <summary>Adds a component and fills it.</summary>
-        public static T AddFilled<T>(GameObject go, int depth = 8) where T : Component
-        {
-            return Fill(go.GetComponent<T>() ?? go.AddComponent<T>(), depth);
-        }
-
         /// <summary>A banner: child 0 an Image, child 1 a Text.</summary>
         public static Transform Banner(string name, Transform parent)
         {

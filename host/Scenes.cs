@@ -31,15 +31,15 @@ namespace GolfMini.Host
                 Resources.RegisterAsset("ball-materials/ball-" + coating + "-material", new Material { name = "ball-" + coating + "-material" });
         }
 
-        private static MainConfiguration mainConfiguration()
+        internal static MainConfiguration mainConfiguration()
         {
             return new GameObject("MainConfiguration").AddComponent<MainConfiguration>();
         }
 
         /// <summary>The screen-space canvas tagged "main canvas" (alerts and the debug view go under it).</summary>
-        private static Transform mainCanvas()
+        internal static Transform mainCanvas(Transform parent = null)
         {
-            var canvas = Ui("Canvas", null, typeof(Canvas), typeof(CanvasScaler));
+            var canvas = Ui("Canvas", parent, typeof(Canvas), typeof(CanvasScaler));
             canvas.tag = "main canvas";
             return canvas.transform;
         }
@@ -47,12 +47,18 @@ namespace GolfMini.Host
         /// <summary>The loading view, tagged and named "LoadingContainer".</summary>
         private static LoadingView loadingView(Transform canvas)
         {
-            var go = Ui("LoadingContainer", canvas, typeof(CanvasGroup));
+            var go = Ui("LoadingContainer", canvas);
             go.tag = "LoadingContainer";
+            return AddLoadingView(go);
+        }
+
+        /// <summary>A loading view that fades out once the scene shows (2.5 s at most on slow frames), with its canvas group.</summary>
+        internal static LoadingView AddLoadingView(GameObject go)
+        {
             var view = go.AddComponent<LoadingView>();
             view.FadeoutAtStartup = true;
             view.DisplayReadyTimeout = 2.5f;
-            view.CanvasGroup = go.GetComponent<CanvasGroup>();
+            view.CanvasGroup = go.GetComponent<CanvasGroup>() ?? go.AddComponent<CanvasGroup>();
             return Fill(view);
         }
 
@@ -127,15 +133,14 @@ namespace GolfMini.Host
         private static void debugUI()
         {
             var root = new GameObject("debugui").AddComponent<iGUIRoot>();
-            var screen = new GameObject("DebugScreen").AddComponent<iGUIContainer>();
-            screen.transform.SetParent(root.transform, false);
-            new GameObject("DbgButton").AddComponent<iGUIButton>().transform.SetParent(root.transform, false);
-            new GameObject("LogLabel").AddComponent<iGUILabel>().transform.SetParent(screen.transform, false);
-            new GameObject("DebugContainerBackgroundImage").AddComponent<iGUIImage>().transform.SetParent(screen.transform, false);
-            new GameObject("LogsScrollView").AddComponent<IGUIScrollViewModded>().transform.SetParent(screen.transform, false);
-            new GameObject("DevMenu").AddComponent<IGUIScrollViewModded>().transform.SetParent(screen.transform, false);
-            new GameObject("CloseButton").AddComponent<iGUIButton>().transform.SetParent(screen.transform, false);
-            new GameObject("SendToSamButton").AddComponent<iGUIButton>().transform.SetParent(screen.transform, false);
+            var screen = Ui<iGUIContainer>("DebugScreen", root.transform);
+            Ui<iGUIButton>("DbgButton", root.transform);
+            Ui<iGUILabel>("LogLabel", screen.transform);
+            Ui<iGUIImage>("DebugContainerBackgroundImage", screen.transform);
+            Ui<IGUIScrollViewModded>("LogsScrollView", screen.transform);
+            Ui<IGUIScrollViewModded>("DevMenu", screen.transform);
+            Ui<iGUIButton>("CloseButton", screen.transform);
+            Ui<iGUIButton>("SendToSamButton", screen.transform);
             root.gameObject.AddComponent<iGUICode_debugui>();
         }
 
