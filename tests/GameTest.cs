@@ -183,6 +183,21 @@ namespace GolfMini.Tests
             RunUntil(() => Ball.rigidbody.velocity == Vector3.zero, 60);
         }
 
+        /// <summary>Holds a mouse button and drags the pointer by step pixels a frame, for frames frames (the caller lets go).</summary>
+        protected static void Drag(int button, Vector2 step, int frames)
+        {
+            var at = new Vector2(640, 360);
+            Devices.MoveMouse(at);
+            Devices.PressMouseButton(button);
+            RunFrames(2);
+            for (int i = 0; i < frames; i++)
+            {
+                at += step;
+                Devices.MoveMouse(at);
+                RunFrames(1);
+            }
+        }
+
         /// <summary>Tracked messages the server received, by name.</summary>
         protected int Received(string m) { return Server.ReceivedMessages.Count(x => x.M == m); }
     }

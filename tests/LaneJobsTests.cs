@@ -147,21 +147,6 @@ namespace GolfMini.Tests
             Assert.Equal(7, LaneScore);
         }
 
-        /// <summary>Holds a mouse button and drags the pointer by step pixels a frame, for frames frames.</summary>
-        static void Drag(int button, Vector2 step, int frames)
-        {
-            var at = new Vector2(640, 360);
-            Devices.MoveMouse(at);
-            Devices.PressMouseButton(button);
-            RunFrames(2);
-            for (int i = 0; i < frames; i++)
-            {
-                at += step;
-                Devices.MoveMouse(at);
-                RunFrames(1);
-            }
-        }
-
         [Fact]
         public void SwingAndAim()
         {

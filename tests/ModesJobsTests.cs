@@ -14,21 +14,6 @@ namespace GolfMini.Tests
 
         static string MessageText(GameObject container) { return container.transform.GetChild(0).GetComponent<Text>().text; }
 
-        /// <summary>Holds a mouse button and drags the pointer by step pixels a frame, for frames frames, then lets go.</summary>
-        static void Drag(int button, Vector2 step, int frames)
-        {
-            var at = new Vector2(640, 360);
-            Devices.MoveMouse(at);
-            Devices.PressMouseButton(button);
-            RunFrames(2);
-            for (int i = 0; i < frames; i++)
-            {
-                at += step;
-                Devices.MoveMouse(at);
-                RunFrames(1);
-            }
-        }
-
         /// <summary>
         /// Runs until the lane is loaded and a stroke is possible, the player tapping through the
         /// opening camera glide (it then runs four times faster).
