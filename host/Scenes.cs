@@ -26,9 +26,22 @@ namespace GolfMini.Host
             Resources.RegisterPrefab("game-ui/DebugView", debugView);
             Resources.RegisterPrefab("game-ui/LoadingContainer", () => loadingView(null).gameObject);
             Resources.RegisterPrefab("HUDFPS", () => new GameObject("HUDFPS", typeof(GUIText), typeof(HUDFPS)));
-            Resources.RegisterPrefab("ScreenshotMachine", () => new GameObject("ScreenshotMachine", typeof(ScreenshotMachine)));
+            Resources.RegisterPrefab("ScreenshotMachine", screenshotMachine);
             foreach (var coating in new[] { "kr", "kx", "kl", "clicker" })
                 Resources.RegisterAsset("ball-materials/ball-" + coating + "-material", new Material { name = "ball-" + coating + "-material" });
+        }
+
+        /// <summary>The screenshot machine with its resolutions (the last one is larger than the stand-in display: skipped).</summary>
+        private static GameObject screenshotMachine()
+        {
+            var machine = new GameObject("ScreenshotMachine").AddComponent<ScreenshotMachine>();
+            machine.Resolutions = new[]
+            {
+                new GolfMini.Resolution { Width = 960, Height = 640, Name = "960x640" },
+                new GolfMini.Resolution { Width = 1280, Height = 720, Name = "1280x720" },
+                new GolfMini.Resolution { Width = 2048, Height = 1536, Name = "2048x1536" },
+            };
+            return machine.gameObject;
         }
 
         internal static MainConfiguration mainConfiguration()

@@ -28,6 +28,7 @@ namespace GolfMini.Tests
             Application.platform = RuntimePlatform.WindowsPlayer;
             Application.isEditor = false;
             Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "golfmini-tests", Guid.NewGuid().ToString("N"));
+            Application.dataPath = Directory.CreateDirectory(Path.Combine(Application.persistentDataPath, "Data")).FullName;
             Server = GameServerStandIn.Start(0);
             PrefsFile = Path.Combine(Application.persistentDataPath, "prefs.json");
             HostStart.Prepare(Server.Endpoint, PrefsFile);
@@ -105,6 +106,15 @@ namespace GolfMini.Tests
                     Devices.ReleaseMouseButton(0);
                     RunFrames(1);
                 }
+        }
+
+        /// <summary>Holds the keys down together for one frame, then lets go.</summary>
+        protected static void PressKeys(params KeyCode[] keys)
+        {
+            foreach (var key in keys) Devices.PressKey(key);
+            RunFrames(1);
+            foreach (var key in keys) Devices.ReleaseKey(key);
+            RunFrames(1);
         }
 
         /// <summary>The dev menu element with this label (a switch, slider or list: the control in its row).</summary>

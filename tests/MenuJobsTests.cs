@@ -294,6 +294,12 @@ namespace GolfMini.Tests
             var ui = Object.FindObjectOfType<iGUICode_debugui>();
             var debugView = Object.FindObjectOfType<Canvas>().GetComponentsInChildren<DebugView>(true).Single();
             Assert.False(debugView.gameObject.activeSelf);
+            PressKeys(KeyCode.F12);
+            Assert.True(Game.DevCodeEntered);
+            Assert.True(debugView.gameObject.activeSelf);
+            PressKeys(KeyCode.F12);
+            Assert.False(Game.DevCodeEntered);
+            Assert.False(debugView.gameObject.activeSelf);
             EnterDevCode();
             Assert.True(Game.DevCodeEntered);
             Assert.True(debugView.gameObject.activeSelf);

@@ -79,30 +79,28 @@ namespace GolfMini.Tests
         }
 
         [Fact]
-        public void ScreenshotMachineWritesOnePngPerResolution()
+        public void CtrlF10ShootsEveryLanguageAtThePrefabsResolutions()
         {
             LaunchToMenu();
-            var machine = (GameObject)UnityEngine.Object.Instantiate(Resources.Load("ScreenshotMachine"));
-            machine.SetActive(true);
-            var sm = machine.GetComponent<ScreenshotMachine>();
-            sm.BasePath = Path.Combine(Application.persistentDataPath, "Screenshots");
-            sm.Resolutions = new[]
+            var language = Language.CurrentLanguage();
+            PressKeys(KeyCode.LeftControl, KeyCode.F10);
+            Assert.Equal(0f, Time.timeScale);
+            RunUntil(() => Time.timeScale == 1f);
+
+            // A Windows player writes beside its data folder, one folder per language and resolution.
+            string shots = Path.Combine(Application.persistentDataPath, "Screenshots");
+            foreach (var lang in new[] { "EN", "FR" })
             {
-                new Resolution { Width = 640, Height = 480, Name = "small" },
-                new Resolution { Width = 3840, Height = 2160, Name = "beyond-display" },
-                new Resolution { Width = 1024, Height = 768, Name = "large" },
-            };
-            int finished = 0;
-            sm.TakeScreenshots(() => finished++);
-            RunUntil(() => finished == 1);
-            Assert.Equal(new[] { 640, 480 }, pngSize(Path.Combine(sm.BasePath, "small", "startup.png")));
-            Assert.Equal(new[] { 1024, 768 }, pngSize(Path.Combine(sm.BasePath, "large", "startup.png")));
-            Assert.False(Directory.Exists(Path.Combine(sm.BasePath, "beyond-display")));
+                Assert.Equal(new[] { 960, 640 }, pngSize(Path.Combine(shots, lang, "960x640", "startup.png")));
+                Assert.Equal(new[] { 1280, 720 }, pngSize(Path.Combine(shots, lang, "1280x720", "startup.png")));
+                Assert.False(Directory.Exists(Path.Combine(shots, lang, "2048x1536")));
+            }
+            Assert.Equal(language, Language.CurrentLanguage());
 
             // A second run keeps the first shots.
-            sm.TakeScreenshots(() => finished++);
-            RunUntil(() => finished == 2);
-            Assert.Equal(new[] { 640, 480 }, pngSize(Path.Combine(sm.BasePath, "small", "startup1.png")));
+            PressKeys(KeyCode.RightControl, KeyCode.F10);
+            RunUntil(() => Time.timeScale == 1f);
+            Assert.True(File.Exists(Path.Combine(shots, "FR", "960x640", "startup1.png")));
         }
 
         [Fact]

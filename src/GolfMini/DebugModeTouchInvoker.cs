@@ -39,6 +39,7 @@ namespace GolfMini
             _rootModel = rootModel;
             _preferences = preferences;
             _debugView = debugView;
+            mbed.AutoSubscribe(this);
         }
 
         void IUpdateConsumer.Update()
