@@ -11,7 +11,7 @@ namespace GolfMini.Host
     /// track towards -x, a tagged hole 2.5 m from the tee, a border line over the track past the tee
     /// (a ball stopped past it is played where it lies), the near plane under it all, the square tee
     /// (with one child collider for the lanes with a non-square tee), and the named ball, club and
-    /// camera objects (gaps/scenes.md §1.4, §5.2).
+    /// camera objects (gaps/scenes.md §1.4, §5.2). The "loop" scene lays it 5.2 m along +x.
     /// </summary>
     public static class LaneScenes
     {
@@ -23,6 +23,9 @@ namespace GolfMini.Host
 
         /// <summary>Distance of the club base from the ball centre at rest (club reset band 0.0762–0.0774).</summary>
         public const float ClubBaseDistance = 0.0768f;
+
+        /// <summary>Where the "loop" scene lays the plain lane (the tee's centre); every other lane lies at the origin.</summary>
+        public static readonly Vector3 LoopOrigin = new Vector3(5.2f, 0, 0);
 
         /// <summary>The lane names of the four courses (MainConfiguration.initCourses), the tutorial's third step, the speedometer lane.</summary>
         private static readonly string[] _laneNames =
@@ -41,13 +44,15 @@ namespace GolfMini.Host
             "diablo netherlands", "truncated cones netherlands", "pipe netherlands", "kidney netherlands",
             "loop netherlands", "passages netherlands", "net netherlands", "straight netherlands",
             "double wedges netherlands", "labyrinthe netherlands",
-            "loop", "straight-long",
+            "straight-long",
         };
 
         public static void Register()
         {
             foreach (var lane in _laneNames)
-                Player.RegisterScene(lane, buildLane);
+                Player.RegisterScene(lane, () => buildLane(Vector3.zero));
+            // The tutorial's tee-off step waits for the ball in front of the loop, at x 5.175–5.24 (TutorialFullLaneRulesController).
+            Player.RegisterScene("loop", () => buildLane(LoopOrigin));
 
             Resources.RegisterPrefab("game-ui/CanvasAndCamera", canvasAndCamera);
             Resources.RegisterPrefab("game-ui/EventSystem", () => new GameObject("EventSystem"));
@@ -90,23 +95,23 @@ namespace GolfMini.Host
             return go;
         }
 
-        private static void buildLane()
+        private static void buildLane(Vector3 o)
         {
             Scenes.mainConfiguration();
 
-            box("track", new Vector3(-3, -0.1f, -0.5f), new Vector3(0.5f, 0, 0.5f)).tag = "track";
-            var h = HolePosition;
+            box("track", o + new Vector3(-3, -0.1f, -0.5f), o + new Vector3(0.5f, 0, 0.5f)).tag = "track";
+            var h = o + HolePosition;
             var hole = box("hole", new Vector3(h.x - 0.054f, -0.1f, h.z - 0.054f), new Vector3(h.x + 0.054f, 2 * R, h.z + 0.054f), null, true);
             hole.tag = "hole";
-            box("near plane", new Vector3(-3.5f, -0.2f, -1), new Vector3(1, -0.1f, 1));
-            var tee = box("teeing off area", new Vector3(-0.2f, 0, -0.2f), new Vector3(0.2f, 0.05f, 0.2f), null, true);
-            box("teeing off collider", new Vector3(-0.2f, 0, -0.2f), new Vector3(0.2f, 0.05f, 0.2f), tee.transform, true);
+            box("near plane", o + new Vector3(-3.5f, -0.2f, -1), o + new Vector3(1, -0.1f, 1));
+            var tee = box("teeing off area", o + new Vector3(-0.2f, 0, -0.2f), o + new Vector3(0.2f, 0.05f, 0.2f), null, true);
+            box("teeing off collider", o + new Vector3(-0.2f, 0, -0.2f), o + new Vector3(0.2f, 0.05f, 0.2f), tee.transform, true);
             var border = new GameObject("border line");
-            box("border line area", new Vector3(-2.9f, -0.05f, -0.45f), new Vector3(-0.25f, 0.1f, 0.45f), border.transform, true);
+            box("border line area", o + new Vector3(-2.9f, -0.05f, -0.45f), o + new Vector3(-0.25f, 0.1f, 0.45f), border.transform, true);
             new GameObject("tutorial 3d canvas", typeof(RectTransform), typeof(Canvas));
 
             // The ball; its centre point and ground detector follow it (kinematic bodies, so their triggers report).
-            var ball = sphere("ball", new Vector3(0, R, 0), R, false);
+            var ball = sphere("ball", o + new Vector3(0, R, 0), R, false);
             ball.AddComponent<Rigidbody>();
             ball.AddComponent<MeshRenderer>();
             ball.AddComponent<AudioSource>();
@@ -122,7 +127,7 @@ namespace GolfMini.Host
 
             // The anchors above the ball; the club hangs from the orientation anchor (its fixed joint
             // carries the club), so turning the anchor turns the club around the ball.
-            var anchor = new Vector3(0, 0.5f, 0);
+            var anchor = o + new Vector3(0, 0.5f, 0);
             var orientation = new GameObject("orientation anchor point");
             orientation.transform.position = anchor;
             orientation.AddComponent<FixedJoint>();
@@ -135,7 +140,7 @@ namespace GolfMini.Host
             shaft.size = new Vector3(0.01f, 0.4f, 0.01f);
             foreach (var name in new[] { "club mesh", "club handle mesh", "club 2 mesh", "club 2 handle mesh" })
                 point(name, club.transform, anchor).AddComponent<MeshRenderer>();
-            var clubBase = new Vector3(ClubBaseDistance, R, 0);
+            var clubBase = o + new Vector3(ClubBaseDistance, R, 0);
             var baseGo = point("club base", club.transform, clubBase);
             baseGo.AddComponent<BoxCollider>().size = new Vector3(0.02f, 0.02f, 0.06f);
             point("club base center point", baseGo.transform, clubBase);
@@ -144,8 +149,8 @@ namespace GolfMini.Host
             club.AddComponent<ClubControls>();
 
             var camera = new GameObject("main camera", typeof(Camera));
-            camera.transform.position = new Vector3(1.5f, 1.2f, 0);
-            camera.transform.LookAt(Vector3.zero);
+            camera.transform.position = o + new Vector3(1.5f, 1.2f, 0);
+            camera.transform.LookAt(o);
         }
 
         private static GameObject canvasAndCamera()

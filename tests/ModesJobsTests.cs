@@ -75,7 +75,29 @@ namespace GolfMini.Tests
             view = Tutorial;
             Assert.False(view.SkipButton.activeSelf);
             Assert.Equal(Translation.Get("TUT_END_TUTORIAL"), view.SkipButtonText.text);
-            Stroke(1.2f);
+            // The swing waits for the ball placed in front of the loop: the intro's last page, the
+            // tee-off button, a drag to the right place, the button again.
+            swingJoint = GameObject.Find("pitch and roll anchor point").GetComponent<ConfigurableJoint>();
+            Drag(0, new Vector2(0, -8), 15);
+            Assert.Equal(Vector3.zero, swingJoint.targetAngularVelocity);
+            Devices.ReleaseMouseButton(0);
+            Devices.MoveMouse(new Vector2(640, 360));
+            RunFrames(1);
+            view.CheckTutorialMessage();
+            var teeOff = Object.FindObjectOfType<CommonLaneView>().TeeingOffButton;
+            teeOff.onClick.Invoke();
+            Assert.Equal(Translation.Get("TUT_STEP4_MOVEBALL_WITHFINGER"), MessageText(view.TopTutorialMessageContainer));
+            Drag(0, new Vector2(-3, 0), 40);
+            Devices.ReleaseMouseButton(0);
+            RunFrames(1);
+            Assert.Equal(Translation.Get("TUT_STEP4_CLICKAGAIN_TOVALIDATE_BALLPOSITION"), MessageText(view.BottomTutorialMessageContainer));
+            teeOff.onClick.Invoke();
+            WaitLaneReady();
+            Drag(0, new Vector2(0, -8), 15);
+            Assert.True(swingJoint.targetAngularVelocity.magnitude > 0.1f);
+            Devices.ReleaseMouseButton(0);
+            WaitLaneReady();
+            HitBall((LaneScenes.LoopOrigin + LaneScenes.HolePosition - Ball.transform.position).normalized * 1.2f);
             RunUntil(() => view.StepFinishedContainer.activeSelf, 30);
             view.FinishTutorialStep();
             Assert.Equal(Translation.Get("TUTORIAL_FINISH_MESSAGE"), MessageText(view.BottomTutorialMessageContainer));
