@@ -683,6 +683,7 @@ public class LevelConfiguration
                     {
                         laneMultiplayerSupervisor = new HotseatController(rootModel, sceneSwitcher);
                         localRulesController.AllPlayersAreFinished += laneMultiplayerSupervisor.GoToNextLevel;
+                        flowBuilder.When(gameLaneRulesController.PlayerJustMissedTheSixthStroke).Do(() => GolfMini.Alert.Info(Language.Get("ALERT_TITLE_SIXTH_STROKE_MISSED"), Language.Get("ALERT_MSG_SIXTH_STROKE_MISSED"), gameLaneRulesController.MoveOnAfterPlayerMissedSixthStroke, null)).Execute();
                     }
                     log.Info("Checkpoint 25");
                 }

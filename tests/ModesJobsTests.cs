@@ -327,16 +327,24 @@ namespace GolfMini.Tests
         [Fact]
         public void Job20_HotseatGame()
         {
-            var menu = LaunchToMenu();
-            var hotseat = (HotseatController)typeof(StartupView).GetField("_hotseatController", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(menu);
-            hotseat.StartLocalMultiplayerGame(new System.Collections.Generic.List<string> { "Ann", "Bob" });
+            LaunchToMenu();
+            Object.FindObjectOfType<iGUICode_startup>().HotseatController.StartLocalMultiplayerGame(new System.Collections.Generic.List<string> { "Ann", "Bob" });
             EnterLane("pyramids");
             var game = Game.CurrentLocalGame;
             var strokes = game.CurrentLaneResults.ResultsPerPlayer;
-            // Ann holes out in one; the lane starts again for Bob, who takes two.
-            Stroke(1.2f);
+            // Ann misses six strokes (each stops short of the border line): told so, she scores 7;
+            // the lane starts again for Bob, who takes two.
+            for (int i = 0; i < 6; i++)
+            {
+                WaitLaneReady();
+                Stroke(0.05f);
+            }
+            WaitForAlert("ALERT_TITLE_SIXTH_STROKE_MISSED").TapAnywhereClick();
+            Assert.Equal(7, strokes[0].Strokes);
+            // The lane is reset for Bob (the ball-stops check resets it once more 0.1 s later).
+            RunFrames(30);
             WaitLaneReady();
-            Assert.Equal(new[] { 1, 0 }, strokes.Select(r => r.Strokes));
+            Assert.Equal(0, strokes[1].Strokes);
             Assert.Equal(new Vector3(0, LaneScenes.R, 0), Ball.transform.position);
             Assert.StartsWith("1", Object.FindObjectOfType<CommonLaneView>().StrokeNumberText.text);
             Stroke(0.5f);
@@ -344,7 +352,7 @@ namespace GolfMini.Tests
             HitBall((LaneScenes.HolePosition - Ball.transform.position).normalized * 0.8f);
             // Both done: on to the next lane.
             EnterLane("lightning");
-            Assert.Equal(new[] { 1, 2 }, strokes.Select(r => r.Strokes));
+            Assert.Equal(new[] { 7, 2 }, strokes.Select(r => r.Strokes));
             Assert.Same(game.Course.Lanes[1], game.CurrentLane);
         }
 
