@@ -78,6 +78,8 @@ namespace GolfMini.Tests
             var settled = System.DateTime.UtcNow.AddSeconds(1);
             RunUntil(() => System.DateTime.UtcNow > settled);
             Assert.Equal(3, errorReports());
+            // Bugsnag was notified for each of them.
+            Assert.Equal(3, Server.HttpRequests.Count(r => r.Path == "/api/auth/error-report" && r.Body.Contains("\"bugsnag\":true")));
             Assert.Contains("failure 0", Server.HttpRequests.First(r => r.Path == "/api/auth/error-report").Body);
             Assert.Contains(Bugsnag.StandInHandledLogs, l => l.Message == "failure 0" && l.Type == UnityEngine.LogType.Error);
         }

@@ -26,6 +26,10 @@ namespace Talletra.Logging
         private readonly Stopwatch _clock = Stopwatch.StartNew();
         private readonly List<LogSection> _openSections = new List<LogSection>();
 
+        /// <summary>Logs added on this thread while another is handed to the repositories; null when none is.</summary>
+        [ThreadStatic]
+        private static Queue<Log> _pendingLogs;
+
         internal TimeSpan TimeSinceInit
         {
             get { return _clock.Elapsed; }
@@ -79,8 +83,24 @@ namespace Talletra.Logging
             Log log;
             lock (_lock)
                 log = new Log(level, message, TimeSinceInit, _openSections.Count);
-            foreach (var repository in _config.Repositories)
-                repository.AddLog(log);
+            // A log added by a repository while it takes another is handed on once that one has
+            // reached every repository.
+            if (_pendingLogs != null)
+            {
+                _pendingLogs.Enqueue(log);
+                return;
+            }
+            _pendingLogs = new Queue<Log>();
+            try
+            {
+                for (; log != null; log = _pendingLogs.Count > 0 ? _pendingLogs.Dequeue() : null)
+                    foreach (var repository in _config.Repositories)
+                        repository.AddLog(log);
+            }
+            finally
+            {
+                _pendingLogs = null;
+            }
         }
 
         private LogSection openSection(string name, bool isAsync)
