@@ -193,11 +193,12 @@ namespace GolfMini.Tests
             RunUntil(() => Ball.rigidbody.velocity == Vector3.zero, 60);
         }
 
-        /// <summary>Holds a mouse button and drags the pointer by step pixels a frame, for frames frames (the caller lets go).</summary>
+        /// <summary>Points at the screen's middle, holds a mouse button and drags the pointer by step pixels a frame, for frames frames (the caller lets go).</summary>
         protected static void Drag(int button, Vector2 step, int frames)
         {
             var at = new Vector2(640, 360);
             Devices.MoveMouse(at);
+            RunFrames(1);
             Devices.PressMouseButton(button);
             RunFrames(2);
             for (int i = 0; i < frames; i++)

@@ -183,7 +183,7 @@ namespace GolfMini.Tests
             button.onClick.Invoke();
             Assert.False(Club.AreClubControlsEnabled);
             // Pointer up moves the ball towards the hole, right to +z; it stays on the tee.
-            Drag(0, new Vector2(2, 20), 30);
+            Drag(0, new Vector2(4, 20), 30);
             Devices.ReleaseMouseButton(0);
             RunFrames(1);
             var placed = Ball.transform.position;
@@ -197,6 +197,17 @@ namespace GolfMini.Tests
             RunUntil(() => Ball.transform.position.z > 0.5f);
             WaitLaneReady();
             AssertAt(placed);
+
+            // A non-square tee: the ball goes where the drag takes it unless a collider stands in the way.
+            Training.ChooseOtherLane();
+            Training.TrackSelectionView.OpenLane(1);
+            RunUntil(() => Application.loadedLevelName == "lightning");
+            WaitLaneReady();
+            LaneView.TeeingOffButton.onClick.Invoke();
+            Drag(0, new Vector2(4, 4), 20);
+            Devices.ReleaseMouseButton(0);
+            RunFrames(1);
+            AssertAt(Start + new Vector3(-0.1f, 0, 0.1f));
         }
 
         [Fact]

@@ -81,7 +81,6 @@ namespace GolfMini.Tests
             Drag(0, new Vector2(0, -8), 15);
             Assert.Equal(Vector3.zero, swingJoint.targetAngularVelocity);
             Devices.ReleaseMouseButton(0);
-            Devices.MoveMouse(new Vector2(640, 360));
             RunFrames(1);
             view.CheckTutorialMessage();
             var teeOff = Object.FindObjectOfType<CommonLaneView>().TeeingOffButton;

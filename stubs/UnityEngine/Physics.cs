@@ -65,7 +65,8 @@ namespace UnityEngine
             hitInfo = new RaycastHit();
             float d;
             Bounds b = bounds;
-            if (!b.IntersectRay(ray, out d) || d > maxDistance) return false;
+            // As in Unity, a collider that holds the ray's origin is not hit.
+            if (b.Contains(ray.origin) || !b.IntersectRay(ray, out d) || d > maxDistance) return false;
             Vector3 p = ray.GetPoint(d);
             hitInfo = new RaycastHit { point = p, distance = d, collider = this, normal = PhysicsWorld.BoxNormal(b, p) };
             return true;
@@ -109,9 +110,8 @@ namespace UnityEngine
             Vector3 oc = ray.origin - WorldCenter;
             float r = WorldRadius, bq = Vector3.Dot(oc, ray.direction), c = oc.sqrMagnitude - r * r;
             float disc = bq * bq - c;
-            if (disc < 0) return false;
+            if (c < 0 || disc < 0) return false;
             float d = -bq - (float)Math.Sqrt(disc);
-            if (d < 0) d = -bq + (float)Math.Sqrt(disc);
             if (d < 0 || d > maxDistance) return false;
             Vector3 p = ray.GetPoint(d);
             hitInfo = new RaycastHit { point = p, distance = d, collider = this, normal = (p - WorldCenter).normalized };
