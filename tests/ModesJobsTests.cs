@@ -303,6 +303,27 @@ namespace GolfMini.Tests
         }
 
         [Fact]
+        public void ADuelPlayerWhoTakesTooLongToStrokeLoses()
+        {
+            FindOpponent(LaunchToMenu()).AcceptMatch();
+            EnterLane("pyramids");
+            var view = Duel;
+            // The lane's first stroke has 45 s on the client's countdown; the server's own limit is
+            // then cut short, so that the test need not wait the 45 real seconds.
+            RunFrames(46 * 60);
+            Assert.Equal("0 : 00", view.TimeLeftLabel.text);
+            Assert.False(view.EndMatchPanel.activeSelf);
+            Server.Settings.FirstStrokeSeconds = 0;
+            WaitForAlert("STROKE_TIMEOUT_ALERT_TITLE").TapAnywhereClick();
+            RunUntil(() => view.EndMatchPanel.activeSelf && view.ScoresLabel.text != "");
+            Assert.True(view.DefeatTitle.activeSelf);
+            Assert.Equal("Scores: X-X (" + Translation.Get("STROKE_TIMEOUT_MINI_EXPLANATION") + ")", view.ScoresLabel.text);
+            var account = Server.Accounts.Single();
+            Assert.Equal(new[] { 90, 980 }, new[] { account.Credits, account.LadderPoints });
+            Assert.Equal(new[] { 90, 980 }, new[] { Game.Account.Credits, Game.Account.LadderPoints });
+        }
+
+        [Fact]
         public void MatchmakingCanBeCancelledAndAnUnansweredMatchTimesOut()
         {
             Server.Settings.NoOpponent = true;

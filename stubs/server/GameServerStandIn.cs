@@ -69,6 +69,7 @@ namespace GameServer
 		{
 			if (_app == null)
 				return;
+			_strokeClock.Dispose();
 			DropConnections();
 			using (var cts = new CancellationTokenSource(3000))
 				_app.StopAsync(cts.Token).GetAwaiter().GetResult();

@@ -26,10 +26,31 @@ namespace GameServer
 			public int Lane;
 			public int Fee;
 			public readonly List<int> Strokes = new List<int>();
+			/// <summary>When the running stroke started ("stroke start" until "ball hit"); null when none runs.</summary>
+			public DateTime? StrokeStartedAt;
+			/// <summary>The lane of the last stroke started: the lane's first stroke has longer.</summary>
+			public int StrokeLane = -1;
+			public bool FirstStrokeOfLane;
+		}
+
+		/// <summary>Ends, every tenth of a second, the duels whose running stroke took longer than its time.</summary>
+		Timer _strokeClock;
+
+		void endTimedOutStrokes()
+		{
+			foreach (var s in _sessions.Values.Where(x => x.Duel != null && x.Duel.StrokeStartedAt != null).ToList())
+			{
+				var duel = s.Duel;
+				double limit = duel.FirstStrokeOfLane ? Settings.FirstStrokeSeconds : Settings.StrokeSeconds;
+				var account = accountOf(s);
+				if (account != null && (DateTime.UtcNow - duel.StrokeStartedAt.Value).TotalSeconds > limit)
+					endMatch(s, account, false, opponentStrokes(duel.Lane), "stroke timeout");
+			}
 		}
 
 		void registerGameHandlers()
 		{
+			_strokeClock = new Timer(_ => { lock (_sync) endTimedOutStrokes(); }, null, 100, 100);
 			_handlers["request 18 holes challenge"] = (s, d) =>
 			{
 				var account = accountOf(s);
@@ -123,6 +144,20 @@ namespace GameServer
 				{
 					endMatch(s, account, strokes < other, other, null);
 				}
+			};
+			_handlers["stroke start"] = (s, d) =>
+			{
+				var duel = s.Duel;
+				if (duel == null || !duel.Started)
+					return;
+				duel.FirstStrokeOfLane = duel.StrokeLane != duel.Lane;
+				duel.StrokeLane = duel.Lane;
+				duel.StrokeStartedAt = DateTime.UtcNow;
+			};
+			_handlers["ball hit"] = (s, d) =>
+			{
+				if (s.Duel != null)
+					s.Duel.StrokeStartedAt = null;
 			};
 			_handlers["surrender"] = (s, d) =>
 			{

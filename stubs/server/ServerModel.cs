@@ -77,6 +77,9 @@ namespace GameServer
 		public int OpponentStrokes { get; set; } = 3;
 		/// <summary>Strokes of the stand-in opponent by lane index (0-17).</summary>
 		public Dictionary<int, int> OpponentStrokesPerLane { get; } = new Dictionary<int, int>();
+		/// <summary>Seconds a duel player has for a lane's first stroke, then for each next one (as the client counts down); a loss past them.</summary>
+		public double FirstStrokeSeconds { get; set; } = 45;
+		public double StrokeSeconds { get; set; } = 25;
 		public bool LogToConsole { get; set; }
 	}
 }
