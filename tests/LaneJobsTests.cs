@@ -58,6 +58,10 @@ namespace GolfMini.Tests
             var menu = LaunchToMenu();
             menu.TrainingModeClick();
             menu.CourseSelectionView.SelectCourse(0);
+            // The lane rows show no mark (the other lists' "locked", "unread" or "current").
+            var rows = menu.TrackSelectionView.LanesContainer.GetComponentsInChildren<ListRowView>();
+            Assert.Equal(18, rows.Length);
+            Assert.All(rows, r => Assert.False(r.Mark.activeSelf));
             menu.TrackSelectionView.OpenLane(0);
             RunUntil(() => Application.loadedLevelName == "pyramids");
             Vector3 from = GameObject.Find("main camera").transform.position;

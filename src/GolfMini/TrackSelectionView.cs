@@ -39,6 +39,7 @@ namespace GolfMini
                 row.Value.text = (i + 1).ToString();
                 row.Title.text = lanes[i].DisplayName;
                 row.Image.sprite = Resources.Load<Sprite>(lanes[i].ThumbnailPath);
+                row.Mark.SetActive(false);
                 row.Button.onClick.AddListener(() => OpenLane(laneIndex));
                 _rows.Add(row);
             }
