@@ -94,8 +94,11 @@ namespace GolfMini.Tests
             return Alerts.Last(a => a.Title.text == title);
         }
 
-        /// <summary>The dev tap code: 7 taps left, 3 right, 4 left, 6 right, closed by a left tap (DebugModeTouchInvoker).</summary>
-        protected static void EnterDevCode()
+        /// <summary>
+        /// Opens the dev menu as a person does: the dev tap code (7 taps left, 3 right, 4 left, 6 right,
+        /// closed by a left tap: DebugModeTouchInvoker), then the debug button; waits for its items.
+        /// </summary>
+        protected static iGUICode_debugui OpenDevMenu()
         {
             foreach (var (count, left) in new[] { (7, true), (3, false), (4, true), (6, false), (1, true) })
                 for (int i = 0; i < count; i++)
@@ -106,6 +109,10 @@ namespace GolfMini.Tests
                     Devices.ReleaseMouseButton(0);
                     RunFrames(1);
                 }
+            var dev = UnityEngine.Object.FindObjectOfType<iGUICode_debugui>();
+            dev.DbgButton_Click(dev.DbgButton);
+            RunUntil(() => dev.DevMenu.GetComponentsInChildren<iGUI.iGUIButton>().Length > 0);
+            return dev;
         }
 
         /// <summary>Holds the keys down together for one frame, then lets go.</summary>
@@ -145,7 +152,7 @@ namespace GolfMini.Tests
                 .GetValue(Talletra.Logging.Logger.Config);
         }
 
-        protected static void RunFrames(int n)
+        internal static void RunFrames(int n)
         {
             for (int i = 0; i < n; i++) Player.Frame();
         }
@@ -207,6 +214,16 @@ namespace GolfMini.Tests
                 Devices.MoveMouse(at);
                 RunFrames(1);
             }
+        }
+
+        /// <summary>Menu → 18 holes → course (a guest picks a nickname first).</summary>
+        protected static StartupView RequestChallenge(StartupView menu)
+        {
+            menu.EighteenHolesButtonClick();
+            menu.CourseSelectionView.SelectCourse(0);
+            menu.ChooseNicknameView.NicknameField.text = "Ace";
+            menu.ChooseNicknameView.Submit();
+            return menu;
         }
 
         /// <summary>Tracked messages the server received, by name.</summary>

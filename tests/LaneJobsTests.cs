@@ -29,12 +29,7 @@ namespace GolfMini.Tests
         /// <summary>Menu → 18 holes → first course, until the first stroke is possible (the lane counts strokes).</summary>
         void OpenEighteenHoles()
         {
-            var menu = LaunchToMenu();
-            menu.EighteenHolesButtonClick();
-            menu.CourseSelectionView.SelectCourse(0);
-            // A guest plays the challenge once it has a nickname.
-            menu.ChooseNicknameView.NicknameField.text = "Lanes";
-            menu.ChooseNicknameView.Submit();
+            RequestChallenge(LaunchToMenu());
             RunUntil(() => Application.loadedLevelName == "pyramids");
             WaitLaneReady();
         }
@@ -143,10 +138,10 @@ namespace GolfMini.Tests
             // Too fast over the cup: not holed; it leaves the border line past the hole and is put
             // back where it left it. That missed sixth stroke scores 7 once its alert is closed.
             HitTowardsHole(1.8f);
-            RunUntil(() => Object.FindObjectOfType<AlertBehaviour>() != null, 30);
+            var alert = WaitForAlert("ALERT_TITLE_SIXTH_STROKE_MISSED");
             Assert.True(Ball.transform.position.x < -2.8f && Ball.transform.position.x > -3);
             Assert.Equal(0, LaneScore);
-            Object.FindObjectOfType<AlertBehaviour>().TapAnywhereClick();
+            alert.TapAnywhereClick();
             RunUntil(() => LaneScore != 0);
             Assert.Equal(7, LaneScore);
         }

@@ -51,7 +51,7 @@ namespace GolfMini.Tests
             RunUntil(() => Api.IsServerVersionIncompatible && AlertTitles().Length > 0);
             Assert.Equal(new[] { Translation.Get("ALERT_TITLE_NEW_VERSION_AVAILABLE") }, AlertTitles());
             Menu.LeaderBoardsButtonClick();
-            Assert.Contains(Object.FindObjectsOfType<AlertBehaviour>(), a => a.Message.text == Translation.Get("ALERT_MESSAGE_UPDATE_REQUIRED_FOR_ONLINE"));
+            Assert.Contains(Alerts, a => a.Message.text == Translation.Get("ALERT_MESSAGE_UPDATE_REQUIRED_FOR_ONLINE"));
             Assert.False(Menu.LeaderboardContainer.activeSelf);
             Assert.Empty(Server.SocketIds);
         }
@@ -214,7 +214,7 @@ namespace GolfMini.Tests
 
             Server.PushToAll("service alert", "{\"Title\":\"Maintenance\",\"Message\":\"Back at noon\"}");
             RunUntil(() => AlertTitles().Contains("Maintenance"));
-            Assert.Equal("Back at noon", Object.FindObjectsOfType<AlertBehaviour>().Single(a => a.Title.text == "Maintenance").Message.text);
+            Assert.Equal("Back at noon", Alerts.Single(a => a.Title.text == "Maintenance").Message.text);
         }
 
         [Fact]
@@ -263,14 +263,6 @@ namespace GolfMini.Tests
             RunUntil(() => !Server.IsSocketConnected(socket));
         }
 
-        private static iGUICode_debugui OpenDevMenu()
-        {
-            var ui = Object.FindObjectOfType<iGUICode_debugui>();
-            ui.ShowDevMenu();
-            RunFrames(2);
-            return ui;
-        }
-
         [Fact]
         public void Job12_ChangeLanguage()
         {
@@ -300,12 +292,10 @@ namespace GolfMini.Tests
             PressKeys(KeyCode.F12);
             Assert.False(Game.DevCodeEntered);
             Assert.False(debugView.gameObject.activeSelf);
-            EnterDevCode();
+            Assert.Same(ui, OpenDevMenu());
             Assert.True(Game.DevCodeEntered);
             Assert.True(debugView.gameObject.activeSelf);
             Assert.True(ui.DbgButton.enabled);
-            ui.DbgButton_Click(ui.DbgButton);
-            RunFrames(2);
             Assert.True(ui.DebugScreen.enabled);
 
             DevItem<iGUISwitch>(ui, "Show FPS").setValue(true, true);

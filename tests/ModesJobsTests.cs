@@ -121,16 +121,6 @@ namespace GolfMini.Tests
 
         static EighteenHolesChallengeView Challenge { get { return Object.FindObjectOfType<EighteenHolesChallengeView>(); } }
 
-        /// <summary>Menu → 18 holes → course (a guest picks a nickname first).</summary>
-        static StartupView RequestChallenge(StartupView menu)
-        {
-            menu.EighteenHolesButtonClick();
-            menu.CourseSelectionView.SelectCourse(0);
-            menu.ChooseNicknameView.NicknameField.text = "Ace";
-            menu.ChooseNicknameView.Submit();
-            return menu;
-        }
-
         [Fact]
         public void Job18_EighteenHolesChallenge()
         {

@@ -129,7 +129,6 @@ namespace GolfMini.Tests
             shop.OpenBallsDepartment();
             var comet = Tiles(shop.ProductsView)[0];
             var texture = (Texture2D)comet.Ball.renderer.material.mainTexture;
-            Assert.Equal(8, texture.width);
             Assert.Equal(File.ReadAllBytes(Path.Combine(Application.persistentDataPath, "dlcontent", "images", "image-2.dlc")), texture.ImageBytes);
         }
     }

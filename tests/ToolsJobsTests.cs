@@ -62,7 +62,7 @@ namespace GolfMini.Tests
             {
                 LaunchToMenu();
                 Assert.False(File.Exists("log/Test.log"));
-                var dev = openDevMenu();
+                var dev = OpenDevMenu();
                 DevItem<iGUIContainer>(dev, "Log to file").GetComponentInChildren<iGUISwitch>().setValue(true, true);
 
                 devButton(dev, "See in-memory logs");
@@ -111,7 +111,7 @@ namespace GolfMini.Tests
                 string folder = (string)typeof(LanguageDiffer).GetField("folder", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
                 Directory.CreateDirectory(folder);
                 LaunchToMenu();
-                var dev = openDevMenu();
+                var dev = OpenDevMenu();
                 devButton(dev, "Generate language json file");
                 devButton(dev, "Generate language json file");
                 var lang2 = readTables(Path.Combine(folder, "lang2.json"));
@@ -143,17 +143,6 @@ namespace GolfMini.Tests
             finally { Directory.SetCurrentDirectory(previous); }
         }
 
-        /// <summary>Enters the dev tap code (7 left, 3 right, 4 left, 6 right, closed by a left tap), then taps the debug button.</summary>
-        private static iGUICode_debugui openDevMenu()
-        {
-            EnterDevCode();
-            var dev = UnityEngine.Object.FindObjectOfType<iGUICode_debugui>();
-            Assert.True(dev.DbgButton.enabled);
-            dev.DbgButton_Click(dev.DbgButton);
-            RunUntil(() => dev.DevMenu.GetComponentsInChildren<iGUIButton>().Length > 0);
-            return dev;
-        }
-
         private static void devButton(iGUICode_debugui dev, string label)
         {
             var button = DevItem<iGUIButton>(dev, label);
@@ -165,11 +154,12 @@ namespace GolfMini.Tests
             return JsonConvert.DeserializeObject<Dictionary<string, Dictionary<string, string>>>(File.ReadAllText(path));
         }
 
-        /// <summary>Width and height from the PNG header.</summary>
+        /// <summary>Width and height of a PNG file, as a texture loaded from it reads them.</summary>
         private static int[] pngSize(string path)
         {
-            var b = File.ReadAllBytes(path);
-            return new[] { b[16] << 24 | b[17] << 16 | b[18] << 8 | b[19], b[20] << 24 | b[21] << 16 | b[22] << 8 | b[23] };
+            var texture = new Texture2D();
+            texture.LoadImage(File.ReadAllBytes(path));
+            return new[] { texture.width, texture.height };
         }
     }
 }

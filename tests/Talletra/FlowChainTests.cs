@@ -27,7 +27,7 @@ namespace GolfMini.Tests
             ballStops.Trigger();
             startHint.Trigger();
             Assert.Equal(triggeredAt, stoppedAt);
-            Frames(5);
+            GameTest.RunFrames(5);
             Assert.Equal(-1, resetAt);
 
             RunUntil(() => resetAt >= 0 && hintAt >= 0);
@@ -49,10 +49,10 @@ namespace GolfMini.Tests
                     .Then().Do().Execute(() => finished++);
             });
             reset.Trigger();
-            Frames(30);
+            GameTest.RunFrames(30);
             Assert.Equal(0, finished);
             settled = true;
-            Frames(1);
+            GameTest.RunFrames(1);
             Assert.Equal(1, finished);
 
             settled = false;
@@ -76,7 +76,7 @@ namespace GolfMini.Tests
             });
             initLevel.Trigger();
             initCamFinished.Trigger();
-            Frames(12);
+            GameTest.RunFrames(12);
             Assert.Equal(0, ready);
 
             initCamFinished.Trigger();
@@ -119,7 +119,7 @@ namespace GolfMini.Tests
             RunUntil(() => done > 0);
             Assert.InRange(doneAt - start, 1.4f, 1.4f + 3 * Time.deltaTime);
             Assert.True(Quaternion.Angle(cam.transform.rotation, hittingCam.transform.rotation) < 0.1f);
-            Frames(90);
+            GameTest.RunFrames(90);
             Assert.Equal(1, done);
         }
 
@@ -141,12 +141,12 @@ namespace GolfMini.Tests
             });
             dropStart.Trigger();
             stackStart.Trigger();
-            Frames(60);
+            GameTest.RunFrames(60);
             Assert.Equal(1, dropRuns);
             Assert.Equal(3, stackRuns);
 
             dropStart.Trigger();
-            Frames(20);
+            GameTest.RunFrames(20);
             Assert.Equal(2, dropRuns);
         }
 

@@ -30,22 +30,22 @@ namespace GolfMini.Tests
                     .If(ball.Talletra()).Is().In(hole.Talletra()).And(ball.Talletra()).Isnt().Moving()
                     .Do().Execute(() => stoppedIn++);
             });
-            Frames(3);
+            GameTest.RunFrames(3);
             Assert.Equal(0, stoppedOut);
 
             PhysicsWorld.HitBall(club.collider, ball.collider, new Vector3(3, 0, 0));
             RunUntil(() => ball.transform.position.x > 1.5f);
             ball.rigidbody.velocity = Vector3.zero;
-            Frames(2);
+            GameTest.RunFrames(2);
             Assert.Equal(1, stoppedOut);
             Assert.Equal(0, stoppedIn);
 
             ball.rigidbody.velocity = new Vector3(3, 0, 0);
             RunUntil(() => ball.transform.position.x > 3.7f);
-            Frames(3);
+            GameTest.RunFrames(3);
             Assert.Equal(0, stoppedIn);
             ball.rigidbody.velocity = Vector3.zero;
-            Frames(2);
+            GameTest.RunFrames(2);
             Assert.Equal(1, stoppedIn);
             Assert.Equal(1, stoppedOut);
         }
@@ -68,7 +68,7 @@ namespace GolfMini.Tests
 
             ball.rigidbody.velocity = new Vector3(3, 0, 0);
             RunUntil(() => ball.transform.position.x > 2.2f);
-            Frames(5);
+            GameTest.RunFrames(5);
             Assert.Equal(1, touches);
 
             ball.rigidbody.velocity = new Vector3(-3, 0, 0);
@@ -103,24 +103,24 @@ namespace GolfMini.Tests
             RunUntil(() => ball.transform.position.x > 3f);
             Assert.Equal(0, holed);
             ball.rigidbody.velocity = Vector3.zero;
-            Frames(2);
+            GameTest.RunFrames(2);
             Assert.Equal(1, holed);
             passedThrough.Trigger();
             Assert.Equal(1, passed);
 
             ball.transform.position = Vector3.zero;
-            Frames(2);
+            GameTest.RunFrames(2);
             ball.transform.position = new Vector3(3, 0, 0);
-            Frames(2);
+            GameTest.RunFrames(2);
             passedThrough.Trigger();
             Assert.Equal(1, holed);
             Assert.Equal(1, passed);
 
             PhysicsWorld.HitBall(club.collider, ball.collider, Vector3.zero);
             ball.transform.position = Vector3.zero;
-            Frames(2);
+            GameTest.RunFrames(2);
             ball.transform.position = new Vector3(3, 0, 0);
-            Frames(2);
+            GameTest.RunFrames(2);
             passedThrough.Trigger();
             passedThrough.Trigger();
             Assert.Equal(2, holed);

@@ -73,7 +73,7 @@ namespace GolfMini.Tests
                 Assert.DoesNotContain("< reset ball flows", text);
                 Assert.False(memRepo.HasNewWarning);
 
-                Frames(10);
+                GameTest.RunFrames(10);
                 Assert.Matches(@"<color=#dbbe30ff> *[\d.]+ The ball left the border line</color>\r?\n *[\d.]+ +< reset ball flows > ball repo flow \| \d+ \(\d+ ms\)",
                     memRepo.CurrentLogText);
                 Assert.True(memRepo.HasNewWarning);

@@ -61,9 +61,9 @@ namespace GolfMini.Tests
             start = Time.unscaledTime;
             instanceInvoker.InvokeLater(() => sceneCalls++, 0.5f);
             persistentInvoker.InvokeLater(() => persistentAt = Time.unscaledTime, 0.5f);
-            Frames(6);
+            GameTest.RunFrames(6);
             LoadScene("shop", () => { });
-            Frames(60);
+            GameTest.RunFrames(60);
             Assert.InRange(persistentAt - start, 0.5f - Tolerance, 0.5f + Player.FrameStep + Tolerance);
             Assert.Equal(0, sceneCalls);
         }
@@ -80,7 +80,7 @@ namespace GolfMini.Tests
             LoadScene("lane", () => { });
             RunUntil(() => Time.unscaledTime - start > 3.5f);
             repeater.StopRepeat(id);
-            Frames(120);
+            GameTest.RunFrames(120);
 
             Assert.Equal(3, calls.Count);
             for (int i = 0; i < 3; i++)

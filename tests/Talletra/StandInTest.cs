@@ -49,10 +49,6 @@ namespace GolfMini.Tests
             return new FlowBuilder(dispatcher, new CollisionDetector(), new UnityTimeProvider());
         }
 
-        protected static void Frames(int count)
-        {
-            for (int i = 0; i < count; i++) Player.Frame();
-        }
 
         /// <summary>Runs frames until done holds (at most maxSeconds); returns the unscaled seconds it took.</summary>
         protected static float RunUntil(Func<bool> done, float maxSeconds = 5f)

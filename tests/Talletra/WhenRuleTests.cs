@@ -18,13 +18,13 @@ namespace GolfMini.Tests
                 ball = Ball("ball", Vector3.zero);
                 SceneFlows().When(ball.Talletra()).Stops().Do(() => stops++).Execute();
             });
-            Frames(3);
+            GameTest.RunFrames(3);
             ball.rigidbody.velocity = new Vector3(-1.5f, 0, 0);
-            Frames(5);
+            GameTest.RunFrames(5);
             Assert.Equal(0, stops);
 
             ball.rigidbody.velocity = Vector3.zero;
-            Frames(3);
+            GameTest.RunFrames(3);
             Assert.Equal(1, stops);
         }
 
@@ -42,14 +42,14 @@ namespace GolfMini.Tests
                     .When(club.Talletra()).Hits(ball.Talletra())
                     .Do().Execute(() => hits++);
             });
-            Frames(3);
+            GameTest.RunFrames(3);
             PhysicsWorld.HitBall(club.collider, otherBall.collider, Vector3.zero);
-            Frames(3);
+            GameTest.RunFrames(3);
             Assert.Equal(0, hits);
 
             PhysicsWorld.HitBall(club.collider, ball.collider, new Vector3(0, 0, -2));
             Assert.Equal(1, hits);
-            Frames(5);
+            GameTest.RunFrames(5);
             Assert.Equal(1, hits);
         }
 
@@ -67,14 +67,14 @@ namespace GolfMini.Tests
                 f.When(ball.Talletra()).GetsIn(hole.Talletra()).Do().Execute(() => inHole++);
                 f.When(ball.Talletra()).GetsOutOf(resetArea.Talletra()).Do().Execute(() => outOfArea++);
             });
-            Frames(2);
+            GameTest.RunFrames(2);
             Assert.Equal(0, inHole);
             Assert.Equal(0, outOfArea);
 
             foreach (float x in new[] { 2f, 2.8f, 4f, 2f })
             {
                 ball.transform.position = new Vector3(x, 0, 0);
-                Frames(1);
+                GameTest.RunFrames(1);
             }
             Assert.Equal(2, inHole);
             Assert.Equal(1, outOfArea);
@@ -94,18 +94,18 @@ namespace GolfMini.Tests
                     .And(() => !inTransition)
                     .Do().Execute(() => changes++);
             });
-            Frames(2);
+            GameTest.RunFrames(2);
             int settled = changes;
-            Frames(3);
+            GameTest.RunFrames(3);
             Assert.Equal(settled, changes);
 
             anchor.transform.position = new Vector3(0, 0, 1);
-            Frames(3);
+            GameTest.RunFrames(3);
             Assert.Equal(settled + 1, changes);
 
             inTransition = true;
             anchor.transform.position = new Vector3(0, 0, 2);
-            Frames(1);
+            GameTest.RunFrames(1);
             Assert.Equal(settled + 1, changes);
         }
     }
