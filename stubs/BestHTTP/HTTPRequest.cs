@@ -3,9 +3,7 @@
 using System;
 using System.Collections.Generic;
 using System.Net.Http;
-using System.Net.Http.Headers;
 using System.Net.Sockets;
-using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using BestHTTP.Authentication;
@@ -84,9 +82,6 @@ namespace BestHTTP
 					foreach (var header in _headers)
 						if (!message.Headers.TryAddWithoutValidation(header.Key, header.Value) && message.Content != null)
 							message.Content.Headers.TryAddWithoutValidation(header.Key, header.Value);
-					if (Credentials != null && Credentials.UserName != null)
-						message.Headers.Authorization = new AuthenticationHeaderValue("Basic",
-							Convert.ToBase64String(Encoding.UTF8.GetBytes(Credentials.UserName + ":" + Credentials.Password)));
 					message.Headers.ConnectionClose = !IsKeepAlive;
 					message.Options.Set(ConnectTimeoutKey, ConnectTimeout);
 					_abort.CancelAfter(Timeout);

@@ -1,5 +1,5 @@
 // Stand-in for the Everyplay SDK's global Everyplay class: supported, records nothing, shows nothing.
-// It keeps what it is told (recording flag, call counts, last metadata) for tests to read, and raises
+// It keeps what tests read (recording flag, replay and Show counts, last metadata), and raises
 // ReadyForRecording(true) on the frame after a handler subscribes, as the SDK reports readiness later.
 using System.Collections.Generic;
 using UnityEngine;
@@ -28,9 +28,6 @@ public static class Everyplay
     }
 
     // Stand-in only (tests): what the game told the SDK.
-    public static bool StandInDisableSingleCoreDevices { get; private set; }
-    public static int StandInStartRecordingCount { get; private set; }
-    public static int StandInStopRecordingCount { get; private set; }
     public static int StandInPlayLastRecordingCount { get; private set; }
     public static int StandInShowCount { get; private set; }
     public static Dictionary<string, object> StandInLastMetadata { get; private set; }
@@ -41,29 +38,19 @@ public static class Everyplay
         _readyForRecording = null;
         _pendingReady.Clear();
         _recording = false;
-        StandInDisableSingleCoreDevices = false;
-        StandInStartRecordingCount = StandInStopRecordingCount = StandInPlayLastRecordingCount = StandInShowCount = 0;
+        StandInPlayLastRecordingCount = StandInShowCount = 0;
         StandInLastMetadata = null;
     }
 
     private static bool _recording;
 
-    public static void SetDisableSingleCoreDevices(bool disable) { StandInDisableSingleCoreDevices = disable; }
+    public static void SetDisableSingleCoreDevices(bool disable) { }
     public static bool IsSupported() { return true; }
     public static bool IsRecordingSupported() { return true; }
     public static bool IsRecording() { return _recording; }
 
-    public static void StartRecording()
-    {
-        StandInStartRecordingCount++;
-        _recording = true;
-    }
-
-    public static void StopRecording()
-    {
-        StandInStopRecordingCount++;
-        _recording = false;
-    }
+    public static void StartRecording() { _recording = true; }
+    public static void StopRecording() { _recording = false; }
 
     public static void SetMetadata(Dictionary<string, object> data)
     {

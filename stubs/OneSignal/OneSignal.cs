@@ -1,6 +1,6 @@
 // Stand-in for the OneSignal SDK's global OneSignal class: one player id and push token per install,
 // made on first use and kept in PlayerPrefs under stand-in keys; GetIdsAvailable answers at once.
-// Init's arguments and the tags sent are kept for tests to read.
+// The tags sent are kept for tests to read.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -13,15 +13,9 @@ public static class OneSignal
     private const string PushTokenKey = "StandIn.OneSignal.PushToken";
 
     // Stand-in only (tests): what the game gave the SDK.
-    public static string StandInAppId { get; private set; }
-    public static string StandInGoogleProjectNumber { get; private set; }
     public static readonly Dictionary<string, string> StandInTags = new Dictionary<string, string>();
 
-    public static void Init(string appId, string googleProjectNumber)
-    {
-        StandInAppId = appId;
-        StandInGoogleProjectNumber = googleProjectNumber;
-    }
+    public static void Init(string appId, string googleProjectNumber) { }
 
     public static void GetIdsAvailable(IdsAvailable inIdsAvailable)
     {

@@ -42,21 +42,13 @@ namespace Soomla.Store
         public static void StandInReset()
         {
             _nextPaid = null;
-            StandInPurchaseRequests.Clear();
             StoreEvents.OnMarketPurchaseStarted = StoreEvents.OnMarketPurchaseCancelled = null;
             StoreEvents.OnMarketPurchase = null;
             StoreEvents.OnBillingNotSupported = null;
         }
 
-        /// <summary>Stand-in only: the catalogue given to Initialize (null before).</summary>
-        public static IStoreAssets StandInAssets { get { return _assets; } }
-
-        /// <summary>Stand-in only: item ids BuyItem was called with, in order.</summary>
-        public static readonly List<string> StandInPurchaseRequests = new List<string>();
-
         internal static void Buy(string itemId)
         {
-            StandInPurchaseRequests.Add(itemId);
             PurchasableVirtualItem item = _assets == null ? null
                 : (_assets.GetGoods() ?? new VirtualGood[0]).FirstOrDefault(g => g != null && g.ItemId == itemId);
             if (item == null)

@@ -8,7 +8,6 @@ namespace GameServer
 		void registerAccountHandlers()
 		{
 			_handlers["get socket id"] = (s, d) => send(s, "socket id", new { SocketId = s.SocketId, SocketHash = s.Hash });
-			_handlers["client info"] = (s, d) => s.ClientInfo = d.ValueKind == JsonValueKind.Undefined ? null : d.GetRawText();
 			_handlers["client locale"] = (s, d) => s.Locale = d.ValueKind == JsonValueKind.String ? d.GetString() : null;
 			_handlers["client news version"] = (s, d) =>
 			{

@@ -26,7 +26,6 @@ namespace GameServer
 			public readonly HashSet<int> SeenClientIds = new HashSet<int>();
 			public int AccountId;
 			public string Locale;
-			public string ClientInfo;
 		}
 
 		readonly Dictionary<int, Session> _sessions = new Dictionary<int, Session>();

@@ -1,15 +1,9 @@
-// Stand-in for BestHTTP's BestHTTP.Authentication.Credentials: user name and password for HTTP Basic auth.
+// Stand-in for BestHTTP's BestHTTP.Authentication.Credentials: the game sets them on its requests; the
+// stand-in sends no Authorization header (the server stand-in checks none), so they hold nothing.
 namespace BestHTTP.Authentication
 {
 	public class Credentials
 	{
-		public string UserName { get; private set; }
-		public string Password { get; private set; }
-
-		public Credentials(string userName, string password)
-		{
-			UserName = userName;
-			Password = password;
-		}
+		public Credentials(string userName, string password) { }
 	}
 }
