@@ -1,6 +1,6 @@
 // Stand-in for the localization plugin's global Language class and LanguageCode enum: per-language
 // key/value tables read from flat JSON files named by code (EN.json, FR.json, ...) in a folder
-// (default: Localization/ next to the program; settable). A key missing from the current table reads
+// (Localization/ next to the program). A key missing from the current table reads
 // as "#!#KEY#!#", the plugin's missing-text mark that src/Translation.cs falls back to English on.
 using System;
 using System.Collections.Generic;
@@ -21,18 +21,8 @@ public static class Language
 
     private static readonly Dictionary<string, LanguageCode> _systemLanguageCodes = new Dictionary<string, LanguageCode>
     {
-        { "English", LanguageCode.EN }, { "French", LanguageCode.FR }, { "German", LanguageCode.DE },
-        { "Dutch", LanguageCode.NL }, { "Japanese", LanguageCode.JA }, { "Spanish", LanguageCode.ES },
-        { "Italian", LanguageCode.IT }, { "Portuguese", LanguageCode.PT }, { "Russian", LanguageCode.RU },
-        { "Chinese", LanguageCode.ZH }, { "Korean", LanguageCode.KO },
+        { "English", LanguageCode.EN }, { "French", LanguageCode.FR },
     };
-
-    /// <summary>Stand-in setting: the folder the tables are read from; setting it reloads them.</summary>
-    public static string StandInFolder
-    {
-        get { return _folder; }
-        set { _folder = value; _tables = null; }
-    }
 
     public static string Get(string key)
     {

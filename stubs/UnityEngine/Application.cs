@@ -20,7 +20,6 @@ namespace UnityEngine
     {
         public int width { get; set; }
         public int height { get; set; }
-        public int refreshRate { get; set; }
     }
 
     public static class Application
@@ -43,13 +42,10 @@ namespace UnityEngine
             set { _persistentDataPath = value; }
         }
 
-        /// <summary>Last address given to OpenURL (stand-in: nothing is opened).</summary>
-        public static string LastOpenedURL { get; private set; }
-
         public static void LoadLevel(string name) { Player.RequestLoad(name, false); }
         public static void LoadLevelAdditive(string name) { Player.RequestLoad(name, true); }
         public static void RegisterLogCallback(LogCallback handler) { _logCallback = handler; }
-        public static void OpenURL(string url) { LastOpenedURL = url; }
+        public static void OpenURL(string url) { }
 
         /// <summary>Writes the frame as a PNG of the screen's size (the stand-in renderer's blank image).</summary>
         public static void CaptureScreenshot(string filename)
@@ -96,17 +92,16 @@ namespace UnityEngine
         public static float dpi { get; set; } = 160f;
         public static int sleepTimeout { get; set; }
         public static ScreenOrientation orientation { get; set; } = ScreenOrientation.LandscapeLeft;
-        public static bool fullScreen { get; set; }
 
         /// <summary>The display's resolution (the desktop's when windowed, as in Unity); SetResolution sizes the window only.</summary>
-        public static Resolution currentResolution { get; set; } = new Resolution { width = 1920, height = 1080, refreshRate = 60 };
+        public static Resolution currentResolution { get; set; } = new Resolution { width = 1920, height = 1080 };
 
-        public static void SetResolution(int w, int h, bool full) { width = w; height = h; fullScreen = full; }
+        public static void SetResolution(int w, int h, bool full) { width = w; height = h; }
 
         internal static void Reset()
         {
-            width = 1280; height = 720; fullScreen = false;
-            currentResolution = new Resolution { width = 1920, height = 1080, refreshRate = 60 };
+            width = 1280; height = 720;
+            currentResolution = new Resolution { width = 1920, height = 1080 };
         }
     }
 

@@ -20,12 +20,10 @@ namespace UnityEngine
 
         public T GetComponent<T>() { return m_gameObject.GetComponent<T>(); }
         public Component GetComponent(Type type) { return m_gameObject.GetComponent(type); }
-        public T[] GetComponents<T>() { return m_gameObject.GetComponents<T>(); }
         public T GetComponentInChildren<T>() { return m_gameObject.GetComponentInChildren<T>(); }
         public T[] GetComponentsInChildren<T>() { return m_gameObject.GetComponentsInChildren<T>(); }
         public T[] GetComponentsInChildren<T>(bool includeInactive) { return m_gameObject.GetComponentsInChildren<T>(includeInactive); }
         public T GetComponentInParent<T>() { return m_gameObject.GetComponentInParent<T>(); }
-        public bool CompareTag(string tag) { return m_gameObject.CompareTag(tag); }
 
         public Rigidbody rigidbody { get { return GetComponent<Rigidbody>(); } }
         public Collider collider { get { return GetComponent<Collider>(); } }
@@ -59,18 +57,6 @@ namespace UnityEngine
     public class MonoBehaviour : Behaviour
     {
         public Coroutine StartCoroutine(IEnumerator routine) { return Coroutines.Start(this, routine); }
-
-        public void Invoke(string methodName, float time)
-        {
-            var target = this;
-            Coroutines.Start(this, invokeLater(target, methodName, time));
-        }
-
-        private static IEnumerator invokeLater(MonoBehaviour target, string methodName, float time)
-        {
-            yield return new WaitForSeconds(time);
-            Messages.Send(target, methodName);
-        }
     }
 
     public class YieldInstruction { }
@@ -85,8 +71,4 @@ namespace UnityEngine
         internal readonly float m_seconds;
         public WaitForSeconds(float seconds) { m_seconds = seconds; }
     }
-
-    public sealed class WaitForEndOfFrame : YieldInstruction { }
-
-    public sealed class WaitForFixedUpdate : YieldInstruction { }
 }

@@ -32,7 +32,6 @@ namespace UnityEngine
         public Transform transform { get { return m_transform; } }
         public GameObject gameObject { get { return this; } }
         public string tag { get { return _tag; } set { _tag = value; } }
-        public int layer { get; set; }
         public bool activeSelf { get { return m_activeSelf; } }
 
         public bool activeInHierarchy
@@ -48,8 +47,6 @@ namespace UnityEngine
 
         /// <summary>Unity 4 shortcut; writing it is SetActive.</summary>
         public bool active { get { return activeInHierarchy; } set { SetActive(value); } }
-
-        public bool CompareTag(string tag) { return _tag == tag; }
 
         public void SetActive(bool value)
         {
@@ -90,8 +87,6 @@ namespace UnityEngine
             return null;
         }
 
-        public T[] GetComponents<T>() { return m_components.Where(c => !c.m_destroyed).OfType<T>().ToArray(); }
-
         public T GetComponentInChildren<T>() { return GetComponentsInChildren<T>(false).FirstOrDefault(); }
 
         public T[] GetComponentsInChildren<T>() { return GetComponentsInChildren<T>(false); }
@@ -124,8 +119,6 @@ namespace UnityEngine
         public Collider collider { get { return GetComponent<Collider>(); } }
         public Renderer renderer { get { return GetComponent<Renderer>(); } }
         public Camera camera { get { return GetComponent<Camera>(); } }
-        public AudioSource audio { get { return GetComponent<AudioSource>(); } }
-        public GUIText guiText { get { return GetComponent<GUIText>(); } }
 
         /// <summary>By name among active objects, or by a "a/b/c" path from a root.</summary>
         public static GameObject Find(string name)

@@ -10,7 +10,7 @@ using UnityEngine.StandIn;
 
 namespace UnityEngine
 {
-    public enum ForceMode { Force, Acceleration, Impulse, VelocityChange }
+    public enum ForceMode { Acceleration }
 
     public enum JointDriveMode { None, Position, Velocity, PositionAndVelocity }
 
@@ -22,23 +22,11 @@ namespace UnityEngine
         public Vector3 angularVelocity { get; set; }
         public float drag { get; set; }
         public float angularDrag { get; set; } = 0.05f;
-        public float mass { get; set; } = 1f;
         public bool useGravity { get; set; } = true;
         public bool isKinematic { get; set; }
         public Vector3 position { get { return transform.position; } set { transform.position = value; } }
 
-        public void AddForce(Vector3 force, ForceMode mode)
-        {
-            switch (mode)
-            {
-                case ForceMode.Acceleration: m_accumulatedAcceleration += force; break;
-                case ForceMode.Force: m_accumulatedAcceleration += force / mass; break;
-                case ForceMode.Impulse: velocity += force / mass; break;
-                default: velocity += force; break;
-            }
-        }
-
-        public void AddForce(Vector3 force) { AddForce(force, ForceMode.Force); }
+        public void AddForce(Vector3 force, ForceMode mode) { m_accumulatedAcceleration += force; }
     }
 
     public class PhysicMaterial : Object
@@ -68,7 +56,7 @@ namespace UnityEngine
             // As in Unity, a collider that holds the ray's origin is not hit.
             if (b.Contains(ray.origin) || !b.IntersectRay(ray, out d) || d > maxDistance) return false;
             Vector3 p = ray.GetPoint(d);
-            hitInfo = new RaycastHit { point = p, distance = d, collider = this, normal = PhysicsWorld.BoxNormal(b, p) };
+            hitInfo = new RaycastHit { point = p, distance = d, collider = this };
             return true;
         }
 
@@ -114,7 +102,7 @@ namespace UnityEngine
             float d = -bq - (float)Math.Sqrt(disc);
             if (d < 0 || d > maxDistance) return false;
             Vector3 p = ray.GetPoint(d);
-            hitInfo = new RaycastHit { point = p, distance = d, collider = this, normal = (p - WorldCenter).normalized };
+            hitInfo = new RaycastHit { point = p, distance = d, collider = this };
             return true;
         }
     }
@@ -125,18 +113,14 @@ namespace UnityEngine
     public struct RaycastHit
     {
         public Vector3 point { get; set; }
-        public Vector3 normal { get; set; }
         public float distance { get; set; }
         public Collider collider { get; set; }
-        public Transform transform { get { return collider != null ? collider.transform : null; } }
-        public Rigidbody rigidbody { get { return collider != null ? collider.attachedRigidbody : null; } }
     }
 
     public struct ContactPoint
     {
         public Vector3 point { get; set; }
         public Vector3 normal { get; set; }
-        public Collider thisCollider { get; set; }
         public Collider otherCollider { get; set; }
     }
 
@@ -144,8 +128,6 @@ namespace UnityEngine
     {
         public Collider collider { get; internal set; }
         public GameObject gameObject { get { return collider != null ? collider.gameObject : null; } }
-        public Transform transform { get { return collider != null ? collider.transform : null; } }
-        public Rigidbody rigidbody { get { return collider != null ? collider.attachedRigidbody : null; } }
         public ContactPoint[] contacts { get; internal set; }
         public Vector3 relativeVelocity { get; internal set; }
     }
@@ -171,7 +153,6 @@ namespace UnityEngine
 
     public static class Physics
     {
-        public static Vector3 gravity { get; set; } = new Vector3(0, -9.81f, 0);
         public static float minPenetrationForPenalty { get; set; } = 0.01f;
 
         public static void IgnoreCollision(Collider a, Collider b) { IgnoreCollision(a, b, true); }
@@ -184,8 +165,6 @@ namespace UnityEngine
             hitInfo = hits.Length > 0 ? hits[0] : new RaycastHit();
             return hits.Length > 0;
         }
-
-        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo) { return Raycast(origin, direction, out hitInfo, Mathf.Infinity); }
 
         public static RaycastHit[] RaycastAll(Vector3 origin, Vector3 direction) { return RaycastAll(origin, direction, Mathf.Infinity); }
 
@@ -216,10 +195,7 @@ namespace UnityEngine.StandIn
 
         private class PairComparer : IEqualityComparer<(Collider, Collider)>
         {
-            public bool Equals((Collider, Collider) x, (Collider, Collider) y)
-            {
-                return (ReferenceEquals(x.Item1, y.Item1) && ReferenceEquals(x.Item2, y.Item2)) || (ReferenceEquals(x.Item1, y.Item2) && ReferenceEquals(x.Item2, y.Item1));
-            }
+            public bool Equals((Collider, Collider) x, (Collider, Collider) y) { return same(x.Item1, x.Item2, y.Item1, y.Item2); }
 
             public int GetHashCode((Collider, Collider) p)
             {
@@ -283,7 +259,7 @@ namespace UnityEngine.StandIn
 
         private static Contact find(Collider a, Collider b)
         {
-            return _contacts.FirstOrDefault(c => (ReferenceEquals(c.A, a) && ReferenceEquals(c.B, b)) || (ReferenceEquals(c.A, b) && ReferenceEquals(c.B, a)));
+            return _contacts.FirstOrDefault(c => same(c.A, c.B, a, b));
         }
 
         internal static void Step(float dt)
@@ -363,7 +339,7 @@ namespace UnityEngine.StandIn
             {
                 bool live = !old.A.m_destroyed && !old.B.m_destroyed && old.A.enabled && old.B.enabled
                     && old.A.gameObject.activeInHierarchy && old.B.gameObject.activeInHierarchy;
-                bool still = live && current.Any(c => same(c, old)) && !IsIgnored(old.A, old.B);
+                bool still = live && current.Any(c => same(c.A, c.B, old.A, old.B)) && !IsIgnored(old.A, old.B);
                 if (old.ForcedSteps > 0) { old.ForcedSteps--; if (live) continue; }
                 if (still) continue;
                 _contacts.Remove(old);
@@ -372,7 +348,7 @@ namespace UnityEngine.StandIn
             }
             foreach (var c in current)
             {
-                var known = _contacts.FirstOrDefault(k => same(k, c));
+                var known = _contacts.FirstOrDefault(k => same(k.A, k.B, c.A, c.B));
                 if (known != null)
                 {
                     if (known.Trigger) sendTrigger(c.A, c.B, "OnTriggerStay");
@@ -384,9 +360,10 @@ namespace UnityEngine.StandIn
             }
         }
 
-        private static bool same(Contact x, Contact y)
+        /// <summary>Whether a1-b1 and a2-b2 are the same pair of colliders, in either order.</summary>
+        private static bool same(Collider a1, Collider b1, Collider a2, Collider b2)
         {
-            return (ReferenceEquals(x.A, y.A) && ReferenceEquals(x.B, y.B)) || (ReferenceEquals(x.A, y.B) && ReferenceEquals(x.B, y.A));
+            return (ReferenceEquals(a1, a2) && ReferenceEquals(b1, b2)) || (ReferenceEquals(a1, b2) && ReferenceEquals(b1, a2));
         }
 
         private static IEnumerable<GameObject> receivers(Collider c)
@@ -427,7 +404,7 @@ namespace UnityEngine.StandIn
             return new Collision
             {
                 collider = other,
-                contacts = new[] { new ContactPoint { point = selfCenter, normal = normal, thisCollider = self, otherCollider = other } },
+                contacts = new[] { new ContactPoint { point = selfCenter, normal = normal, otherCollider = other } },
                 relativeVelocity = vo - vs
             };
         }

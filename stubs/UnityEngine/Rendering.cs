@@ -105,9 +105,7 @@ namespace UnityEngine
         public AudioClip clip { get; set; }
         public float volume { get; set; } = 1f;
         public bool isPlaying { get; private set; }
-        /// <summary>Stand-in: how many times Play was called.</summary>
-        public int PlayCount { get; private set; }
-        public void Play() { isPlaying = true; PlayCount++; }
+        public void Play() { isPlaying = true; }
         public void Stop() { isPlaying = false; }
     }
 

@@ -1,5 +1,5 @@
 // Stand-in for Unity's UnityEngine.Social and UnityEngine.SocialPlatforms.ILocalUser: sign-in is
-// refused; Authenticate calls back with false at once and counts the attempt for tests.
+// refused; Authenticate calls back with false at once.
 using System;
 using UnityEngine.SocialPlatforms;
 
@@ -21,14 +21,10 @@ namespace UnityEngine
 
         public static ILocalUser localUser { get { return _localUser; } }
 
-        /// <summary>Stand-in only: how many times Authenticate was called.</summary>
-        public static int StandInAuthenticateCount { get; internal set; }
-
         private class RefusingLocalUser : ILocalUser
         {
             public void Authenticate(Action<bool> callback)
             {
-                StandInAuthenticateCount++;
                 if (callback != null) callback(false);
             }
 

@@ -1,6 +1,6 @@
 // The Unity stand-in's Instantiate (not Unity API): deep-copies a GameObject hierarchy with its
-// components. Serialized fields are copied as Unity would (public and [SerializeField] fields of the
-// game's types, every field of the stand-in's own types); references that point inside the copied
+// components. Serialized fields are copied as Unity would (public fields of the game's types, every
+// field of the stand-in's own types); references that point inside the copied
 // hierarchy are re-pointed to the copy; delegates are not copied. Active copies get Awake.
 using System;
 using System.Collections;
@@ -47,7 +47,6 @@ namespace UnityEngine.StandIn
         {
             var go = new GameObject(parent == null ? src.name + "(Clone)" : src.name);
             go.tag = src.tag;
-            go.layer = src.layer;
             go.m_activeSelf = src.m_activeSelf;
             if (src.transform is RectTransform)
             {
@@ -81,7 +80,7 @@ namespace UnityEngine.StandIn
                 foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
                     if (f.IsInitOnly && !isStub(t)) continue;
-                    bool serialized = isStub(t) || f.IsPublic || f.IsDefined(typeof(SerializeField), false);
+                    bool serialized = isStub(t) || f.IsPublic;
                     if (!serialized || f.IsDefined(typeof(NonSerializedAttribute), false) || typeof(Delegate).IsAssignableFrom(f.FieldType)) continue;
                     object value = f.GetValue(src);
                     object cloned;

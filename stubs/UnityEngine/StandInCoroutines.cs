@@ -1,6 +1,6 @@
 // The Unity stand-in's coroutine scheduler (not Unity API): runs a routine's first step at once,
 // then resumes it after Update on a later frame (yield null), when WaitForSeconds has passed (scaled
-// time), at the end of the frame, or when a yielded Coroutine or WWW has finished.
+// time), or when a yielded Coroutine or WWW has finished.
 using System.Collections;
 using System.Collections.Generic;
 
@@ -38,22 +38,21 @@ namespace UnityEngine.StandIn
 
         public static void Clear() { _running.Clear(); }
 
-        public static void Resume(bool endOfFrame)
+        public static void Resume()
         {
             foreach (var r in _running.ToArray())
             {
                 if (r.Handle.m_done) continue;
                 if (r.Owner == null) { r.Handle.m_done = true; continue; }
-                if (ready(r, endOfFrame)) step(r);
+                if (ready(r)) step(r);
             }
             _running.RemoveAll(r => r.Handle.m_done);
         }
 
-        private static bool ready(Running r, bool endOfFrame)
+        private static bool ready(Running r)
         {
             object w = r.Waiting;
-            if (w is WaitForEndOfFrame) return endOfFrame;
-            if (endOfFrame || r.YieldFrame == Player.FrameCount) return false;
+            if (r.YieldFrame == Player.FrameCount) return false;
             if (w is WaitForSeconds) return Time.time >= r.WakeTime;
             if (w is Coroutine) return ((Coroutine)w).m_done;
             if (w is WWW) return ((WWW)w).isDone;

@@ -280,10 +280,9 @@ namespace UnityEngine.StandIn
             }
 
             broadcast(targets, "Update");
-            Coroutines.Resume(false);
+            Coroutines.Resume();
             broadcast(targets, "LateUpdate");
             broadcast(targets, "OnGUI");
-            Coroutines.Resume(true);
             processDestroyQueue();
             processLoads();
         }

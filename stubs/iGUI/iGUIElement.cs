@@ -72,18 +72,6 @@ namespace iGUI
             return _hasFocus;
         }
 
-        /// <summary>
-        /// Stand-in control (not iGUI API): gives or takes the keyboard focus as a tap would,
-        /// calling focusCallback or blurCallback.
-        /// </summary>
-        public void SetFocus(bool focused)
-        {
-            if (_hasFocus == focused) return;
-            _hasFocus = focused;
-            var callback = focused ? focusCallback : blurCallback;
-            if (callback != null) callback(this);
-        }
-
         public void setEnabled(bool value)
         {
             enabled = value;
