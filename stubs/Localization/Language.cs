@@ -21,7 +21,9 @@ public static class Language
 
     private static readonly Dictionary<string, LanguageCode> _systemLanguageCodes = new Dictionary<string, LanguageCode>
     {
-        { "English", LanguageCode.EN }, { "French", LanguageCode.FR },
+        { "English", LanguageCode.EN }, { "French", LanguageCode.FR }, { "German", LanguageCode.DE },
+        { "Dutch", LanguageCode.NL }, { "Japanese", LanguageCode.JA }, { "Spanish", LanguageCode.ES },
+        { "Italian", LanguageCode.IT }, { "Portuguese", LanguageCode.PT },
     };
 
     public static string Get(string key)
