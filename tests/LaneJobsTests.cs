@@ -249,10 +249,7 @@ namespace GolfMini.Tests
             AssertAt(Start);
             // Ctrl+H hides the lane's canvas and shows it again; H alone does nothing.
             var canvas = LaneView.transform.parent.gameObject;
-            Devices.PressKey(KeyCode.H);
-            RunFrames(1);
-            Devices.ReleaseKey(KeyCode.H);
-            RunFrames(1);
+            PressKeys(KeyCode.H);
             Assert.True(canvas.activeSelf);
             Devices.PressKey(KeyCode.LeftControl);
             Devices.PressKey(KeyCode.H);
