@@ -357,6 +357,12 @@ namespace GolfMini.Tests
             Assert.Equal(0, strokes[1].Strokes);
             Assert.Equal(new Vector3(0, LaneScenes.R, 0), Ball.transform.position);
             Assert.StartsWith("1", Object.FindObjectOfType<CommonLaneView>().StrokeNumberText.text);
+            // Bob's left drag drives the swing again.
+            var swingJoint = GameObject.Find("pitch and roll anchor point").GetComponent<ConfigurableJoint>();
+            Drag(0, new Vector2(0, -8), 15);
+            Assert.True(swingJoint.targetAngularVelocity.magnitude > 0.1f);
+            Devices.ReleaseMouseButton(0);
+            WaitLaneReady();
             Stroke(0.5f);
             WaitLaneReady();
             HitBall((LaneScenes.HolePosition - Ball.transform.position).normalized * 0.8f);

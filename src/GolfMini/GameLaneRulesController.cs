@@ -160,6 +160,7 @@ namespace GolfMini
         {
             _model.CurrentPlayerStrokeNumber.SetValue(1);
             _model.CurrentPlayerStrokeCount.SetValue(0);
+            _swingEnabledToken.Enabled = true;
 
             _levelController.SetBallResetPositionBackToInitial();
             _levelController.ResetBall();
