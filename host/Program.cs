@@ -5,7 +5,7 @@ using Talletra.Logging;
 namespace GolfMini.Host
 {
     /// <summary>
-    /// Starts the game: dotnet run --project host -- [--server 127.0.0.1:5080] [--prefs prefs.json] [--seconds N]
+    /// Starts the game: dotnet run --project host -- [--server 127.0.0.1:5080] [--server-cert server.pem] [--prefs prefs.json] [--seconds N]
     /// </summary>
     public static class Program
     {
@@ -18,6 +18,7 @@ namespace GolfMini.Host
                 switch (args[i])
                 {
                     case "--server": server = args[i + 1]; break;
+                    case "--server-cert": BestHTTP.StandIn.Tls.TrustedCertificate = System.Security.Cryptography.X509Certificates.X509Certificate2.CreateFromPem(File.ReadAllText(args[i + 1])); break;
                     case "--prefs": prefs = args[i + 1]; break;
                     case "--seconds": seconds = double.Parse(args[i + 1], System.Globalization.CultureInfo.InvariantCulture); break;
                     default: Console.Error.WriteLine("unknown option " + args[i]); return 2;

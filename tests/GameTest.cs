@@ -30,6 +30,7 @@ namespace GolfMini.Tests
             Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "golfmini-tests", Guid.NewGuid().ToString("N"));
             Application.dataPath = Directory.CreateDirectory(Path.Combine(Application.persistentDataPath, "Data")).FullName;
             Server = GameServerStandIn.Start(0);
+            BestHTTP.StandIn.Tls.TrustedCertificate = Server.Certificate;
             PrefsFile = Path.Combine(Application.persistentDataPath, "prefs.json");
             HostStart.Prepare(Server.Endpoint, PrefsFile);
         }

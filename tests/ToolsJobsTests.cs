@@ -32,12 +32,12 @@ namespace GolfMini.Tests
             Assert.Equal(OneSignal.StandInPushToken, account.PushToken);
             Assert.Equal(account.Id.ToString(), OneSignal.StandInTags["CustomDb_Id"]);
 
-            using (var http = new HttpClient())
+            using (var http = new HttpClient(new SocketsHttpHandler { SslOptions = { RemoteCertificateValidationCallback = BestHTTP.StandIn.Tls.ValidateServerCertificate } }))
             {
                 foreach (var yes in new[] { true, false })
                 {
                     string question = yes ? "Play now?" : "Play later?";
-                    http.PostAsync("http://" + Server.Endpoint + "/admin/push",
+                    http.PostAsync("https://" + Server.Endpoint + "/admin/push",
                         new StringContent(JsonConvert.SerializeObject(new { M = "push invite", D = question }))).Result.EnsureSuccessStatusCode();
                     AlertBehaviour alert = null;
                     RunUntil(() => (alert = Alerts.FirstOrDefault(a => a.Message.text == question)) != null);

@@ -146,7 +146,7 @@ namespace GolfMini
 			if (authenticated)
 				location = "auth/" + location;
 
-			var req = new HTTPRequest(new Uri(string.Format("http://{0}/api/{1}", _hostname, location)), method, true, null);
+			var req = new HTTPRequest(new Uri(string.Format("https://{0}/api/{1}", _hostname, location)), method, true, null);
 			req.DisableCache = true;
             if (connectTimeoutMs >= 0)
             {

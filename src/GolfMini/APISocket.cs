@@ -81,7 +81,7 @@ namespace GolfMini
 			_unreceivedMessageIds.Clear();
 			_messagesWaitingAck.RemoveAll(x => !x.SpanReconnect);
 			_isSocketPingInProgress = false;
-			Uri uri = new Uri("ws://" + _hostname + "/api/ws/single");
+			Uri uri = new Uri("wss://" + _hostname + "/api/ws/single");
 			createInternalSocket(uri);
 		}
 
@@ -1009,7 +1009,7 @@ namespace GolfMini
 			
 			if (_socketId > 0)
 			{
-				createInternalSocket(new Uri("ws://" + _hostname + string.Format("/api/ws/reco/{0}/{1}/{2}", _socketId, _maxReceivedMessageId, _socketHash)));
+				createInternalSocket(new Uri("wss://" + _hostname + string.Format("/api/ws/reco/{0}/{1}/{2}", _socketId, _maxReceivedMessageId, _socketHash)));
 			}
 			else
 			{

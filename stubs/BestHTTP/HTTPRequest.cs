@@ -19,7 +19,7 @@ namespace BestHTTP
 	public class HTTPRequest
 	{
 		private static readonly HttpRequestOptionsKey<TimeSpan> ConnectTimeoutKey = new HttpRequestOptionsKey<TimeSpan>("BestHTTP.ConnectTimeout");
-		private static readonly HttpClient Client = new HttpClient(new SocketsHttpHandler { UseCookies = false, ConnectCallback = connect }) { Timeout = System.Threading.Timeout.InfiniteTimeSpan };
+		private static readonly HttpClient Client = new HttpClient(new SocketsHttpHandler { UseCookies = false, ConnectCallback = connect, SslOptions = { RemoteCertificateValidationCallback = StandIn.Tls.ValidateServerCertificate } }) { Timeout = System.Threading.Timeout.InfiniteTimeSpan };
 
 		private readonly List<KeyValuePair<string, string>> _headers = new List<KeyValuePair<string, string>>();
 		private readonly CancellationTokenSource _abort = new CancellationTokenSource();

@@ -1,6 +1,8 @@
 // Stand-in for the game's server: plain, in memory. Answers the client's HTTP calls and its WebSocket protocol
 // (shared/gaps/protocol.md) on 127.0.0.1 only. Run as a program (Program.cs) or in-process from tests.
 using System.Net;
+using System.Security.Cryptography;
+using System.Security.Cryptography.X509Certificates;
 using System.Text;
 using System.Text.Encodings.Web;
 using System.Text.Json;
@@ -29,6 +31,8 @@ namespace GameServer
 		public ServerSettings Settings { get; } = new ServerSettings();
 		/// <summary>The loopback port actually bound.</summary>
 		public int Port { get; private set; }
+		/// <summary>The self-signed certificate made at start for 127.0.0.1; the client is told to trust it (BestHTTP.StandIn.Tls).</summary>
+		public X509Certificate2 Certificate { get; private set; }
 		/// <summary>"127.0.0.1:port", the value for the client's Custom endpoint.</summary>
 		public string Endpoint { get { return "127.0.0.1:" + Port; } }
 		/// <summary>The news sent on "client news version" (data/news.json); replaceable.</summary>
@@ -43,13 +47,14 @@ namespace GameServer
 			registerShopHandlers();
 		}
 
-		/// <summary>Starts listening on http://127.0.0.1:port; port 0 picks a free port (see Port).</summary>
+		/// <summary>Starts listening on https://127.0.0.1:port; port 0 picks a free port (see Port).</summary>
 		public static GameServerStandIn Start(int port = 0)
 		{
 			var server = new GameServerStandIn();
+			server.Certificate = createCertificate();
 			var builder = WebApplication.CreateSlimBuilder(new WebApplicationOptions { ContentRootPath = AppContext.BaseDirectory });
 			builder.Logging.ClearProviders();
-			builder.WebHost.ConfigureKestrel(o => o.Listen(IPAddress.Loopback, port));
+			builder.WebHost.ConfigureKestrel(o => o.Listen(IPAddress.Loopback, port, l => l.UseHttps(server.Certificate)));
 			server._app = builder.Build();
 			server._app.UseWebSockets();
 			server._app.Run(server.handleRequest);
@@ -57,6 +62,17 @@ namespace GameServer
 			string address = server._app.Services.GetRequiredService<IServer>().Features.Get<IServerAddressesFeature>().Addresses.First();
 			server.Port = new Uri(address).Port;
 			return server;
+		}
+
+		static X509Certificate2 createCertificate()
+		{
+			using var key = RSA.Create(2048);
+			var request = new CertificateRequest("CN=127.0.0.1", key, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
+			var names = new SubjectAlternativeNameBuilder();
+			names.AddIpAddress(IPAddress.Loopback);
+			request.CertificateExtensions.Add(names.Build());
+			using var certificate = request.CreateSelfSigned(DateTimeOffset.UtcNow.AddMinutes(-5), DateTimeOffset.UtcNow.AddYears(1));
+			return X509CertificateLoader.LoadPkcs12(certificate.Export(X509ContentType.Pfx), null);
 		}
 
 		/// <summary>Blocks until the process is asked to stop (Ctrl+C) or Stop is called.</summary>

@@ -18,7 +18,7 @@ namespace GameServer
 			// Image addresses point at this server, whatever port the file names.
 			var manifest = StoreManifest.DeepClone();
 			foreach (var image in items("Images", manifest))
-				image["Url"] = new UriBuilder((string)image["Url"]) { Host = "127.0.0.1", Port = Port }.Uri.ToString();
+				image["Url"] = new UriBuilder((string)image["Url"]) { Scheme = "https", Host = "127.0.0.1", Port = Port }.Uri.ToString();
 			return manifest;
 		}
 

@@ -38,6 +38,7 @@ namespace BestHTTP.WebSocket
 		public WebSocket(Uri uri)
 		{
 			InternalRequest = new HTTPRequest(uri, null);
+			_socket.Options.RemoteCertificateValidationCallback = StandIn.Tls.ValidateServerCertificate;
 		}
 
 		public void Open()
