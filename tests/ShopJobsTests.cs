@@ -131,6 +131,21 @@ namespace GolfMini.Tests
             var texture = (Texture2D)comet.Ball.renderer.material.mainTexture;
             Assert.Equal(File.ReadAllBytes(Path.Combine(Application.persistentDataPath, "dlcontent", "images", "image-2.dlc")), texture.ImageBytes);
         }
+
+        [Fact]
+        public void ImagesStoredBeforeTheDownloadStartsAreNotFetched()
+        {
+            LaunchToMenu();
+            string images = Path.Combine(Application.persistentDataPath, "dlcontent", "images");
+            // Images 1 to 4 are stored after the prompt counted them: the download chains skip them.
+            AcceptDownloadPrompt(() =>
+            {
+                for (int id = 1; id <= 4; id++)
+                    File.WriteAllBytes(Path.Combine(images, "image-" + id + ".dlc"), new byte[1]);
+            });
+            Assert.True(File.Exists(Path.Combine(images, "image-6.dlc")));
+            Assert.Equal(new[] { "/images/5.png", "/images/6.png" }, Server.HttpRequests.Where(r => r.Path.StartsWith("/images/")).Select(r => r.Path).OrderBy(p => p));
+        }
     }
 
     /// <summary>
@@ -221,12 +236,13 @@ namespace GolfMini.Tests
         /// The menu prompts for new images only once its loading view is gone: a manifest that came
         /// sooner is announced again by the server ("store manifest version").
         /// </summary>
-        protected void AcceptDownloadPrompt()
+        protected void AcceptDownloadPrompt(Action beforeAccepting = null)
         {
             RunUntil(() => !Menu.LoadingView.gameObject.activeSelf && Game.StoreManifest.Version == 1);
             var manifest = Game.StoreManifest;
             Server.PushToAll("store manifest version", "1");
             RunUntil(() => Game.StoreManifest != manifest);
+            beforeAccepting?.Invoke();
             TapAlert("DOWNLOAD_CONTENT_TITLE", "3 new balls will be downloaded.");
             RunUntil(() => Alerts.Length == 0);
         }

@@ -189,12 +189,13 @@ namespace GolfMini
 
         private void garbageCollectCacheFiles()
         {
-            if (Directory.Exists(_texturesStoragePath))
+            if (Directory.Exists(_texturesStoragePath) && _rootModel.StoreManifest.Images != null)
             {
                 _log.Info("garbage collecting downloaded content files...");
 
                 List<string> filesToKeep = new List<string>();
-                // Any file whose path is not derived from a current manifest id gets deleted.
+                // Any file whose path is not derived from a current manifest id gets deleted. A
+                // manifest without an image list deletes nothing.
                 foreach (var image in _rootModel.StoreManifest.Images)
                 {
                     // Slashes are normalised on both sides so that Windows separators still
@@ -225,13 +226,14 @@ namespace GolfMini
             {
                 invokeOnDownloadProgress();
 
-                // The count is clamped so Dequeue never runs on an empty queue.
+                // The count is clamped, and the loop stops once the queue is empty: an image already
+                // on disk succeeds at once and its chain dequeues more inside this loop.
                 if (concurrentDownloads > _imageDownloadQueue.Count)
                 {
                     concurrentDownloads = _imageDownloadQueue.Count;
                 }
 
-                for (int i = 0; i < concurrentDownloads; i++)
+                for (int i = 0; i < concurrentDownloads && _imageDownloadQueue.Count > 0; i++)
                 {
                     var image = _imageDownloadQueue.Dequeue();
                     _log.Info("starting download for image id {0}", image.Id);
@@ -322,18 +324,19 @@ namespace GolfMini
         }
 
         /// <summary>
-        /// Rescans the disk, because the manifest may have changed during the downloads. Garbage
-        /// collection runs only when nothing is left missing.
+        /// Rescans the disk, because the manifest may have changed during the downloads. The batch
+        /// is over first, so images found missing again can be downloaded. Garbage collection runs
+        /// only when nothing is left missing.
         /// </summary>
         private void onLastImageDownloadFinished()
         {
+            _processsingDownloadQueue = false;
             checkContentToDownload();
 
             invokeOnDownloadProgress();
 
             if (_imageDownloadQueue.Count == 0)
             {
-                _processsingDownloadQueue = false;
                 garbageCollectCacheFiles();
             }
         }
