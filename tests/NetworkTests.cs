@@ -50,6 +50,20 @@ namespace GolfMini.Tests
             Assert.False(CodeStage.AntiCheat.ObscuredTypes.ObscuredPrefs.HasKey("UserCredentials"));
         }
 
+        [Fact]
+        public void AGetRetriedOnErrorStopsOnceCancelled()
+        {
+            LaunchToMenu();
+            var request = Api.GET<bool>("no-such-call", ok => { }, reiterateOnError: true);
+            RunUntil(() => tries() == 2, 30);
+            request.Cancel();
+            float end = UnityEngine.Time.unscaledTime + 12; // over twice the 5 s between tries
+            RunUntil(() => UnityEngine.Time.unscaledTime > end);
+            Assert.Equal(2, tries());
+        }
+
+        private int tries() { return Server.HttpRequests.Count(r => r.Path == "/api/auth/no-such-call"); }
+
         private void breakConnection()
         {
             Player.BroadcastToAll("OnApplicationPause", true);

@@ -107,6 +107,7 @@ namespace GolfMini
 		public APIRequest GET<TGETReturn>(string location, Action<TGETReturn> success, Func<int, bool> error = null, bool authenticated = true, object body = null, int connectTimeoutMs = -1, int responseTimeoutMs = -1, bool reiterateOnError = false)
 		{
 			HTTPRequest request = null;
+			APIRequest apiRequest = null;
 			Action sendRequestAction = () =>
 				{
 					request = createRequest(location, HTTPMethods.Get, authenticated, connectTimeoutMs, responseTimeoutMs);
@@ -129,8 +130,12 @@ namespace GolfMini
 
 					_delayed.InvokeLater(() =>
 					{
+						// A request cancelled by the caller is not sent again.
+						if (apiRequest.IsCancelled)
+							return;
 						tPreviousTrial = UnityEngine.Time.unscaledTime;
 						sendRequestAction();
+						apiRequest.ReplaceInternalRequest(request);
 					}, waitTimeBeforeRequest);
 					return true;
 				};
@@ -138,7 +143,8 @@ namespace GolfMini
 
 			sendRequestAction();
 
-			return new APIRequest(request);
+			apiRequest = new APIRequest(request);
+			return apiRequest;
 		}
 
 		private HTTPRequest createRequest(string location, HTTPMethods method, bool authenticated, int connectTimeoutMs, int responseTimeoutMs)
@@ -176,7 +182,7 @@ namespace GolfMini
 					var errorMsg = (string)null;
 					if(req.Exception != null)
 					{
-						errorMsg = string.Format("There was an exception on the request : " + req.Exception.Message);
+						errorMsg = string.Format("There was an exception on the request : {0}", req.Exception.Message);
 					}
 					else if(res != null)
 					{
