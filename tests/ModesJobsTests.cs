@@ -205,13 +205,20 @@ namespace GolfMini.Tests
             var account = Server.Accounts.Single();
             account.Credits = 5;
             account.GoldCredits = 1;
-            RequestChallenge(Relaunch());
+            var menu = RequestChallenge(Relaunch());
             var alert = WaitForAlert("ALERT_INSUFFICIENT_FUNDS_TITLE");
             Assert.StartsWith(Translation.Get("ALERT_INSUFFICIENT_FUNDS_FOR_18HOLES"), alert.Message.text);
             Assert.Equal(1, Received("request 18 holes challenge"));
+            // Declined, then the course is chosen again: the challenge is requested again.
+            alert.CancelClick();
+            WaitForAlert("COMMON_TITLE_WAITING_FOR_SERVER").TapAnywhereClick();
+            RunUntil(() => Alerts.Length == 0);
+            menu.CourseSelectionView.SelectCourse(0);
+            alert = WaitForAlert("ALERT_INSUFFICIENT_FUNDS_TITLE");
+            Assert.Equal(2, Received("request 18 holes challenge"));
             alert.OkClick();
             EnterLane("pyramids");
-            Assert.Equal(2, Received("request 18 holes challenge"));
+            Assert.Equal(3, Received("request 18 holes challenge"));
             Assert.Equal(new[] { 5, 0 }, new[] { account.Credits, account.GoldCredits });
         }
 

@@ -198,6 +198,8 @@ namespace GolfMini
 
             _eighteenHolesController.OnInsufficientFunds.Subscribe(() =>
             {
+                // The request was answered: a course can be chosen again.
+                _startChallengeAlreadyClicked = false;
                 // The retry callback requests the same course again. The cancel callback
                 // re-enables the 18-holes button.
                 shopPuchaseNotifications.ShowInsufficientFundsUI(Translation.Get("ALERT_INSUFFICIENT_FUNDS_FOR_18HOLES"), 10, () =>
@@ -588,7 +590,8 @@ namespace GolfMini
                 Action startChallenge = () =>
                 {
                     // Guards against starting the challenge twice from repeated taps. The first
-                    // tap sets the flag, and later taps do nothing.
+                    // tap sets the flag, and later taps do nothing until the server answers that
+                    // funds are insufficient.
                     if (!_startChallengeAlreadyClicked)
                     {
                         _startChallengeAlreadyClicked = true;
@@ -744,7 +747,7 @@ namespace GolfMini
                                Translation.Get("DOWNLOAD_PROGRESS_BALLS", ballsToDownload - balls, ballsToDownload);
                     };
 
-                    var progressAlert = Alert.Wait(Translation.Get("DOWNLOAD_CONTENT_TITLE"), progressMessageFormatter(ballsToDownload));
+                    var progressAlert = Alert.Wait(Translation.Get("DOWNLOAD_CONTENT_TITLE"), progressMessageFormatter(imagesToDownload));
                     _downloadedContentManager.OnDownloadProgress.Subscribe(imagesLeft =>
                     {
                         // progressAlert is set to null once the count reaches zero, so later
