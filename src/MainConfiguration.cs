@@ -431,6 +431,8 @@ public class MainConfiguration : MonoBehaviour
 			else
 			{
 				_log.Info("it's the second time and error occured while loading startup, we won't load it again to avoid looping here...");
+
+				Bugsnag.Notify(ex);
 			}
 		}
 	}
@@ -470,7 +472,12 @@ public class MainConfiguration : MonoBehaviour
 				_log.Info("waiting for socket to open before sending locale");
 
 				// A persistent receiver is used so the open event is still caught if the socket
-				// opens later.
+				// opens later. One still waiting from an earlier change would send an older
+				// locale: it is cleared.
+				if (_sendLocaleSocketReceiver != null)
+				{
+					_sendLocaleSocketReceiver.Clear();
+				}
 				_sendLocaleSocketReceiver = _apiAccessor.Socket.PersistentReceiver();
 
 				_sendLocaleSocketReceiver.OnOpen(() =>

@@ -80,6 +80,8 @@ namespace GolfMini
 			_maxReceivedMessageId = 0;
 			_unreceivedMessageIds.Clear();
 			_messagesWaitingAck.RemoveAll(x => !x.SpanReconnect);
+			// Kept messages take new ids, as the new socket counts again from 1.
+			_messagesWaitingAck.ForEach(x => x.Message.Id = _nextMessageId++);
 			_isSocketPingInProgress = false;
 			Uri uri = new Uri("wss://" + _hostname + "/api/ws/single");
 			createInternalSocket(uri);
@@ -384,6 +386,7 @@ namespace GolfMini
 			if (_socketHealthCheckRepeaterId >= 0)
 			{
 				_persistentRepeater.StopRepeat(_socketHealthCheckRepeaterId);
+				_socketHealthCheckRepeaterId = -1;
 			}
 
 			if (_currentRecoveryPing != null)
@@ -392,6 +395,9 @@ namespace GolfMini
 			}
 
 			closeAndCleanupInternalSocket();
+
+			// Open subscribes again.
+			_persistentMbed.UnSubscribe(this);
 		}
 
 

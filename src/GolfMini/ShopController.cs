@@ -527,7 +527,7 @@ namespace GolfMini {
 				}
 
 			}, () => {
-				OnCourseUnlockResponseTimeout.Invoke();
+				OnGoldPricedCreditsPackResponseTimeout.Invoke();
 			});
 
 			_socket.Send("buy gold priced cp", creditsPack.Id);
@@ -765,6 +765,7 @@ namespace GolfMini {
 		public Talletra.SceneEvent<CourseUnlockReponse> OnCourseUnlockResponseReceived = new Talletra.SceneEvent<CourseUnlockReponse>(persistent:true);
 		public Talletra.SceneEvent OnCourseUnlockRequestSent = new Talletra.SceneEvent(persistent:true);
 		public Talletra.SceneEvent OnCourseUnlockResponseTimeout = new Talletra.SceneEvent(persistent:true);
+		public Talletra.SceneEvent OnGoldPricedCreditsPackResponseTimeout = new Talletra.SceneEvent(persistent:true);
 		public Talletra.SceneEvent OnInsufficientFundsForCourseUnlock = new Talletra.SceneEvent(persistent:true);
 		public Talletra.SceneEvent<CreditsPackProduct> OnInsufficientGoldCreditsForCreditsPurchase = new Talletra.SceneEvent<CreditsPackProduct>(persistent:true);
 		public Talletra.SceneEvent<bool> ServerUnavailableOnCourseUnlock = new Talletra.SceneEvent<bool>(persistent:true);

@@ -293,6 +293,12 @@ namespace GolfMini
 		        closeCurrentPurchaseProcessingWaitAlert();
 	        	onInsufficientGoldCreditsForCreditsPurchase(creditsPack);
 	        });
+
+	        _shopController.OnGoldPricedCreditsPackResponseTimeout.Subscribe(() => 
+	        {
+		        closeCurrentPurchaseProcessingWaitAlert();
+		        Alert.Info(Translation.Get("SORRY_TITLE"), Translation.Get("ALERT_MESSAGE_RESPONSE_TIMEOUT"));
+	        });
 		}
 
 		private void onInsufficientGoldCreditsForCreditsPurchase(CreditsPackProduct creditsPack)
