@@ -124,6 +124,26 @@ namespace GolfMini.Tests
         }
 
         [Fact]
+        public void MoveAndRotateWithAZeroDurationJumpToTheirTargets()
+        {
+            var trigger = new SimpleEvent("init cam");
+            GameObject cam = null;
+            int done = 0;
+            LoadScene("lane", () =>
+            {
+                cam = new GameObject("main camera");
+                var mainCamera = cam.Talletra();
+                SceneFlows().When(trigger).Do(mainCamera).Move().ToPosition(new Vector3(0, 2, -4)).WithDuration(0.ms())
+                    .And(mainCamera).Do().Rotate().ToRotation(Quaternion.Euler(20, 90, 0)).WithDuration(0.ms())
+                    .Then().Do().Execute(() => done++);
+            });
+            trigger.Trigger();
+            RunUntil(() => done > 0);
+            Assert.Equal(new Vector3(0, 2, -4), cam.transform.position);
+            Assert.True(Quaternion.Angle(cam.transform.rotation, Quaternion.Euler(20, 90, 0)) < 0.1f);
+        }
+
+        [Fact]
         public void AFlowRetriggeredWhileRunningIsDroppedByDefaultAndRunsAgainWithStack()
         {
             var dropStart = new SimpleEvent("drop hint");

@@ -140,8 +140,9 @@ namespace Talletra.Flows
                 }
 
                 // Clamping keeps the easing input within 0..1 and makes the last step land exactly
-                // on the destination.
-                if (executionData._movementProgress > 1.0f)
+                // on the destination; a zero duration's first step (no time elapsed times an
+                // infinite rate) gives NaN, which is clamped too.
+                if (executionData._movementProgress > 1.0f || float.IsNaN(executionData._movementProgress))
                 {
                     executionData._movementProgress = 1.0f;
                 }

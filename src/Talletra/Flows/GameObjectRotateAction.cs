@@ -134,8 +134,9 @@ namespace Talletra.Flows
                 }
 
                 // The clamp keeps the easing input in 0..1 so the last step ends exactly at the
-                // target.
-                if (executionData._movementProgress > 1.0f)
+                // target; it also takes the NaN of a zero duration's first step (no time elapsed
+                // times an infinite rate).
+                if (executionData._movementProgress > 1.0f || float.IsNaN(executionData._movementProgress))
                 {
                     executionData._movementProgress = 1.0f;
                 }
