@@ -171,6 +171,26 @@ namespace GolfMini.Tests
         }
 
         [Fact]
+        public void AFlowThatTriggersItsOwnEventAgainCanThenAddAFlowOnIt()
+        {
+            var levelReady = new SimpleEvent("level ready");
+            int runs = 0, added = 0;
+            LoadScene("lane", () =>
+            {
+                var f = SceneFlows();
+                f.When(levelReady).Do(() =>
+                {
+                    if (++runs > 1) return;
+                    levelReady.Trigger();
+                    f.When(levelReady).Do(() => added++).Execute();
+                }).Execute();
+            });
+            levelReady.Trigger();
+            levelReady.Trigger();
+            Assert.Equal(1, added);
+        }
+
+        [Fact]
         public void AFlowWhoseActionThrowsCanRunAgain()
         {
             var hit = new SimpleEvent("club hits ball");

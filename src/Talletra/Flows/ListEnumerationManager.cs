@@ -14,13 +14,14 @@ namespace Talletra.Flows
 
 		public void Foreach(Action<T> iterationFunc)
 		{
+			bool wasSubListBeingEnumerated = _isSubListBeingEnumerated;
 			_isSubListBeingEnumerated = true;
 			foreach (T item in _subList) {
 				iterationFunc(item);
 			}
-			// This flag is cleared after a nested Foreach, so an outer loop still going may lose
+			// A nested Foreach gives back the flag it found, so an outer loop still going keeps
 			// its copy-on-write protection.
-			_isSubListBeingEnumerated = false;
+			_isSubListBeingEnumerated = wasSubListBeingEnumerated;
 		}
 
 		public int Count
