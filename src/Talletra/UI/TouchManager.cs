@@ -251,7 +251,8 @@ namespace Talletra.UI
 
                     if (_observedAreas.TryGetValue(kvp.Key, out ad))
                     {
-                        foreach (var ao in ad.Observers)
+                        // A copy, so an observer may register or unregister from its own callback.
+                        foreach (var ao in ad.Observers.ToArray())
                         {
                             List<Touch> touchesToUse;
                             // Observers get touches only when the current count and the gesture's
