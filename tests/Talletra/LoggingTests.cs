@@ -78,6 +78,14 @@ namespace GolfMini.Tests
                     memRepo.CurrentLogText);
                 Assert.True(memRepo.HasNewWarning);
                 Assert.False(memRepo.HasNewWarning);
+
+                // A game object's variable is named after its object.
+                var anchor = new UnityEngine.GameObject("base anchor point");
+                SceneFlows().NamedFlow("running cam progressive movement").When(anchor.Talletra().Position()).Changes().Do().Execute(() => { });
+                GameTest.RunFrames(2);
+                anchor.transform.position = UnityEngine.Vector3.forward;
+                GameTest.RunFrames(1);
+                Assert.Contains(" base anchor point's position changes =(triggers)=> running cam progressive movement", memRepo.CurrentLogText);
             }
             finally
             {

@@ -11,7 +11,7 @@ namespace Talletra.Flows {
 	internal class GameObjectVariable<TValue> : IValueVariable<TValue>, IInternalGameObjectVariable where TValue : struct {
 		private Func<TValue> _valueGetter;
 		private ObservableManager<TValue> _observableManager;
-		private string _name;
+		private Func<string> _name;
 
 		protected bool _isObserved;
 
@@ -23,14 +23,15 @@ namespace Talletra.Flows {
 			this._valueGetter = valueGetter;
 			// The flag is never reset here, so polling continues after observers leave.
 			this._observableManager.SetActionToExecuteWhenObserverIsAdded(() => _isObserved = true);
-			this._name = String.Format("{0}'s {1}", parentSubject.name, variableName);
+			// The component's name is read when asked: the engine gives none inside its constructor.
+			this._name = () => String.Format("{0}'s {1}", parentSubject.name, variableName);
 		}
 
 		IObservableManager<TValue> IObservable<TValue>.GetObservableManager() { return this._observableManager; }
 		IBaseObservableManager IBaseObservable.GetBaseObservableManager() { return this._observableManager; }
 
 		string INamedObject.GetName() {
-			return _name;
+			return _name();
 		}
 
 		public virtual void Update() {
