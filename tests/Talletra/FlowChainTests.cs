@@ -124,7 +124,7 @@ namespace GolfMini.Tests
         }
 
         [Fact]
-        public void MoveAndRotateWithAZeroDurationJumpToTheirTargets()
+        public void MoveRotateAndScaleWithAZeroDurationJumpToTheirTargets()
         {
             var trigger = new SimpleEvent("init cam");
             GameObject cam = null;
@@ -135,12 +135,14 @@ namespace GolfMini.Tests
                 var mainCamera = cam.Talletra();
                 SceneFlows().When(trigger).Do(mainCamera).Move().ToPosition(new Vector3(0, 2, -4)).WithDuration(0.ms())
                     .And(mainCamera).Do().Rotate().ToRotation(Quaternion.Euler(20, 90, 0)).WithDuration(0.ms())
+                    .And(mainCamera).Do().Scale().ToValue(new Vector3(2, 2, 2)).WithDuration(0.ms())
                     .Then().Do().Execute(() => done++);
             });
             trigger.Trigger();
             RunUntil(() => done > 0);
             Assert.Equal(new Vector3(0, 2, -4), cam.transform.position);
             Assert.True(Quaternion.Angle(cam.transform.rotation, Quaternion.Euler(20, 90, 0)) < 0.1f);
+            Assert.Equal(new Vector3(2, 2, 2), cam.transform.localScale);
         }
 
         [Fact]

@@ -133,8 +133,10 @@ namespace Talletra.Flows
                     executionData._movementProgress = 1.0f;
                 }
 
-                // Clamping stops overshoot past the target and keeps the easing input within 0..1.
-                if (executionData._movementProgress > 1.0f)
+                // Clamping stops overshoot past the target and keeps the easing input within 0..1;
+                // it also takes the NaN of a zero duration's first step (no time elapsed times an
+                // infinite rate).
+                if (executionData._movementProgress > 1.0f || float.IsNaN(executionData._movementProgress))
                 {
                     executionData._movementProgress = 1.0f;
                 }
