@@ -60,9 +60,9 @@ namespace Talletra.UI
         void IObserver<TObserved>.ProcessObservedValueChange(IObservable<TObserved> observable,
                                                              TObserved newValue)
         {
-            // Without a singular format the plain ToString text is published, and the plural
-            // format is ignored.
-            _currentText = newValue.ToString();
+            // Without a singular format the plain ToString text (empty for a null) is published,
+            // and the plural format is ignored.
+            _currentText = newValue == null ? "" : newValue.ToString();
 
             if (_singularStringFormat != null)
             {
@@ -83,8 +83,8 @@ namespace Talletra.UI
                     }
                     catch (Exception)
                     {
-                        // Any conversion failure, such as a non-numeric string or a null, is
-                        // raised as this exception and the original one is lost.
+                        // Any conversion failure, such as a non-numeric string, is raised as
+                        // this exception and the original one is lost (a null converts to 0).
                         throw new Exception("A string field was bound with a plural format, to an observable which isn't a number type");
                     }
                 }
