@@ -124,6 +124,28 @@ namespace GolfMini.Tests
         }
 
         [Fact]
+        public void MoveRotateAndScaleWithAZeroDurationJumpToTheirTargets()
+        {
+            var trigger = new SimpleEvent("init cam");
+            GameObject cam = null;
+            int done = 0;
+            LoadScene("lane", () =>
+            {
+                cam = new GameObject("main camera");
+                var mainCamera = cam.Talletra();
+                SceneFlows().When(trigger).Do(mainCamera).Move().ToPosition(new Vector3(0, 2, -4)).WithDuration(0.ms())
+                    .And(mainCamera).Do().Rotate().ToRotation(Quaternion.Euler(20, 90, 0)).WithDuration(0.ms())
+                    .And(mainCamera).Do().Scale().ToValue(new Vector3(2, 2, 2)).WithDuration(0.ms())
+                    .Then().Do().Execute(() => done++);
+            });
+            trigger.Trigger();
+            RunUntil(() => done > 0);
+            Assert.Equal(new Vector3(0, 2, -4), cam.transform.position);
+            Assert.True(Quaternion.Angle(cam.transform.rotation, Quaternion.Euler(20, 90, 0)) < 0.1f);
+            Assert.Equal(new Vector3(2, 2, 2), cam.transform.localScale);
+        }
+
+        [Fact]
         public void AFlowRetriggeredWhileRunningIsDroppedByDefaultAndRunsAgainWithStack()
         {
             var dropStart = new SimpleEvent("drop hint");
@@ -148,6 +170,26 @@ namespace GolfMini.Tests
             dropStart.Trigger();
             GameTest.RunFrames(20);
             Assert.Equal(2, dropRuns);
+        }
+
+        [Fact]
+        public void AFlowThatTriggersItsOwnEventAgainCanThenAddAFlowOnIt()
+        {
+            var levelReady = new SimpleEvent("level ready");
+            int runs = 0, added = 0;
+            LoadScene("lane", () =>
+            {
+                var f = SceneFlows();
+                f.When(levelReady).Do(() =>
+                {
+                    if (++runs > 1) return;
+                    levelReady.Trigger();
+                    f.When(levelReady).Do(() => added++).Execute();
+                }).Execute();
+            });
+            levelReady.Trigger();
+            levelReady.Trigger();
+            Assert.Equal(1, added);
         }
 
         [Fact]
