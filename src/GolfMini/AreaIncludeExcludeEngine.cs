@@ -30,9 +30,10 @@ namespace GolfMini
 		{
 			_objectToTrack = objectToTrack;
 			_areaContainer = areaContainer;
-			// Only the starting flag is set. The counters start at zero, so the first trigger
-			// event recomputes the state from them.
+			// An object that starts in the area counts as touching one include collider, so the
+			// first trigger event keeps it inside until it leaves that collider.
 			_isObjectInArea = isObjectInitiallyInArea;
+			_numberOfIncludeAreasTouched = isObjectInitiallyInArea ? 1 : 0;
 			_collisionDetector = collisionDetector;
 			_leftArea = new SimpleEvent(string.Format("left area of {0}", areaContainer.name));
 			_enteredArea = new SimpleEvent(string.Format("entered area of {0}", areaContainer.name));
