@@ -161,6 +161,12 @@ namespace GolfMini.Tests
             EnterLane("pyramids france");
             Assert.Same(Game.AllCourses[1], Game.CurrentLocalGame.Course);
             view = Challenge;
+            // A restart plays the same course again from its first lane.
+            ((BaseLocalGameController)typeof(EighteenHolesChallengeView).GetField("_challengeController", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(view)).RestartGame();
+            Assert.Same(Game.AllCourses[1], Game.CurrentLocalGame.Course);
+            RunUntil(() => Challenge != view);
+            EnterLane("pyramids france");
+            view = Challenge;
             view.Abort();
             WaitForAlert("ALERT_ARE_YOU_SURE_TITLE").OkClick();
             RunUntil(() => view.EndGamePanelContainer.activeSelf);

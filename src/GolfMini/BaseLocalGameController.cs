@@ -26,7 +26,7 @@ namespace GolfMini
 
         public void RestartGame()
         {
-            startLocalGame(_rootModel.CurrentLocalGame.Players, null);
+            startLocalGame(_rootModel.CurrentLocalGame.Players, _rootModel.CurrentLocalGame.Course);
         }
 
         /// <summary>
