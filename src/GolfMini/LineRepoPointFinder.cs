@@ -75,17 +75,17 @@ namespace GolfMini
 					}
 				}
 			}
-			if (!foundAnyPoint)
+			if (!foundAnyPoint && basePosition.y != 0.1f)
 			{
 				Logger.Current.Warning("Didn't find closest point on repo line (basePosition = {0}), will look again by changing basePosition.y to 0.1", basePosition);
-				// Retries from height 0.1 with the colliders still enabled. The retry disables
-				// them once it finds a point.
+				// Retries once from height 0.1 with the colliders still enabled. The retry disables
+				// them, and keeps the position when it finds no point either.
 				return GetClosestPointOnRepositionningLine (basePosition.ChangeY (0.1f));
 			}
 
 			setEnabledStateForRepoCollidersWhichAreNotAreas(false);
 
-			return currentClosestPoint;
+			return foundAnyPoint ? currentClosestPoint : basePosition;
 		}
 	}
 }
