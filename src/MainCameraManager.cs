@@ -227,9 +227,8 @@ public class MainCameraManager : IMonoBehaviourEventConsumer, IUpdateConsumer, I
 	
 	GameObject getCurrentlyEnabledCam()
 	{
-		// Relies on the camera component's enabled flag, not the GameObject's active flag set by
-		// switchCameras.
-		if (_mainCameraGameObject.camera.enabled)
+		// Reads the GameObject's active flag that switchCameras sets.
+		if (_mainCameraGameObject.active)
 		{
 			return _mainCameraGameObject;
 		}

@@ -171,6 +171,10 @@ namespace GolfMini.Tests
             Assert.NotEqual(cameraAtRest, camera.position);
             Vector3 look = camera.forward;
             Assert.True(Vector3.Angle(aim * Vector3.left, new Vector3(look.x, 0, look.z)) < 1);
+            // A restart while aiming: the main camera takes over from the hitting camera's view.
+            Vector3 aimed = camera.position;
+            Training.RestartLane();
+            Assert.Equal(aimed, GameObject.Find("main camera").transform.position);
         }
 
         [Fact]
