@@ -54,7 +54,7 @@ namespace GolfMini
 		var delta = altitudeAbove - altitudeBelow;
 
 
-		if (delta >= 0) {
+		if (delta >= 0 && altitudeBelow >= 0) {
 
 			// Redirects the velocity along the sampled surface and keeps its speed unchanged.
 			var newDirection = (testPosition.ChangeY (testPosition.y + delta) - ballPosition).normalized;
@@ -74,7 +74,8 @@ namespace GolfMini
 					return hitInfo.distance;
 				}
 			}
-			// A -1 result means nothing lies below the point and is fed into the delta as is.
+			// A -1 result means nothing lies below the point; FixedUpdate then leaves the velocity
+			// as it is.
 			return -1;
 		}
 
