@@ -232,6 +232,25 @@ namespace GolfMini.Tests
         }
 
         [Fact]
+        public void TheDevBallTakesItsPreferencesAgainAfterTheDefaultBall()
+        {
+            // The tutorial's lanes carry the dev menu (its screen is attached a second after the lane).
+            LaunchToMenu().StartTutorial();
+            RunUntil(() => Application.loadedLevelName == "straight");
+            WaitLaneReady();
+            RunFrames(90);
+            var dev = OpenDevMenu();
+            var useDevBall = DevItem<iGUI.iGUISwitch>(dev, "Use Dev Ball");
+            useDevBall.setValue(true, true);
+            DevItem<iGUI.iGUIFloatHorizontalSlider>(dev, "Bounciness").setValue(0.3f);
+            Assert.Equal(0.3f, Ball.collider.material.bounciness);
+            useDevBall.setValue(false, true);
+            Assert.Equal(0.6f, Ball.collider.material.bounciness);
+            useDevBall.setValue(true, true);
+            Assert.Equal(0.3f, Ball.collider.material.bounciness);
+        }
+
+        [Fact]
         public void PauseRestartAndHideTheUI()
         {
             var view = OpenTrainingLane(0, 0);

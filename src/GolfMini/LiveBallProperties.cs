@@ -135,6 +135,23 @@ namespace GolfMini
 				prefs.SpinLossOnBounce.OnChange(x => propagatePrefChange(x, SpinLossOnBounce), true);
 				prefs.YSpinLossOnBounce.OnChange(x => propagatePrefChange(x, YSpinLossOnBounce), true);
 				prefs.SpeedRestitutionAfterSpinLoss.OnChange(x => propagatePrefChange(x, SpeedRestitutionAfterSpinLoss), true);
+			} else {
+				// A later call takes the preference values again, over those UpdateTo gave.
+				AngularGroundDragStartThreshold.Set(prefs.AngularGroundDragStartThreshold.Value);
+				Bounciness.Set(prefs.BallBounciness.Value);
+				BounceEnergyLoss.Set(prefs.BallBounceEnergyLoss.Value);
+				SpinDrag.Set(prefs.BallSpinDrag.Value);
+				Grip.Set(prefs.BallGrip.Value);
+				GroundDragStartThreshold.Set(prefs.GroundDragStartThreshold.Value);
+				MaxAngularGroundDrag.Set(prefs.MaxAngularGroundDrag.Value);
+				MaxGroundDrag.Set(prefs.MaxGroundDrag.Value);
+				MinAngularGroundDrag.Set(prefs.MinAngularGroundDrag.Value);
+				MinGroundDrag.Set(prefs.MinGroundDrag.Value);
+
+				ThresholdForSpinLossOnBounce.Set(prefs.ThresholdForSpinLossOnBounce.Value);
+				SpinLossOnBounce.Set(prefs.SpinLossOnBounce.Value);
+				YSpinLossOnBounce.Set(prefs.YSpinLossOnBounce.Value);
+				SpeedRestitutionAfterSpinLoss.Set(prefs.SpeedRestitutionAfterSpinLoss.Value);
 			}
 
 			WasUpdated();
