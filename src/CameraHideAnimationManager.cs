@@ -86,6 +86,7 @@ public class CameraHideAnimationManager : MonoBehaviour, IMonoBehaviourEventCons
 			_mapCamera.enabled = true;
 
 		_areCamerasActivated = true;
+		_isHideAnimationPending = false;
 
 		_isAnimationInProgress = true;
 		_isHideAnimation = false;
@@ -96,8 +97,8 @@ public class CameraHideAnimationManager : MonoBehaviour, IMonoBehaviourEventCons
 	{
 		_isHideAnimationPending = true;
 		_tLeftBeforeHideAnimation = _hideAnimationDelay;
-		// The flag is cleared at once, so a re-enable during the 0.3 s delay starts a show. The
-		// pending hide still fires afterward.
+		// The flag is cleared at once, so a re-enable during the 0.3 s delay starts a show, which
+		// cancels the pending hide.
 		_areCamerasActivated = false;
 	}
 
