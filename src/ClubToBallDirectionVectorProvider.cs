@@ -6,7 +6,7 @@ using UnityEngine;
 /// </summary>
 public class ClubToBallDirectionVectorProvider : IDirectionVectorProvider
 {
-    private float _timeOfLastUpdate;
+    private float _timeOfLastUpdate = -1;
     private Vector3 _clubToBallDirectionVector;
 
     private Transform _ballTransform;
