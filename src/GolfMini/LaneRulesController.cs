@@ -357,8 +357,8 @@ namespace GolfMini
                 .Do().Execute(() =>
                     resetBallFlows.Config.FlowExecution.Enabled = false);
 
-            // The ball landing on the near plane, or leaving its area, resets it after a very
-            // short wait, because _ballRepositionDelay is used here as milliseconds.
+            // The ball landing on the near plane, or leaving its area, resets it after
+            // _ballRepositionDelay seconds.
             resetBallFlows.NamedFlow("reset level")
                 .When(ball).GetsOn(nearPlane).Or().LeavesAreaOf(nearPlane)
                 .Do().Execute(() =>
@@ -366,7 +366,7 @@ namespace GolfMini
                     resetBallFlows.Config.FlowExecution.Enabled = false;
                 })
                 .Then()
-                .Do().WaitFor(_ballRepositionDelay).Milliseconds()
+                .Do().WaitFor(_ballRepositionDelay).Seconds()
                 .Then()
                 .Do().Execute(() =>
                     levelController.ResetBall());
