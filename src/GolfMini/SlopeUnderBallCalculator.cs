@@ -36,8 +36,9 @@ namespace GolfMini
 			var testPosition = ballPosition + ballVel.ChangeY (0).normalized * 0.015f;
 			var altitudeBelow = getAltitudeOfPointAboveTrack (testPosition);
 			// The signs are flipped compared with the velocity adjuster. Only the size of the
-			// angle matters, because Vector3.Angle is never negative.
-			var delta = altitudeBelow - altitudeAbove;
+			// angle matters, because Vector3.Angle is never negative. With no track under the
+			// sample point, the step counts as level.
+			var delta = altitudeBelow < 0 ? 0 : altitudeBelow - altitudeAbove;
 			
 			var testPositionWithDeltaY = testPosition.ChangeY (testPosition.y + delta);
 			
