@@ -67,16 +67,17 @@ namespace GolfMini
 		float getAltitudeOfPointAboveTrack(Vector3 point)
 		{
 			RaycastHit hitInfo = new RaycastHit ();
+			float altitude = -1;
 			foreach (var coll in _trackObjectColliders) {
-				// The first collider hit wins, so with overlapping track pieces their list order
-				// decides the result.
-				if (coll.Raycast (new Ray (point, Vector3.down), out hitInfo, Mathf.Infinity)) {
-					return hitInfo.distance;
+				// The nearest hit counts, so with overlapping track pieces it is the surface right
+				// under the point, whatever their list order.
+				if (coll.Raycast (new Ray (point, Vector3.down), out hitInfo, Mathf.Infinity) && (altitude < 0 || hitInfo.distance < altitude)) {
+					altitude = hitInfo.distance;
 				}
 			}
 			// A -1 result means nothing lies below the point; FixedUpdate then leaves the velocity
 			// as it is.
-			return -1;
+			return altitude;
 		}
 
 		void startZeroingBallVelocity()

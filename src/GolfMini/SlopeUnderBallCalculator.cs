@@ -52,13 +52,16 @@ namespace GolfMini
 		float getAltitudeOfPointAboveTrack(Vector3 point)
 		{
 			RaycastHit hitInfo = new RaycastHit ();
+			// The nearest hit counts, so with stacked track pieces it is the surface right under
+			// the point, whatever the list order.
+			float altitude = -1;
 			foreach (var coll in _trackObjectColliders) {
-				if (coll.Raycast (new Ray (point, Vector3.down), out hitInfo, Mathf.Infinity)) {
-					return hitInfo.distance;
+				if (coll.Raycast (new Ray (point, Vector3.down), out hitInfo, Mathf.Infinity) && (altitude < 0 || hitInfo.distance < altitude)) {
+					altitude = hitInfo.distance;
 				}
 			}
-			// A -1 result when nothing is below feeds a distorted delta into the angle.
-			return -1;
+			// A -1 result means nothing is below the point.
+			return altitude;
 		}
 
 	}
