@@ -49,8 +49,8 @@ public class MouseSwingControls : IClubSwingControls, IUIControls
             _mouseDownOrigninatedOnUiControl = false;
         }
 
-        // This gate uses the current frame's UI check, not the latched origin flag.
-        if(!thereIsATouchOnAUIControl && isMouseDown)
+        // No velocity while the pointer is on UI, nor for a press that began on UI.
+        if(!thereIsATouchOnAUIControl && !_mouseDownOrigninatedOnUiControl && isMouseDown)
 		{
 			// Dividing by frame time gives speed per second. For example, a delta of (4, 0) at
 			// 0.02 s becomes (200, 0), then 400 after _speed.
