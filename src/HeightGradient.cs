@@ -41,10 +41,10 @@ public class HeightGradient : MonoBehaviour
 			else if (y > yAdjMax)
 				y = yAdjMax;
 
-			float gradientPct = (y - yAdjMin) / yAdjCenter;
+			float gradientPct = yAdjCenter > 0 ? (y - yAdjMin) / yAdjCenter : 0;
 
 			// The clamp above keeps the percentage within 0..1. Vertices outside the ignored bands
-			// get the pure end colours.
+			// get the pure end colours, and a flat mesh the bottom colour.
 			colors[i] = Color32.Lerp(bottomColor, topColor, gradientPct);
 		}
 
