@@ -70,9 +70,9 @@ namespace GolfMini
 
 		void updateBounciness(bool bouncinessShouldBeDisabled)
 		{
-			// Skips the material writes when the state is unchanged, which means a new energy loss
-			// value only takes effect on the next real switch.
-			if (bouncinessShouldBeDisabled != _boucinessIsDisabled) {
+			// Skips the material writes when bounciness stays off. While it is on, they are done
+			// again, so a new energy loss value takes effect at once.
+			if (bouncinessShouldBeDisabled != _boucinessIsDisabled || !bouncinessShouldBeDisabled) {
 				
 				if (bouncinessShouldBeDisabled) {
 					foreach (var groundObj in _groundObjects) {
