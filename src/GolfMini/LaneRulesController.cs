@@ -19,8 +19,7 @@ namespace GolfMini
         /// </summary>
         const float _speedAboveWhichBallCanBounceOffHole = 0.8f;
         /// <summary>
-        /// Used as seconds in the border-line repositioning wait but as milliseconds in the
-        /// near-plane reset wait, so the two delays differ by a factor of a thousand.
+        /// In seconds: the border-line repositioning wait and the near-plane reset wait.
         /// </summary>
         const float _ballRepositionDelay = 0.5f;
         const float _ballInHoleNotificationDelay = 0.45f;
