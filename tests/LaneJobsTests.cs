@@ -171,6 +171,10 @@ namespace GolfMini.Tests
             Assert.NotEqual(cameraAtRest, camera.position);
             Vector3 look = camera.forward;
             Assert.True(Vector3.Angle(aim * Vector3.left, new Vector3(look.x, 0, look.z)) < 1);
+            // A restart while aiming: the main camera takes over from the hitting camera's view.
+            Vector3 aimed = camera.position;
+            Training.RestartLane();
+            Assert.Equal(aimed, GameObject.Find("main camera").transform.position);
         }
 
         [Fact]
@@ -225,6 +229,25 @@ namespace GolfMini.Tests
             var physics = Ball.collider.material;
             Assert.Equal((float)slug.Bounciness, physics.bounciness);
             Assert.Equal((float)slug.Grip, physics.dynamicFriction);
+        }
+
+        [Fact]
+        public void TheDevBallTakesItsPreferencesAgainAfterTheDefaultBall()
+        {
+            // The tutorial's lanes carry the dev menu (its screen is attached a second after the lane).
+            LaunchToMenu().StartTutorial();
+            RunUntil(() => Application.loadedLevelName == "straight");
+            WaitLaneReady();
+            RunFrames(90);
+            var dev = OpenDevMenu();
+            var useDevBall = DevItem<iGUI.iGUISwitch>(dev, "Use Dev Ball");
+            useDevBall.setValue(true, true);
+            DevItem<iGUI.iGUIFloatHorizontalSlider>(dev, "Bounciness").setValue(0.3f);
+            Assert.Equal(0.3f, Ball.collider.material.bounciness);
+            useDevBall.setValue(false, true);
+            Assert.Equal(0.6f, Ball.collider.material.bounciness);
+            useDevBall.setValue(true, true);
+            Assert.Equal(0.3f, Ball.collider.material.bounciness);
         }
 
         [Fact]

@@ -19,8 +19,7 @@ namespace GolfMini
         /// </summary>
         const float _speedAboveWhichBallCanBounceOffHole = 0.8f;
         /// <summary>
-        /// Used as seconds in the border-line repositioning wait but as milliseconds in the
-        /// near-plane reset wait, so the two delays differ by a factor of a thousand.
+        /// In seconds: the border-line repositioning wait and the near-plane reset wait.
         /// </summary>
         const float _ballRepositionDelay = 0.5f;
         const float _ballInHoleNotificationDelay = 0.45f;
@@ -357,8 +356,8 @@ namespace GolfMini
                 .Do().Execute(() =>
                     resetBallFlows.Config.FlowExecution.Enabled = false);
 
-            // The ball landing on the near plane, or leaving its area, resets it after a very
-            // short wait, because _ballRepositionDelay is used here as milliseconds.
+            // The ball landing on the near plane, or leaving its area, resets it after
+            // _ballRepositionDelay seconds.
             resetBallFlows.NamedFlow("reset level")
                 .When(ball).GetsOn(nearPlane).Or().LeavesAreaOf(nearPlane)
                 .Do().Execute(() =>
@@ -366,7 +365,7 @@ namespace GolfMini
                     resetBallFlows.Config.FlowExecution.Enabled = false;
                 })
                 .Then()
-                .Do().WaitFor(_ballRepositionDelay).Milliseconds()
+                .Do().WaitFor(_ballRepositionDelay).Seconds()
                 .Then()
                 .Do().Execute(() =>
                     levelController.ResetBall());
