@@ -133,8 +133,10 @@ public class EighteenHolesChallengeView: MonoBehaviour
 		challengeController.OnChallengeResultsReceived.Subscribe(results =>
 		{
 			_challengeResults = results;
+			// Shown now only when the waiting panel is up (the last lane is over, or the round was
+			// abandoned); otherwise the end of the last lane shows it.
+			if (WaitingForServerPanel.activeSelf) displayChallengeResults();
 			WaitingForServerPanel.SetActive(false);
-			displayChallengeResults();
 			// Net credit change for the round, e.g. fee 10, score reward 15, world record reward 0
 			// gives 5. It is sent with both analytics events.
 			var scoreDelta = -results.RegistrationFee + results.ScoreReward + results.WorldRecordReward;
@@ -217,6 +219,8 @@ public class EighteenHolesChallengeView: MonoBehaviour
 
 	private void displayChallengeResults()
 	{
+		// Filled once: a second fill would shift the subtitle again.
+		if (EndGamePanelContainer.activeSelf) return;
 		EndGamePanelContainer.SetActive(true);
 
 		// Filling the end panel is deferred by a tiny delay, so it happens after the container

@@ -177,12 +177,18 @@ namespace GolfMini.Tests
         {
             RequestChallenge(LaunchToMenu());
             EnterLane("pyramids");
+            // A result that comes before the lane is over waits: no end panel mid-lane, one fill later.
+            float subtitleY = Challenge.SubtitleText.rectTransform.anchoredPosition.y;
+            Server.PushToAll("18 holes challenge result", "{\"RegistrationFee\":10,\"NewCredits\":95}");
+            RunUntil(() => Game.Account.Credits == 95);
+            Assert.False(Challenge.EndGamePanelContainer.activeSelf);
             Challenge.Pause();
             Challenge.Abort();
             WaitForAlert("ALERT_ARE_YOU_SURE_TITLE").OkClick();
             var view = Challenge;
             Assert.True(view.WaitingForServerPanel.activeSelf);
             RunUntil(() => view.EndGamePanelContainer.activeSelf && view.TotalValueText.text != "");
+            Assert.Equal(subtitleY + 15.5f, view.SubtitleText.rectTransform.anchoredPosition.y);
             Assert.Equal(1, Received("18 holes abandonned"));
             Assert.False(view.WaitingForServerPanel.activeSelf);
             Assert.Contains("-10", view.TotalValueText.text);
