@@ -109,14 +109,52 @@ namespace GolfMini.Tests
         [Fact]
         public void TutorialStepsAndTheWholeTutorialCanBeSkipped()
         {
-            LaunchToMenu().StartTutorial();
-            EnterLane("straight");
-            Tutorial.SkipTutorialStep();
-            EnterLane("angle");
-            Assert.Equal(2, PlayerPrefs.GetInt("CurrentTutorialStep"));
-            Tutorial.SkipTutorial();
-            RunUntil(() => Menu != null);
-            Assert.Null(Game.CurrentTutorial);
+            // The server's manifest gives the finish message two pages (its overrides stay for the process: undone below).
+            Server.StoreManifest["LocalizationOverrides"] = System.Text.Json.Nodes.JsonNode.Parse(
+                "{\"ProductionLanguages\":[\"EN\",\"FR\"],\"TranslationOverrides\":{\"TUTORIAL_FINISH_MESSAGE\":{\"EN\":\"Well done!<cut>Ready to play.\"}}}");
+            try
+            {
+                LaunchToMenu().StartTutorial();
+                EnterLane("straight");
+                Tutorial.SkipTutorialStep();
+                EnterLane("angle");
+                Assert.Equal(2, PlayerPrefs.GetInt("CurrentTutorialStep"));
+                Tutorial.SkipTutorial();
+                RunUntil(() => Menu != null);
+                Assert.Null(Game.CurrentTutorial);
+
+                // Again, to the last step's hole: each page of the finish message is read before the menu.
+                RunUntil(() => !Menu.LoadingView.gameObject.activeSelf);
+                Menu.StartTutorial();
+                EnterLane("straight");
+                Tutorial.SkipTutorialStep();
+                EnterLane("angle");
+                Tutorial.SkipTutorialStep();
+                EnterLane("loop");
+                var view = Tutorial;
+                view.CheckTutorialMessage();
+                var teeOff = Object.FindObjectOfType<CommonLaneView>().TeeingOffButton;
+                teeOff.onClick.Invoke();
+                Drag(0, new Vector2(-3, 0), 40);
+                Devices.ReleaseMouseButton(0);
+                RunFrames(1);
+                teeOff.onClick.Invoke();
+                WaitLaneReady();
+                HitBall((LaneScenes.LoopOrigin + LaneScenes.HolePosition - Ball.transform.position).normalized * 1.2f);
+                RunUntil(() => view.StepFinishedContainer.activeSelf, 30);
+                view.FinishTutorialStep();
+                Assert.Equal("Well done!", MessageText(view.BottomTutorialMessageContainer));
+                view.CheckTutorialMessage();
+                Assert.Equal("Ready to play.", MessageText(view.BottomTutorialMessageContainer));
+                Assert.NotNull(Game.CurrentTutorial);
+                view.CheckTutorialMessage();
+                RunUntil(() => Menu != null);
+                Assert.Null(Game.CurrentTutorial);
+            }
+            finally
+            {
+                Translation.SetTranslationOverrides(null);
+            }
         }
 
         static EighteenHolesChallengeView Challenge { get { return Object.FindObjectOfType<EighteenHolesChallengeView>(); } }

@@ -209,12 +209,17 @@ namespace GolfMini
                     OnLastMessageShown();
             }
             else
+            {
                 HideCurrentTutorialMessage();
 
-            // Stays set after Init, so from then on every confirmation on the final step asks the
-            // controller to advance.
-            if(_waitingForNextMessageValidatedBeforeEndingTheStep)
-                _tutorialController.GoToNextStep();
+                // On the final step, the confirmation that closes the finish message (its last page
+                // read) asks the controller to advance, once.
+                if(_waitingForNextMessageValidatedBeforeEndingTheStep)
+                {
+                    _waitingForNextMessageValidatedBeforeEndingTheStep = false;
+                    _tutorialController.GoToNextStep();
+                }
+            }
         }
 
         public void RetryStep()
