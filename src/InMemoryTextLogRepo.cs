@@ -95,12 +95,12 @@ public class InMemoryTextLogRepo : MonoBehaviour, ILogRepository
         }
 
         // Trimming removes at least 1000 characters, up to the end of the first line break found
-        // from index 1000 on. If no break exists there, IndexOf returns -1 and only the first
-        // newline's length is removed.
+        // from index 1000 on; a log no longer than that (which a single long text overflows) goes
+        // whole. If no break exists there, IndexOf returns -1 and only the first newline's length is removed.
         if (_currentLogText.Length + text.Length > _logCapacity)
         {
             _isLogCut = true;
-            int firstNewLine = _currentLogText.ToString().IndexOf(Environment.NewLine, _cutSize);
+            int firstNewLine = _currentLogText.Length > _cutSize ? _currentLogText.ToString().IndexOf(Environment.NewLine, _cutSize) : _currentLogText.Length - Environment.NewLine.Length;
             _currentLogText.Remove(0, firstNewLine + Environment.NewLine.Length);
         }
 

@@ -95,6 +95,10 @@ namespace GolfMini.Tests
             Logger.Config.AddRepository(memRepo);
             try
             {
+                // One record longer than the whole capacity, while the log is still short.
+                Logger.Current.Info("socket open");
+                Logger.Current.Info("server answer: " + new string('x', 33000));
+                Assert.Contains("server answer: xxx", memRepo.CurrentLogText);
                 for (int i = 0; i < 800; i++)
                     Logger.Current.Info("record {0} of the memory log, padded to some fifty characters", i);
             }
