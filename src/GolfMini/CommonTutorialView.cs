@@ -153,10 +153,8 @@ namespace GolfMini
             else
                 _currentTutorialMessageContainer = BottomTutorialMessageContainer;
 
-            // The second child is taken to be the OK button. It is only ever hidden here, never
-            // shown again, so once hidden it stays hidden for that container.
-            if(!showOkButton)
-                _currentTutorialMessageContainer.transform.GetChild(1).gameObject.SetActive(false);
+            // The second child is taken to be the OK button, shown or hidden for each message.
+            _currentTutorialMessageContainer.transform.GetChild(1).gameObject.SetActive(showOkButton);
 
             fetchCurrentTutorialMessageLabel();
 
