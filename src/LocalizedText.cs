@@ -37,6 +37,9 @@ public class LocalizedText : MonoBehaviour
     public void SetLanguageKey(string key)
     {
         LanguageKey = key;
+        // Once initialized, init does nothing more: the new key is applied here.
+        if (_textComponent != null)
+            updateTranslation();
         init();
     }
 

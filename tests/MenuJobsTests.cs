@@ -275,6 +275,8 @@ namespace GolfMini.Tests
 
             Assert.Equal(LanguageCode.FR, Language.CurrentLanguage());
             Assert.Equal("Boutique", shopLabel.text);
+            shopLabel.GetComponent<LocalizedText>().SetLanguageKey("COMMON_CANCEL");
+            Assert.Equal(Translation.Get("COMMON_CANCEL"), shopLabel.text);
             Assert.Equal("FR", ObscuredPrefs.GetString("CurrentLanguage"));
             RunUntil(() => Server.LocaleOfSocket(Server.SocketIds.Single()) == "FR");
         }
