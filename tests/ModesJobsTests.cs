@@ -68,6 +68,16 @@ namespace GolfMini.Tests
             Stroke(1.2f);
             RunUntil(() => view.StepFinishedContainer.activeSelf, 30);
             Assert.Equal(Translation.Get("TUT_STEP_SUCCEEDED"), view.StepFinishedMessageLabel.text);
+            // A retry shows the intro again; the view turned before its second page: that page is not left queued.
+            view.RetryStep();
+            Drag(1, new Vector2(8, 0), 20);
+            Devices.ReleaseMouseButton(1);
+            RunUntil(() => view.BottomTutorialMessageContainer.activeSelf);
+            view.CheckTutorialMessage();
+            Assert.False(view.BottomTutorialMessageContainer.activeSelf);
+            WaitLaneReady();
+            Stroke(1.2f);
+            RunUntil(() => view.StepFinishedContainer.activeSelf, 30);
             view.FinishTutorialStep();
 
             // The last step: no skip button; its end message, then the menu.

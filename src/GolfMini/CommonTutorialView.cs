@@ -147,6 +147,8 @@ namespace GolfMini
         private bool showTutorialMessage(string[] messages, bool putToTopOfScreen, bool showOkButton)
         {
 			_currentTutorialMessageContainer.SetActive(false);
+            // A new message replaces the pages still queued from an earlier one.
+            _currentMultiMessage.Clear();
 
             if(putToTopOfScreen)
                 _currentTutorialMessageContainer = TopTutorialMessageContainer;
