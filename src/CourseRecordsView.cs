@@ -130,9 +130,14 @@ public class CourseRecordsView : MonoBehaviour{
 		_page++;
 		destroyAllNonWRLines();
 		NextResultsButton.SetActive(false);
+		// Course buttons are locked until the page comes, as in Refresh.
+		PreviousCourseButton.GetComponent<Button>().interactable = false;
+		NextCourseButton.GetComponent<Button>().interactable = false;
 		
 		loadLines(()=>{
 			scrollToTop();
+			PreviousCourseButton.GetComponent<Button>().interactable = true;
+			NextCourseButton.GetComponent<Button>().interactable = true;
 		});
 	}
 	
