@@ -528,7 +528,7 @@ public class SuddenDeathMatchView: MonoBehaviour
 
                 if (gameData.CreditsDetail.AcesBonus > 0)
                 {
-                    if(gameData.CreditsDetail.AcesBonus == 1)
+                    if(gameData.CreditsDetail.Aces == 1)
                         ViewStringHelper.SetLabelText(AcesBonusLabel, Translation.Get("ENDMATCH_ACES_BONUS_DETAIL_SINGULAR").Replace("<credits won>", "{0}"), null, gameData.CreditsDetail.AcesBonus, true, _negativeColorString, _positiveColorString);
                     else
                         ViewStringHelper.SetLabelText(AcesBonusLabel, Translation.Get("ENDMATCH_ACES_BONUS_DETAIL_PLURAL", gameData.CreditsDetail.Aces).Replace("<credits won>", "{0}"), null, gameData.CreditsDetail.AcesBonus, true, _negativeColorString, _positiveColorString);

@@ -157,6 +157,7 @@ namespace GolfMini
             string[] languages = Language.GetLanguages();
 
             int currentLanguage = -1;
+            var languageBefore = _preferences.UI.CurrentLanguage.Value;
 
             Action nextLanguage = null;
             
@@ -186,7 +187,7 @@ namespace GolfMini
                 }
                 else
                 {
-                    _preferences.UI.CurrentLanguage.ResetToDefault();
+                    _preferences.UI.CurrentLanguage.Value = languageBefore;
                     Time.timeScale = 1f;
 
                     if (exitButton != null)

@@ -257,6 +257,7 @@ namespace GolfMini
             _teeingOffHasBeenEnabledAlready = false;
             _teeingOffHasBeenCompletedAlready = false;
             _ballWasMovedInFrontOfLoopAlready = false;
+            _initialTeeingOffArrowShownAlready = false;
     
             showTutIntroMessage();            
             resetLane();
