@@ -68,6 +68,16 @@ namespace GolfMini.Tests
             Stroke(1.2f);
             RunUntil(() => view.StepFinishedContainer.activeSelf, 30);
             Assert.Equal(Translation.Get("TUT_STEP_SUCCEEDED"), view.StepFinishedMessageLabel.text);
+            // A retry shows the intro again; the view turned before its second page: that page is not left queued.
+            view.RetryStep();
+            Drag(1, new Vector2(8, 0), 20);
+            Devices.ReleaseMouseButton(1);
+            RunUntil(() => view.BottomTutorialMessageContainer.activeSelf);
+            view.CheckTutorialMessage();
+            Assert.False(view.BottomTutorialMessageContainer.activeSelf);
+            WaitLaneReady();
+            Stroke(1.2f);
+            RunUntil(() => view.StepFinishedContainer.activeSelf, 30);
             view.FinishTutorialStep();
 
             // The last step: no skip button; its end message, then the menu.
@@ -109,14 +119,52 @@ namespace GolfMini.Tests
         [Fact]
         public void TutorialStepsAndTheWholeTutorialCanBeSkipped()
         {
-            LaunchToMenu().StartTutorial();
-            EnterLane("straight");
-            Tutorial.SkipTutorialStep();
-            EnterLane("angle");
-            Assert.Equal(2, PlayerPrefs.GetInt("CurrentTutorialStep"));
-            Tutorial.SkipTutorial();
-            RunUntil(() => Menu != null);
-            Assert.Null(Game.CurrentTutorial);
+            // The server's manifest gives the finish message two pages (its overrides stay for the process: undone below).
+            Server.StoreManifest["LocalizationOverrides"] = System.Text.Json.Nodes.JsonNode.Parse(
+                "{\"ProductionLanguages\":[\"EN\",\"FR\"],\"TranslationOverrides\":{\"TUTORIAL_FINISH_MESSAGE\":{\"EN\":\"Well done!<cut>Ready to play.\"}}}");
+            try
+            {
+                LaunchToMenu().StartTutorial();
+                EnterLane("straight");
+                Tutorial.SkipTutorialStep();
+                EnterLane("angle");
+                Assert.Equal(2, PlayerPrefs.GetInt("CurrentTutorialStep"));
+                Tutorial.SkipTutorial();
+                RunUntil(() => Menu != null);
+                Assert.Null(Game.CurrentTutorial);
+
+                // Again, to the last step's hole: each page of the finish message is read before the menu.
+                RunUntil(() => !Menu.LoadingView.gameObject.activeSelf);
+                Menu.StartTutorial();
+                EnterLane("straight");
+                Tutorial.SkipTutorialStep();
+                EnterLane("angle");
+                Tutorial.SkipTutorialStep();
+                EnterLane("loop");
+                var view = Tutorial;
+                view.CheckTutorialMessage();
+                var teeOff = Object.FindObjectOfType<CommonLaneView>().TeeingOffButton;
+                teeOff.onClick.Invoke();
+                Drag(0, new Vector2(-3, 0), 40);
+                Devices.ReleaseMouseButton(0);
+                RunFrames(1);
+                teeOff.onClick.Invoke();
+                WaitLaneReady();
+                HitBall((LaneScenes.LoopOrigin + LaneScenes.HolePosition - Ball.transform.position).normalized * 1.2f);
+                RunUntil(() => view.StepFinishedContainer.activeSelf, 30);
+                view.FinishTutorialStep();
+                Assert.Equal("Well done!", MessageText(view.BottomTutorialMessageContainer));
+                view.CheckTutorialMessage();
+                Assert.Equal("Ready to play.", MessageText(view.BottomTutorialMessageContainer));
+                Assert.NotNull(Game.CurrentTutorial);
+                view.CheckTutorialMessage();
+                RunUntil(() => Menu != null);
+                Assert.Null(Game.CurrentTutorial);
+            }
+            finally
+            {
+                Translation.SetTranslationOverrides(null);
+            }
         }
 
         static EighteenHolesChallengeView Challenge { get { return Object.FindObjectOfType<EighteenHolesChallengeView>(); } }
@@ -183,12 +231,18 @@ namespace GolfMini.Tests
         {
             RequestChallenge(LaunchToMenu());
             EnterLane("pyramids");
+            // A result that comes before the lane is over waits: no end panel mid-lane, one fill later.
+            float subtitleY = Challenge.SubtitleText.rectTransform.anchoredPosition.y;
+            Server.PushToAll("18 holes challenge result", "{\"RegistrationFee\":10,\"NewCredits\":95}");
+            RunUntil(() => Game.Account.Credits == 95);
+            Assert.False(Challenge.EndGamePanelContainer.activeSelf);
             Challenge.Pause();
             Challenge.Abort();
             WaitForAlert("ALERT_ARE_YOU_SURE_TITLE").OkClick();
             var view = Challenge;
             Assert.True(view.WaitingForServerPanel.activeSelf);
             RunUntil(() => view.EndGamePanelContainer.activeSelf && view.TotalValueText.text != "");
+            Assert.Equal(subtitleY + 15.5f, view.SubtitleText.rectTransform.anchoredPosition.y);
             Assert.Equal(1, Received("18 holes abandonned"));
             Assert.False(view.WaitingForServerPanel.activeSelf);
             Assert.Contains("-10", view.TotalValueText.text);

@@ -147,16 +147,16 @@ namespace GolfMini
         private bool showTutorialMessage(string[] messages, bool putToTopOfScreen, bool showOkButton)
         {
 			_currentTutorialMessageContainer.SetActive(false);
+            // A new message replaces the pages still queued from an earlier one.
+            _currentMultiMessage.Clear();
 
             if(putToTopOfScreen)
                 _currentTutorialMessageContainer = TopTutorialMessageContainer;
             else
                 _currentTutorialMessageContainer = BottomTutorialMessageContainer;
 
-            // The second child is taken to be the OK button. It is only ever hidden here, never
-            // shown again, so once hidden it stays hidden for that container.
-            if(!showOkButton)
-                _currentTutorialMessageContainer.transform.GetChild(1).gameObject.SetActive(false);
+            // The second child is taken to be the OK button, shown or hidden for each message.
+            _currentTutorialMessageContainer.transform.GetChild(1).gameObject.SetActive(showOkButton);
 
             fetchCurrentTutorialMessageLabel();
 
@@ -209,12 +209,17 @@ namespace GolfMini
                     OnLastMessageShown();
             }
             else
+            {
                 HideCurrentTutorialMessage();
 
-            // Stays set after Init, so from then on every confirmation on the final step asks the
-            // controller to advance.
-            if(_waitingForNextMessageValidatedBeforeEndingTheStep)
-                _tutorialController.GoToNextStep();
+                // On the final step, the confirmation that closes the finish message (its last page
+                // read) asks the controller to advance, once.
+                if(_waitingForNextMessageValidatedBeforeEndingTheStep)
+                {
+                    _waitingForNextMessageValidatedBeforeEndingTheStep = false;
+                    _tutorialController.GoToNextStep();
+                }
+            }
         }
 
         public void RetryStep()
