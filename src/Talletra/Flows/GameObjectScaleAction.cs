@@ -15,8 +15,8 @@ namespace Talletra.Flows
     {
         private bool _easedIn = true;
         private bool _easedOut = true;
-        private Vector3 _destinationPosition;
-        private System.Func<Vector3> _destinationPositionRetriever;
+        private Vector3 _destinationScale;
+        private System.Func<Vector3> _destinationScaleRetriever;
         private GameObject _gameObject;
         private bool _isProgressiveMovement;
         private bool _isLiveUpdateEnabledForDest;
@@ -31,17 +31,17 @@ namespace Talletra.Flows
             _timeProvider = finiteActionExpector.GetContext().GetFlowBuilder().Config.TimeProvider;
         }
 
-        IGameObjectScaleAction<TContext, TGameObjectSubject> IGameObjectScaleAction<TContext, TGameObjectSubject>.ToValue(Vector3 destinationPosition)
+        IGameObjectScaleAction<TContext, TGameObjectSubject> IGameObjectScaleAction<TContext, TGameObjectSubject>.ToValue(Vector3 destinationScale)
         {
-            _destinationPosition = destinationPosition;
+            _destinationScale = destinationScale;
             return this;
         }
 
         IGameObjectScaleAction<TContext, TGameObjectSubject> IGameObjectScaleAction<TContext, TGameObjectSubject>.ToValue(
-            System.Func<Vector3> destinationPositionFunc, 
+            System.Func<Vector3> destinationScaleFunc, 
             bool withLiveUpdate)
         {
-            _destinationPositionRetriever = destinationPositionFunc;
+            _destinationScaleRetriever = destinationScaleFunc;
             _isLiveUpdateEnabledForDest = withLiveUpdate;
             return this;
         }
@@ -81,12 +81,12 @@ namespace Talletra.Flows
         private Vector3 getDestinationScale()
         {
             // A target function, once set, replaces any fixed target value.
-            if (_destinationPositionRetriever != null)
+            if (_destinationScaleRetriever != null)
             {
-                return _destinationPositionRetriever();
+                return _destinationScaleRetriever();
             }
 
-            return _destinationPosition;
+            return _destinationScale;
         }
 
         public override RefreshRate GetRefreshRateNeeded()
