@@ -233,9 +233,9 @@ namespace Talletra.UI.IGUI {
 					float delayBeforeFirstAnimation = Mathf.Max(_parentAnimation._delay, (_minimumDelayBeforeFirstAnimation - Time.timeSinceLevelLoad));
 
 					_parentAnimation._parentAnimator._delayedMethodInvoker.InvokeLater(() => {
-						Vector2 id = new Vector2(_element.positionAndSize.x, _element.positionAndSize.y);
-						_positionAfterAnimation = id;
-						Vector2 iguiPositionInAnimPosition = iguiPosToAnimPos(id);
+						Vector2 iguiPosition = new Vector2(_element.positionAndSize.x, _element.positionAndSize.y);
+						_positionAfterAnimation = iguiPosition;
+						Vector2 iguiPositionInAnimPosition = iguiPosToAnimPos(iguiPosition);
 
 						switch (_parentAnimation._animationType) {
 							case AnimationType.In:
@@ -283,17 +283,17 @@ namespace Talletra.UI.IGUI {
 							break;
 
 						case AnimationDirection.Right:
-							float distance11 = containerRect.width;
+							float containerWidth = containerRect.width;
 							// Container width plus the space right of the container reaches the
 							// screen's right edge in DPI-independent units.
-							float distance21 = screenResCompatibleWithDPIScale.x - (containerRect.x + containerRect.width);
-							exteriorPos = new Vector2(distance11 + distance21, this._element.positionAndSize.y);
+							float spaceRightOfContainer = screenResCompatibleWithDPIScale.x - (containerRect.x + containerRect.width);
+							exteriorPos = new Vector2(containerWidth + spaceRightOfContainer, this._element.positionAndSize.y);
 							break;
 
 						case AnimationDirection.Bottom:
-							float distance12 = containerRect.height;
-							float distance22 = screenResCompatibleWithDPIScale.y - (containerRect.y + containerRect.height);
-							exteriorPos = new Vector2(this._element.positionAndSize.x, distance12 + distance22);
+							float containerHeight = containerRect.height;
+							float spaceBelowContainer = screenResCompatibleWithDPIScale.y - (containerRect.y + containerRect.height);
+							exteriorPos = new Vector2(this._element.positionAndSize.x, containerHeight + spaceBelowContainer);
 							break;
 
 						case AnimationDirection.Left:
