@@ -6,10 +6,10 @@ namespace Talletra.Flows {
 	/// Presents a typed observable as a value variable. All calls are forwarded to the wrapped
 	/// observable.
 	/// </summary>
-	public class ObservableWrapperSubject <Type> : IValueVariable<Type> where Type : struct {
-		private IObservable<Type> _observable;
+	public class ObservableWrapperSubject <TValue> : IValueVariable<TValue> where TValue : struct {
+		private IObservable<TValue> _observable;
 
-		public ObservableWrapperSubject(IObservable<Type> observable) {
+		public ObservableWrapperSubject(IObservable<TValue> observable) {
 			this._observable = observable;
 		}
 
@@ -17,7 +17,7 @@ namespace Talletra.Flows {
 			return _observable.GetName();
 		}
 
-		IObservableManager<Type> IObservable<Type>.GetObservableManager() {
+		IObservableManager<TValue> IObservable<TValue>.GetObservableManager() {
 			return _observable.GetObservableManager();
 		}
 
