@@ -16,12 +16,13 @@ namespace Talletra.Flows
         private float _timeToWaitInSeconds;
         private ITimeProvider _timeProvider;
 
-        public WaitForAction(IExpectFiniteActionFor<TContext, TSubject> finiteActionExpector, float msTimeToWait) 
+        public WaitForAction(IExpectFiniteActionFor<TContext, TSubject> finiteActionExpector, float timeToWaitWithoutUnit) 
             : base(finiteActionExpector)
         {
             _timeProvider = finiteActionExpector.GetContext().GetFlowBuilder().Config.TimeProvider;
-            // The wait is given in milliseconds and kept in seconds: 1500 ms becomes 1.5 s.
-            _timeToWaitInSeconds = msTimeToWait / 1000.0f;
+            // The unit's multiplier, applied next, gives milliseconds per unit, so the wait is in
+            // seconds once it is set: WaitFor(2).Seconds() waits 2 s.
+            _timeToWaitInSeconds = timeToWaitWithoutUnit / 1000.0f;
         }
 
         /// <summary>
