@@ -12,8 +12,7 @@ namespace Talletra.Flows
             where TContext : IFlowBaseKeyword
             where TSubject : IFlowSubject
         {
-            var actionSubject = new DelegateActionFor<TContext, TSubject>(actionExpect, directDelegateAction);
-            return actionSubject;
+            return new DelegateActionFor<TContext, TSubject>(actionExpect, directDelegateAction);
         }
     }
 

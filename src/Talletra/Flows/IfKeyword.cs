@@ -94,8 +94,7 @@ namespace Talletra.Flows
                             {
                                 triggersText = triggersText + " " + _forTheFirstTimeSinceOperator.GetName();
                             }
-                            var message = string.Format("{0} =(triggers)=> {1}", triggersText, _flowName);
-                            return message;
+                            return string.Format("{0} =(triggers)=> {1}", triggersText, _flowName);
                         });
                     }
                 }

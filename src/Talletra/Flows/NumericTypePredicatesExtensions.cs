@@ -8,8 +8,7 @@ namespace Talletra.Flows {
 			 this IExpectPredicateFor<TContext, TSubject> predicateExpector)
 			 where TContext : IFlowBaseKeyword where TSubject : IFlowSubject, IObservable<float> {
 				 // Strictly greater than zero, so a value of 0 is false.
-				 var pred = new FloatVariablePredicate<TContext, TSubject>(predicateExpector, predicateExpector.GetSubject(), (x) => { return x > 0; }, "positive");
-				 return pred;
+				 return new FloatVariablePredicate<TContext, TSubject>(predicateExpector, predicateExpector.GetSubject(), (x) => { return x > 0; }, "positive");
 		}
 
 		public static ISubjectPredicateInFlow<TContext, TSubject> GreaterThan<TContext, TSubject>(
@@ -17,16 +16,14 @@ namespace Talletra.Flows {
 			 where TContext : IFlowBaseKeyword where TSubject : IFlowSubject, IObservable<float> {
 				 // A strict comparison, so the value equal to minValue is false. The threshold is
 				 // captured when the predicate is built.
-				 var pred = new FloatVariablePredicate<TContext, TSubject>(predicateExpector, predicateExpector.GetSubject(), (x) => { return x > minValue; }, string.Format("greater than {0}", minValue));
-				 return pred;
+				 return new FloatVariablePredicate<TContext, TSubject>(predicateExpector, predicateExpector.GetSubject(), (x) => { return x > minValue; }, string.Format("greater than {0}", minValue));
 		}
 
 		public static ISubjectPredicateInFlow<TContext, TSubject> SmallerThan<TContext, TSubject>(
 			 this IExpectPredicateFor<TContext, TSubject> predicateExpector, float value)
 			 where TContext : IFlowBaseKeyword where TSubject : IFlowSubject, IObservable<float> {
 				 // A strict comparison, so the value equal to value is false.
-				 var pred = new FloatVariablePredicate<TContext, TSubject>(predicateExpector, predicateExpector.GetSubject(), (x) => { return x < value; }, string.Format("smaller than {0}", value));
-				 return pred;
+				 return new FloatVariablePredicate<TContext, TSubject>(predicateExpector, predicateExpector.GetSubject(), (x) => { return x < value; }, string.Format("smaller than {0}", value));
 		}
 	}
 }

@@ -9,13 +9,11 @@ namespace Talletra.Logging
     /// </summary>
     public class UnityConsoleLogRepository : ILogRepository
     {
-        private ILogRepository _thisRepository;
         private FlatLogRepositoriesHelper _flatLogHelper;
 
         public UnityConsoleLogRepository()
         {
             _flatLogHelper = new FlatLogRepositoriesHelper();
-            _thisRepository = this;
         }
 
         void ILogRepository.OpenSection(LogSection section)
