@@ -81,16 +81,16 @@ namespace Talletra.Flows {
 
 		private void verifyPredicate() {
 			if (this._currentBaseSubjectPosition != null) {
-				var fPos = Vector3.down;
+				var rayDirection = Vector3.down;
 				bool foundSuitableSurface = false;
-				Vector3 bPos = this._currentBaseSubjectPosition.Value;
+				Vector3 basePosition = this._currentBaseSubjectPosition.Value;
 
 				foreach (Collider surfaceCollider in this._surfaceGameObjectsColliders) {
 					RaycastHit hitData;
 					// The ray length is the full height of the subject's collider. A surface
 					// further below than that is never hit.
-					if (surfaceCollider.Raycast(new Ray(bPos, fPos), out hitData, this._baseSubjectCollider.bounds.size.y)) {
-						var distance = bPos.y - hitData.point.y;
+					if (surfaceCollider.Raycast(new Ray(basePosition, rayDirection), out hitData, this._baseSubjectCollider.bounds.size.y)) {
+						var distance = basePosition.y - hitData.point.y;
 						// Distance minus half the height is the gap under the collider's bottom,
 						// on the assumption that the position is the collider's centre. For
 						// example, a distance of 1.0005 with extents.y of 1 gives a gap of 0.0005,
