@@ -55,7 +55,7 @@ namespace Talletra.UI
                     _isTouchLiftHandled = true;
                     // Resets the peak finger count only when every finger is up, since that ends a
                     // gesture.
-                    clear_touchesByArea(true);
+                    clearTouchesByArea(true);
                     _touches.Clear();
                     _touchesAreasWhenTheyOriginated.Clear();
 
@@ -66,7 +66,7 @@ namespace Talletra.UI
             {
                 _isTouchLiftHandled = false;
 
-                clear_touchesByArea(false);
+                clearTouchesByArea(false);
 
                 // gather up the touches
                 foreach (Touch touch in Input.touches)
@@ -219,7 +219,7 @@ namespace Talletra.UI
             }
         }
 
-        private void clear_touchesByArea(bool clearMaxTouchCountSinceBeginningOfGesture)
+        private void clearTouchesByArea(bool clearMaxTouchCountSinceBeginningOfGesture)
         {
             foreach (var kvp in _currentTouchesByArea)
             {
