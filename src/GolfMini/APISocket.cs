@@ -104,16 +104,14 @@ namespace GolfMini
 		{
 			MessageReceiverData handleData = new MessageReceiverData(this);
 			_messageReceivers.Add(new WeakReference(handleData));
-			var APISocketMessageReceiver = new APISocketMessageReceiver(handleData, false);
-			return APISocketMessageReceiver;
+			return new APISocketMessageReceiver(handleData, false);
 		}
 
 		public APISocketMessageReceiver SceneReceiver()
 		{
 			MessageReceiverData handleData = new MessageReceiverData(this);
 			_messageReceivers.Add(new WeakReference(handleData));
-			var APISocketMessageReceiver = new APISocketMessageReceiver(handleData, true);
-			return APISocketMessageReceiver;
+			return new APISocketMessageReceiver(handleData, true);
 		}
 
 		public class Timeout
@@ -863,8 +861,7 @@ namespace GolfMini
 		public float GetTimeSinceLastEvidenceOfWorkingConnection()
 		{
 			float now = GetSocketTime();
-			float retValue = now - _latestKnowTimeOfWorkingConnection;
-			return retValue;
+			return now - _latestKnowTimeOfWorkingConnection;
 		}
 
 		// --------------------------------------------
@@ -873,8 +870,7 @@ namespace GolfMini
 
 		public float GetSocketTime()
 		{
-			float retValue = _stopwatch.ElapsedMilliseconds / 1000f;
-			return retValue;
+			return _stopwatch.ElapsedMilliseconds / 1000f;
 		}
 
 		private void setConnectionBroken (bool startRecoveryRightNow = true, float delayBeforeFirstRecoveryPing = 0)

@@ -201,11 +201,7 @@ public class AccountController
 
 	static ELoginType? getPlatformLoginType()
 	{
-		ELoginType? platform = null;
-
-		platform = ELoginType.GooglePlayGameServices;
-
-		return platform;
+		return ELoginType.GooglePlayGameServices;
 	}
 
 	void Api_OnAuthenticationRefused ()

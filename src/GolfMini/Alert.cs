@@ -35,8 +35,7 @@ namespace GolfMini {
 		/// okCallback.
 		/// </summary>
 		public static Alert Info(string title, string message = null, Action okCallback = null, string tapAnywhereText=null){
-			string tapAnywhereTextCopy = tapAnywhereText;
-			Alert alert = openAlert(title, message, okCallback, null, null, null, false, true, tapAnywhereTextCopy);
+			Alert alert = openAlert(title, message, okCallback, null, null, null, false, true, tapAnywhereText);
 			alert._isSingleOutcomeAlert = true;
 			return alert;
 		}
@@ -66,8 +65,7 @@ namespace GolfMini {
 		/// it is false, no close listener is attached at all.
 		/// </summary>
 		public static Alert Wait(string title, string message, bool userCanClose=false, Action closeCallback = null){
-			bool userCanCloseCopy = userCanClose;
-			return openAlert(title, message, closeCallback, null, null, null, true, userCanCloseCopy);
+			return openAlert(title, message, closeCallback, null, null, null, true, userCanClose);
 		}
 		
 		private static Alert openAlert(string title, string message=null, Action okCallback=null, string okButtonText = null, 

@@ -32,7 +32,7 @@ namespace GolfMini
 		{
 			_currentDeltaWithInertia =  new FloatInertiaValue();
 			// The processor is not stored; its settings act on _currentDeltaWithInertia.
-			var inertia = new InertiaProcessor(0.75f, 100, _currentDeltaWithInertia, 10);
+			new InertiaProcessor(0.75f, 100, _currentDeltaWithInertia, 10);
 			_clubSwingManager = clubSwingManager;
 			_clubOrientationUIControls = clubOrientationControls;
 			_clubControls = clubControls;

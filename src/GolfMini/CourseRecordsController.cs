@@ -37,13 +37,12 @@ namespace GolfMini
         {
             // The version stamped on the score matches the one used when fetching, so a submitted
             // score and the records it competes with share one version.
-            var score = new CourseScore()
+            return new CourseScore()
             {
                 LaneScores = laneScores,
                 Version = _currentCourseRecordVersion,
                 Course = course.Id,
             };
-            return score;
         }
     }
 }

@@ -57,8 +57,6 @@ namespace GolfMini
 
         private void pointingDevice_OnClickDown(Vector2 position)
         {
-            ILogger logger = Talletra.Logging.Logger.Current;
-
             // The top half resets the code. In Unity screen coordinates y = 0 is at the bottom.
             Rect topRect = new Rect(0, Screen.height / 2, Screen.width, Screen.height / 2);
             Rect leftRect = new Rect(0, 0, Screen.width / 2, Screen.height / 2);

@@ -343,8 +343,7 @@ namespace GolfMini
 
         private string getImageFilePath(int imageId)
         {
-            var path = _texturesStoragePath + "/" + String.Format(_imageFileIdBasedFormat, imageId);
-            return path;
+            return _texturesStoragePath + "/" + String.Format(_imageFileIdBasedFormat, imageId);
         }
 
         public bool CheckBallTextureExists(BallProperties ball)
@@ -388,8 +387,7 @@ namespace GolfMini
             {
                 // If the cached file is missing, the texture falls back to a bundled Resources
                 // asset.
-                var resourcesFolderPath = resourcesTexturePath;
-                texture = Resources.Load<Texture>(resourcesFolderPath);
+                texture = Resources.Load<Texture>(resourcesTexturePath);
             }
 
             return texture;

@@ -288,11 +288,9 @@ namespace GolfMini
             bool pushToTopOfScreen = _tutorialModel.CurrentStep == _orientationStepNumber || _tutorialModel.CurrentStep == 1;
             bool showOkButton = _tutorialModel.CurrentStep != 1;
 
-            bool hasPassthirdChar = _commonTutView.ShowTutorialMessage_Translate("TUT_INTRO_STEP"+_tutorialModel.CurrentStep, 
+            return _commonTutView.ShowTutorialMessage_Translate("TUT_INTRO_STEP"+_tutorialModel.CurrentStep, 
                 putToTopOfScreen: pushToTopOfScreen,
                 showOkButton: showOkButton);
-
-            return hasPassthirdChar;
         }
 
         private void laneRules_OnBallInHole()

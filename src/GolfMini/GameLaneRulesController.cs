@@ -132,7 +132,7 @@ namespace GolfMini
         {
             // The final score for a holed ball is the stroke count, for example 3 after three
             // strokes.
-            handlePlayerFinishedHisTurn((int)_model.CurrentPlayerStrokeCount);
+            handlePlayerFinishedHisTurn(_model.CurrentPlayerStrokeCount);
         }
 
         protected override void authorizeBallSelection()

@@ -8,11 +8,9 @@ namespace GolfMini
 		{
             // The root itself and plain labels do not block touches, so game input still reaches
             // the course under them.
-            var aux = iGUI.iGUIRoot.mouseOverElement != null
+            return iGUI.iGUIRoot.mouseOverElement != null
                 && iGUI.iGUIRoot.mouseOverElement != iGUI.iGUIRoot.instance
                 && !(iGUI.iGUIRoot.mouseOverElement is iGUI.iGUILabel);
-
-            return aux;
         }
 	}
 }

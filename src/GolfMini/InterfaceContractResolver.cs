@@ -19,9 +19,7 @@ namespace GolfMini
         /// </summary>
         protected override IList<Newtonsoft.Json.Serialization.JsonProperty> CreateProperties(Type type, Newtonsoft.Json.MemberSerialization memberSerialization)
         {
-            var list = base.CreateProperties(this._InterfaceType, memberSerialization);
-
-            return list;
+            return base.CreateProperties(this._InterfaceType, memberSerialization);
         }
     }
 }

@@ -19,11 +19,10 @@ namespace GolfMini
         public float GetLaneElevationUnderPosition(Vector3 position, float? defaultElevation = null, float raycastDistance = 100)
         {
             RaycastHit hit;
-            Vector3 currentPosition = position;
             // The first collider in list order that is hit wins, not necessarily the highest
             // surface.
             foreach (var laneObject in _trackColiders) {
-                if (laneObject.Raycast(new Ray(currentPosition, Vector3.down), out hit, raycastDistance)) {
+                if (laneObject.Raycast(new Ray(position, Vector3.down), out hit, raycastDistance)) {
                     return hit.point.y;
                 }
             }

@@ -31,9 +31,6 @@ namespace GolfMini
 		{
 			using (Logger.Current.Section("UpdateBall"))
 			{
-			// This value is read but not used; the texture comes from the content manager.
-			var texturename = _ballProps.ResourcesTexturePath.Get ();
-			
 			_ballTextureApplier.UpdateBall (_ball, _downloadedContentManager.GetBallFullTexture (_ballProps), _ballProps.Coating.Get());
 			}
 		}

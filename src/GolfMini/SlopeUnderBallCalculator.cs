@@ -44,9 +44,7 @@ namespace GolfMini
 			
 			// Returns degrees between the horizontal step and the step raised by the height
 			// change. Example: a 0.015 step and a delta of 0.015 give 45.
-			var angle = Vector3.Angle (testPositionWithDeltaY - ballPosition, testPosition - ballPosition);
-			
-			return angle;
+			return Vector3.Angle (testPositionWithDeltaY - ballPosition, testPosition - ballPosition);
 		}
 
 		float getAltitudeOfPointAboveTrack(Vector3 point)
