@@ -961,7 +961,7 @@ namespace GolfMini
 		{
 			_currentRecoveryPing = _api.GET<bool>(
 				"ping",
-				(foo) =>
+				(pingResult) =>
 				{
 					_currentRecoveryPing = null;
 

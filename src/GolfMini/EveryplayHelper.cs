@@ -222,16 +222,16 @@ namespace GolfMini
 
 		private bool checkIfLast2MeasuresAreCloseEnough(List<float> fpsMeasures)
 		{
-			bool isSecondBenchmarkPhaseInProgress = false;
+			bool areCloseEnough = false;
 			if (fpsMeasures.Count >= 2)
 			{
 				float lastFPS = fpsMeasures [fpsMeasures.Count - 1];
 				float secondToLastFPS = fpsMeasures [fpsMeasures.Count - 2];
 				// Relative difference to the last sample. For example, 59.5 and 60 gives about
 				// 0.0083, which counts as close.
-				isSecondBenchmarkPhaseInProgress = (System.Math.Abs(lastFPS - secondToLastFPS) / lastFPS) < 0.01f;
+				areCloseEnough = (System.Math.Abs(lastFPS - secondToLastFPS) / lastFPS) < 0.01f;
 			}
-			return isSecondBenchmarkPhaseInProgress;
+			return areCloseEnough;
 		}
 
 		public void SetAutorecordReplayMetadata(string key, object value)

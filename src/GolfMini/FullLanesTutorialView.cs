@@ -266,9 +266,9 @@ namespace GolfMini
         private void onLevelReady()
         {
             // A multi-page intro locks the swing until its last page is shown.
-            bool hasPassthirdChar = showTutIntroMessage();
+            bool isMultiMessage = showTutIntroMessage();
 
-            if(hasPassthirdChar)
+            if(isMultiMessage)
                 _laneRules.SwingEnabled = false;
 
             if(_tutorialModel.CurrentStep == _ballSelectionStepNumber)

@@ -16,18 +16,18 @@ public static class GolfMiniStringGenerator
 		var smallFontSize = fontSize * 0.6;
 		var strFontSize = smallFontSize.ToString();
 		
-		string keyStr;
+		string ordinalFormat;
 
 		if (number == 1)
-			keyStr = Language.Get("COMMON_FIRST");
+			ordinalFormat = Language.Get("COMMON_FIRST");
 		else if (number == 2)
-			keyStr = Language.Get("COMMON_SECOND");
+			ordinalFormat = Language.Get("COMMON_SECOND");
 		else if (number == 3)
-			keyStr = Language.Get("COMMON_THIRD");
+			ordinalFormat = Language.Get("COMMON_THIRD");
 		else
-			keyStr = Language.Get("COMMON_NTH");
+			ordinalFormat = Language.Get("COMMON_NTH");
 		
-		var suffix = keyStr.Substring(3);
+		var suffix = ordinalFormat.Substring(3);
 
 		return string.Format("{0}<size={1}>{2}</size>", number, strFontSize, suffix);
 	}

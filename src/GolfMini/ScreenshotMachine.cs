@@ -110,24 +110,24 @@ namespace GolfMini
         {
             var resolution = Resolutions[_currentResolutionIndex];
 
-            var res = combinePath(BasePath, resolution.Name);
+            var pathAndName = combinePath(BasePath, resolution.Name);
 
             // In SingleFolder mode no directory is created, and the parts are joined with '-'
             // instead.
             if (!SingleFolder)
             {
-                createDirIfNotExists(res);
+                createDirIfNotExists(pathAndName);
             }
 
-            res = combinePath(res, Application.loadedLevelName);
+            pathAndName = combinePath(pathAndName, Application.loadedLevelName);
 
             // Never overwrites: tries Level.png, then Level1.png, Level2.png and so on.
             int fileIndex = 0;
-            var fullname = res + ".png";
+            var fullname = pathAndName + ".png";
             while (File.Exists(fullname))
             {
                 fileIndex++;
-                fullname = res + fileIndex + ".png";
+                fullname = pathAndName + fileIndex + ".png";
             }
 
             Debug.Log("Capturing screenshot " + fullname);            

@@ -24,16 +24,16 @@ namespace GolfMini.Tools
             }
             while (File.Exists(targetFilePath));
 
-            var someData = new Dictionary<string, Dictionary<string, string>>();
+            var languageData = new Dictionary<string, Dictionary<string, string>>();
             string[] languages = Language.GetLanguages();
             // GetAllEntries takes no language argument, so each language is made current before it
             // is read.
             foreach (string lang in languages)
             {
                 Language.SwitchLanguage(lang);
-                someData[lang] = Language.GetAllEntries();
+                languageData[lang] = Language.GetAllEntries();
             }
-            writeToJsonFile(targetFilePath, someData);
+            writeToJsonFile(targetFilePath, languageData);
         }
 
         private static void writeToJsonFile(string filePath, Dictionary<string, Dictionary<string, string>> languageData)
