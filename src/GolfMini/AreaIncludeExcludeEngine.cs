@@ -87,15 +87,15 @@ namespace GolfMini
 		private List<Collider> registerAndGetColliders(bool getExcludeTypeColliders)
 		{
 			List<Collider> result = new List<Collider>();
-			foreach (Transform wallTransform in _areaContainer.transform)
+			foreach (Transform childTransform in _areaContainer.transform)
 			{
 				// Children whose names contain "area" are areas, and those also containing
 				// "exclude" go to the exclude list. Each one gets trigger detection registered
 				// against this engine.
-				if (wallTransform.name.Contains("area") && (getExcludeTypeColliders == wallTransform.name.Contains("exclude")))
+				if (childTransform.name.Contains("area") && (getExcludeTypeColliders == childTransform.name.Contains("exclude")))
 				{
-					result.Add(wallTransform.collider);
-					_collisionDetector.DetectTriggerCollisionsFor(wallTransform.gameObject, this);
+					result.Add(childTransform.collider);
+					_collisionDetector.DetectTriggerCollisionsFor(childTransform.gameObject, this);
 				}
 			}
 			return result;

@@ -69,7 +69,7 @@ namespace GolfMini
 
         private Rigidbody _clubRigidbody;
 
-        public ClubSwingManager(IFlowBuilder f, IClubSwingControls rotationSensor, 
+        public ClubSwingManager(IFlowBuilder f, IClubSwingControls clubSwingControls, 
                                 DirectionVectorClubYawProcessor clubYawProcessor,
                                 ClubToBallDirectionBasedYawDirectionProvider clubYawDirectionProvider,
                                 ClubPositionManager clubPositionManager,
@@ -97,7 +97,7 @@ namespace GolfMini
             _touchLiftSwingReset = new SimpleEvent("touch lift swing reset");
 
             _clubControls = clubControls;
-            _clubSwingControls = rotationSensor;
+            _clubSwingControls = clubSwingControls;
             _clubYawProcessor = clubYawProcessor;
             _clubYawDirectionVectorProvider = clubYawDirectionProvider;
             _clubPositionManager = clubPositionManager;
@@ -362,11 +362,11 @@ namespace GolfMini
                 // smoothing, while the sideways motion is kept.
                 if (maxSwingDistanceIsReached)
                 {
-                    Vector3 translatedSwingVector2 = translateOutYaw(yawVector, _previousAppliedAngularVelocity);
+                    Vector3 translatedAppliedVelocity = translateOutYaw(yawVector, _previousAppliedAngularVelocity);
 
-                    translatedSwingVector2.y = 0;
+                    translatedAppliedVelocity.y = 0;
 
-                    _previousAppliedAngularVelocity = restoreYaw(yawVector, translatedSwingVector2);
+                    _previousAppliedAngularVelocity = restoreYaw(yawVector, translatedAppliedVelocity);
                 }
 
                 _pitchRoll_AchorConfigJoint.targetAngularVelocity = _previousAppliedAngularVelocity;

@@ -83,8 +83,8 @@ namespace GolfMini
 
 			Collision lastCollision = null;
 
-			foreach (var trackCollisionObject in obstacleObjects) {
-				var obstacleObjectSubject = trackCollisionObject.Talletra ();
+			foreach (var obstacleObject in obstacleObjects) {
+				var obstacleObjectSubject = obstacleObject.Talletra ();
 
 				bounceHacksFlow.NamedFlow ("border bounce hacks").When (obstacleObjectSubject)
 					.HasHit (ballSubject)

@@ -79,11 +79,11 @@ namespace GolfMini
 			if (xzSpeed != _previousXZSpeed) {
 
 				var shouldStopBall = _ballOnGroundDetector.IsBallOnTheGround && xzSpeed < _stopSpeedThreshold && _currentSlopeAngle == 0f;
-				var shouldSetGravityToEnabled = !_ballRigidbody.useGravity;
+				var isGravityOff = !_ballRigidbody.useGravity;
 
 				// Acts only when the wanted state differs from the current gravity setting, so the
 				// ball is stopped once per transition.
-				if (shouldStopBall != shouldSetGravityToEnabled) {
+				if (shouldStopBall != isGravityOff) {
 					_ballRigidbody.useGravity = !shouldStopBall;
 
 					if (shouldStopBall) {

@@ -21,8 +21,8 @@ namespace GolfMini
             RaycastHit hit;
             // The first collider in list order that is hit wins, not necessarily the highest
             // surface.
-            foreach (var laneObject in _trackColiders) {
-                if (laneObject.Raycast(new Ray(position, Vector3.down), out hit, raycastDistance)) {
+            foreach (var trackCollider in _trackColiders) {
+                if (trackCollider.Raycast(new Ray(position, Vector3.down), out hit, raycastDistance)) {
                     return hit.point.y;
                 }
             }

@@ -57,9 +57,9 @@ namespace GolfMini
 			bool foundAnyPoint = false;
 			// Casts 360 rays, one per degree, starting along +X. Only hits on line colliders
 			// count.
-			for (float f = 0; f < 360; f++)
+			for (float angle = 0; angle < 360; angle++)
 			{
-				var rayDirection = Matrix.RotateY (f).TransformVector(Vector3.right);
+				var rayDirection = Matrix.RotateY (angle).TransformVector(Vector3.right);
 				var hits = Physics.RaycastAll (basePosition, rayDirection);
 				foreach (var hit in hits)
 				{

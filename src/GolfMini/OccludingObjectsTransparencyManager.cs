@@ -46,11 +46,11 @@ namespace GolfMini
 
                 foreach (var tracked in _trackedObjects)
                 {
-                    var ray = tracked.transform.position - _camera.transform.position;
+                    var cameraToTracked = tracked.transform.position - _camera.transform.position;
 
                     foreach (var box in _hideableObjects)
                     {
-                        if (box.collider.Raycast(new Ray(_camera.transform.position, ray), out hit, ray.magnitude))
+                        if (box.collider.Raycast(new Ray(_camera.transform.position, cameraToTracked), out hit, cameraToTracked.magnitude))
                         {
                             boxHit = true;
                             // Only the last hit group seen across the tracked objects becomes
