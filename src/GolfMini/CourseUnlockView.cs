@@ -28,9 +28,8 @@ namespace GolfMini
 			_shopController = shopController;
 			_backButtonManager = backButtonManager;
 
-			// The displayed price is fixed at 10 here and in the Show message, so both must change
-			// together.
-			UnlockPriceLabel.text = 10.ToString();
+			// The displayed price is the course unlock price, here and in the Show message.
+			UnlockPriceLabel.text = ShopController.CourseUnlockPrice.ToString();
 
 			gameObject.SetActive(false);
 
@@ -120,7 +119,7 @@ namespace GolfMini
 			Message.text = Translation.Get(
 				"CLICKED_ON_LOCKED_COURSE", 
 				Translation.Get(previousCourse.TranslationKey), 
-				10
+				ShopController.CourseUnlockPrice
 			);
 
 			gameObject.SetActive(true);

@@ -125,7 +125,7 @@ namespace GolfMini
         {
             _currentNumber = 0;
             _currentIndexInCode = 0;
-            _previousRectIndex = 0;
+            _previousRectIndex = _resetRectIndex;
         }
 
 
