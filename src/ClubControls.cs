@@ -248,10 +248,10 @@ public class ClubControls : MonoBehaviour, IFlowSubject, INamedObject, IClubCont
 		var size = go.renderer.bounds.size.y;
 		Dbg.Var(go.name+" height", size);
 
-		var x = go.renderer.bounds.center;
-		x.x += 0.2f;
-		x.y -= go.renderer.bounds.extents.y;
-		Dbg.PersistentRay(go.name+" height", x, new Vector3(0, size, 0));
+		var rayOrigin = go.renderer.bounds.center;
+		rayOrigin.x += 0.2f;
+		rayOrigin.y -= go.renderer.bounds.extents.y;
+		Dbg.PersistentRay(go.name+" height", rayOrigin, new Vector3(0, size, 0));
 	}
 
 	private bool _currentCollisionIgnoreState;

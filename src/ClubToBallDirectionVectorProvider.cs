@@ -27,9 +27,9 @@ public class ClubToBallDirectionVectorProvider : IDirectionVectorProvider
         // extra work.
         if(currentTime > _timeOfLastUpdate)
         {            
-            var dirc1 = _ballTransform.position - _clubBaseRightSideTransform.position;
-            var dirc2 = _ballTransform.position - _clubBaseLeftSideTransform.position;
-            _clubToBallDirectionVector = (dirc1 + dirc2) / 2;
+            var rightSideToBall = _ballTransform.position - _clubBaseRightSideTransform.position;
+            var leftSideToBall = _ballTransform.position - _clubBaseLeftSideTransform.position;
+            _clubToBallDirectionVector = (rightSideToBall + leftSideToBall) / 2;
             _timeOfLastUpdate = currentTime;
         }
 

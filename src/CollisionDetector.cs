@@ -30,11 +30,11 @@ using Talletra;
         {
             // An existing component is reused, so all consumers of one object share a single
             // forwarder.
-            var newBaseObject = baseObject.GetComponent<CollisionDetectionMonoBehaviourScript>();
-            if (newBaseObject == null)
+            var forwarder = baseObject.GetComponent<CollisionDetectionMonoBehaviourScript>();
+            if (forwarder == null)
             {
-                newBaseObject = baseObject.AddComponent<CollisionDetectionMonoBehaviourScript>();
+                forwarder = baseObject.AddComponent<CollisionDetectionMonoBehaviourScript>();
             }
-            return newBaseObject;
+            return forwarder;
         }
     }

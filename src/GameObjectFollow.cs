@@ -88,7 +88,7 @@ public class GameObjectFollow
 
 	public void			ExecuteFollowStep()
 	{
-		Vector3 ballToCameraVector = _followedObject.transform.position - _followerObject.transform.position;
+		Vector3 cameraToBallVector = _followedObject.transform.position - _followerObject.transform.position;
 
 		float time = Time.time;
 		if (time - _previousTime > _easeInTime)
@@ -102,10 +102,10 @@ public class GameObjectFollow
 		if (_minimumYDistance != null)
 		{
 			// if we have minimumYDistance defined, clamp down y so that it doesn't affect computations.
-			ballToCameraVector.y = 0;
+			cameraToBallVector.y = 0;
 		}
 
-		float distanceCameraBallXZ = ballToCameraVector.magnitude;
+		float distanceCameraBallXZ = cameraToBallVector.magnitude;
 
 		if (_previousDistance >= 0)
 		{
@@ -114,7 +114,7 @@ public class GameObjectFollow
 
 			if (isInLookaheadBand)
 			{
-				Vector3 direction = ballToCameraVector.normalized;
+				Vector3 direction = cameraToBallVector.normalized;
 
 				float distanceToCatchUp = distanceCameraBallXZ - _tooFarThreshold;
 
@@ -139,8 +139,8 @@ public class GameObjectFollow
 
 				Vector3 direction;
 
-				if (Vector3.Angle(left, ballToCameraVector) <
-				    Vector3.Angle(right, ballToCameraVector))
+				if (Vector3.Angle(left, cameraToBallVector) <
+				    Vector3.Angle(right, cameraToBallVector))
 				{
 					direction = left;
 				}

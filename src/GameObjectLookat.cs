@@ -60,11 +60,11 @@ public class GameObjectLookat
 
 		if (ballAngleDistance > _maxAngleFromCenterOfView)
 		{
-			float distanceQ = ballAngleDistance - _maxAngleFromCenterOfView;
-			Vector3 forward = _cameraGameObject.transform.position + (_lookedAtObject.transform.position - _cameraGameObject.transform.position).normalized;
+			float angleBeyondMax = ballAngleDistance - _maxAngleFromCenterOfView;
+			Vector3 targetLookAtPosition = _cameraGameObject.transform.position + (_lookedAtObject.transform.position - _cameraGameObject.transform.position).normalized;
 
-			Vector3 deltaPos = forward - cameraLookAtPosition;
-			deltaPos *= distanceQ / ballAngleDistance;
+			Vector3 deltaPos = targetLookAtPosition - cameraLookAtPosition;
+			deltaPos *= angleBeyondMax / ballAngleDistance;
 
 			if (_easeInProgress < 1)
 			{

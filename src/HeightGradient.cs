@@ -24,13 +24,12 @@ public class HeightGradient : MonoBehaviour
 			yMin = Mathf.Min(yMin, y);
 		}
 
-		// This is the full height range, not a centre. For example, yMin 0, yMax 10 and floor
-		// ignore 0.1 give yAdjMin 1.
-		float yCenter = yMax - yMin;
-		float yAdjMin = yMin + yCenter * gradientFloorIgnore; 
-		float yAdjMax = yMax - yCenter * gradientCeilingIgnore; 
+		// For example, yMin 0, yMax 10 and floor ignore 0.1 give yAdjMin 1.
+		float yRange = yMax - yMin;
+		float yAdjMin = yMin + yRange * gradientFloorIgnore; 
+		float yAdjMax = yMax - yRange * gradientCeilingIgnore; 
 
-		float yAdjCenter = yAdjMax - yAdjMin; 
+		float yAdjRange = yAdjMax - yAdjMin; 
 
 		Color32[] colors = new Color32[vertices.Length];
 		for (int i = 0; i < vertices.Length; i++) {
@@ -41,7 +40,7 @@ public class HeightGradient : MonoBehaviour
 			else if (y > yAdjMax)
 				y = yAdjMax;
 
-			float gradientPct = yAdjCenter > 0 ? (y - yAdjMin) / yAdjCenter : 0;
+			float gradientPct = yAdjRange > 0 ? (y - yAdjMin) / yAdjRange : 0;
 
 			// The clamp above keeps the percentage within 0..1. Vertices outside the ignored bands
 			// get the pure end colours, and a flat mesh the bottom colour.

@@ -45,7 +45,7 @@ public class MainCameraManager : IMonoBehaviourEventConsumer, IUpdateConsumer, I
 		// transition flow.
 		switchCameras(false);
 		
-		float upAngleOffsetThreshold = 0.35f;
+		float lookAtEaseInTime = 0.35f;
 		
 		
 		_ballFollow = new GameObjectFollow()
@@ -150,7 +150,7 @@ public class MainCameraManager : IMonoBehaviourEventConsumer, IUpdateConsumer, I
 			.SetLookedAtObject( _ball )
 			.SetMaxAngleFromCenterOfView( 15.Degrees() ) 		// set the max angle tolerance above which the camera will catch up
 			.SetCatchUpSpeed( 5f ) 								// set the max angular speed at which the camera will center on the object
-			.SetEaseInTime(upAngleOffsetThreshold); 
+			.SetEaseInTime(lookAtEaseInTime); 
 		
 		mbed.AutoSubscribe(this);
 

@@ -363,12 +363,12 @@ public class SuddenDeathMatchView: MonoBehaviour
         }
         else
         {
-            var alert = Translation.Get("ALERT_ABORT_DUEL_MESSAGE");
+            var message = Translation.Get("ALERT_ABORT_DUEL_MESSAGE");
 
             if (openedThroughBackButton)
-                alert += System.Environment.NewLine + "<i>" + Translation.Get("HIT_BACK_AGAIN_TO_CONFIRM") + "</i>";
+                message += System.Environment.NewLine + "<i>" + Translation.Get("HIT_BACK_AGAIN_TO_CONFIRM") + "</i>";
 
-            var dialog = Alert.OkCancel(Translation.Get("ALERT_ARE_YOU_SURE_TITLE"), alert,
+            var dialog = Alert.OkCancel(Translation.Get("ALERT_ARE_YOU_SURE_TITLE"), message,
                                         () =>
                                         {
                                             _matchController.Surrender();

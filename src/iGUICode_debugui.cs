@@ -410,8 +410,8 @@ public class iGUICode_debugui : MonoBehaviour
 			pref.Value = (string)textfield.value;
 		};
 
-		pref.OnChange( (string prefEnabled) => {
-			textfield.setValue (prefEnabled);		
+		pref.OnChange( (string prefValue) => {
+			textfield.setValue (prefValue);		
 		});
 
 
