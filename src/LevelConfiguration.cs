@@ -94,9 +94,9 @@ public class LevelConfiguration
 
             log.Info("Checkpoint 1: Finished Retrieving gameobjects");
 
-            // This offset is passed only to the take-off detector. Changing it moves the point on
-            // the club base that is tracked for the hit.
-            const float OffsetOfMovingPointInRelationToClubBase = 0.13f;
+            // Passed only to the take-off detector: the ball has taken off once the club base is
+            // farther than this from it.
+            const float ClubToBallHitDistanceThreshold = 0.13f;
 
             // A lane override replaces the preference's default value before any swing component
             // reads it. When a lane has no override, the existing default stays.
@@ -308,9 +308,9 @@ public class LevelConfiguration
             TeeingOffManager teeingOffManager = new TeeingOffManager(pointingDevice, ball, ballCenterPoint, preferences.GamePlay, teeingOffArea, isTeeingOffPlacementEnabled, rootModel.CurrentLane);
 
             bool isResetLineAreaDefined = borderLine != null;
-            // The same offset is given to both the swing manager and the club controls, so these
-            // two must stay in agreement.
-            Vector3 clubBaseToBacthOffset = new Vector3(0.0f, 4.0f, 0.0f);
+            // The same orientation is given to both the swing manager and the club controls, so
+            // these two must stay in agreement.
+            Vector3 clubOrientationOnReset = new Vector3(0.0f, 4.0f, 0.0f);
 
             // Each of club and club base gets its own CollisionIgnore against the same snapshot
             // array. Objects added to the list after this point are not covered.
@@ -378,7 +378,7 @@ public class LevelConfiguration
                                                      clubBase,
                                                      ball,
                                                      clubBaseCenterPoint,
-                                                     clubBaseToBacthOffset,
+                                                     clubOrientationOnReset,
                                                      preferences,
                                                      yawSwingDetector);
 
@@ -393,7 +393,7 @@ public class LevelConfiguration
                                                   delayedMethodInvoker);
             // The take-off detector is used later by the stroke counters, the stroke number
             // calculator and the speedometer, so it is built before every game mode.
-            BallTakeOffDetector clubHitEndDetector = new BallTakeOffDetector(dispatcher, clubToBallDirectionVectorProvider, collisionDetector, flowBuilder, levelController: _levelController, club: club, ball: ball, OffsetOfMovingPointInRelationToClubBase);
+            BallTakeOffDetector clubHitEndDetector = new BallTakeOffDetector(dispatcher, clubToBallDirectionVectorProvider, collisionDetector, flowBuilder, levelController: _levelController, club: club, ball: ball, ClubToBallHitDistanceThreshold);
 
             // Methods that move ball must be added at Update end, and after previous moving methods such as controlling club.
             // This way, the ball will be properly positionned in relation to its TrackPath.
@@ -512,7 +512,7 @@ public class LevelConfiguration
                                          collisionDetector,
                                          flowBuilder,
                                          club,
-                                         orientationOnReset: clubBaseToBacthOffset,
+                                         orientationOnReset: clubOrientationOnReset,
                                          delayedMethodInvoyer: delayedMethodInvoker);
 
 
@@ -587,10 +587,10 @@ public class LevelConfiguration
             ball.GetComponent<BallAudioController>().Init(ballOnGroundDetector, _levelController, roughSpeedProcessor, flowBuilder, ballSubject, holeSubject, clubSubject, borders, tracks, preferences.Audio);
 
             log.Info("Checkpoint 20");
-            GameObject prefab = (GameObject)GameObject.Instantiate(Resources.Load<GameObject>("game-ui/CanvasAndCamera"));
+            GameObject canvasAndCamera = (GameObject)GameObject.Instantiate(Resources.Load<GameObject>("game-ui/CanvasAndCamera"));
 
             // The canvas must be the first child of the CanvasAndCamera prefab.
-            GameObject uiCanvas = prefab.transform.GetChild(0).gameObject;
+            GameObject uiCanvas = canvasAndCamera.transform.GetChild(0).gameObject;
 
             log.Info("Checkpoint 21");
             uiCanvas.name = "Canvas";
@@ -778,8 +778,6 @@ public class LevelConfiguration
                 {
                     log.Info("Checkpoint 32");
                     Application.LoadLevelAdditive("debug-ui-include");
-
-                    int tutorialStep = rootModel.CurrentTutorial.CurrentStep;
 
                     new BallTrailManager(flowBuilder, clubSubject, ballSubject, levelController: _levelController, clubControls: clubControls, ball.GetComponent<TrailRenderer>());
 
