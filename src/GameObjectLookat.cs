@@ -89,8 +89,6 @@ public class GameObjectLookat
 
 	private	float				calculateBallAngleDistanceFromCenterOfView()
 	{
-		float angle = Vector3.Angle(_cameraGameObject.transform.forward, _lookedAtObject.transform.position - _cameraGameObject.transform.position);
-
-		return angle;
+		return Vector3.Angle(_cameraGameObject.transform.forward, _lookedAtObject.transform.position - _cameraGameObject.transform.position);
 	}
 }

@@ -5,9 +5,7 @@ public class GyroAngularVelocityProvider : IClubSwingControls, IUIControls
 	Vector3 IClubSwingControls.GetCurrentAngularVelocity ()
 	{
 		// Sign is flipped from the gyro's unbiased rotation rate.
-		var angularVelocity = -Input.gyro.rotationRateUnbiased;
-
-		return angularVelocity;
+		return -Input.gyro.rotationRateUnbiased;
 	}
 	
 	bool IUIControls.IsUserGivingInput ()

@@ -14,7 +14,6 @@ public class InMemoryTextLogRepo : MonoBehaviour, ILogRepository
     private const int _cutSize = 1000;
     private const string _errorColor = "#cc4b51ff";
     private const string _warningColor = "#dbbe30ff";
-    private ILogRepository _thisRepository;
     private FlatLogRepositoriesHelper _flatLogHelper;
     private StringBuilder _currentLogText;
     private StringBuilder _firstLinesOfLog;
@@ -29,7 +28,6 @@ public class InMemoryTextLogRepo : MonoBehaviour, ILogRepository
     public InMemoryTextLogRepo()
     {
         _flatLogHelper = new FlatLogRepositoriesHelper();
-        _thisRepository = this;
         _currentLogText = new StringBuilder(_logCapacity);
         _firstLinesOfLog = new StringBuilder();
     }

@@ -203,7 +203,7 @@ public class SuddenDeathMatchView: MonoBehaviour
         laneModel.CurrentPlayerStrokeNumber.OnChange((strokeNumber) => {
             // Runs once immediately because of the true flag, so the label is filled before the
             // first change.
-            StrokeCountLabel.text = GolfMini.GolfMiniStringGenerator.NthStroke(strokeNumber, (int?)StrokeCountLabel.fontSize);
+            StrokeCountLabel.text = GolfMini.GolfMiniStringGenerator.NthStroke(strokeNumber, StrokeCountLabel.fontSize);
         }, true);
 
         backButtonManager.BackHitWithoutForegroundWindow.Subscribe(() =>

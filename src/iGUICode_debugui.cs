@@ -407,7 +407,7 @@ public class iGUICode_debugui : MonoBehaviour
 		textfield.value = pref.Value;
 
 		textfield.valueChangeCallback += (el) => {
-			pref.Value = (string)textfield.value;
+			pref.Value = textfield.value;
 		};
 
 		pref.OnChange( (string prefValue) => {
