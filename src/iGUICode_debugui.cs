@@ -67,7 +67,7 @@ public class iGUICode_debugui : MonoBehaviour
 		IFlowBuilder b = new FlowBuilder(GetType().Name);
 		accountController.OnUserWasLoggedIn.Subscribe(RefreshIsAuthorized);
 
-		// The trailing true argument is not explained by the shown code. The HUDFPS prefab is
+		// The trailing true runs the handler at once with the current value. The HUDFPS prefab is
 		// loaded only the first time FPS display is turned on. After that the same instance is
 		// only shown or hidden.
 		preferences.UI.ShowFPS.OnChange(val => {
@@ -182,7 +182,7 @@ public class iGUICode_debugui : MonoBehaviour
 		code => {
 			SendToSamButton.SetText("Client error");
 			putBackOriginalTextLater();
-			// The error handler returns true. What this tells the API accessor is not shown here.
+			// True marks the error as handled, so the API accessor does not raise OnUnhandledError.
 			return true;
 		});
 	}
