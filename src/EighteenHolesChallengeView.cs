@@ -114,7 +114,7 @@ public class EighteenHolesChallengeView: MonoBehaviour
         _everyplayHelper = everyplayHelper;
 
 		LaneName.text = string.Format("{0} - {1}", model.CurrentLaneNumber, model.CurrentLane.DisplayName);
-		CourseUnlockPriceLabel.text = 10.ToString();
+		CourseUnlockPriceLabel.text = ShopController.CourseUnlockPrice.ToString();
 
 		EndGamePanelContainer.SetActive(false);
 		PauseMenu.SetActive(false);

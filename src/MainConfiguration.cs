@@ -876,7 +876,7 @@ public class MainConfiguration : MonoBehaviour
 			logFileDirectory = logFileDirectory + "log/Test.log";
 
 			// long.MaxValue is the size limit passed in, so the file is never capped by size.
-			Talletra.Logging.Logger.Config.AddRepository(new Talletra.Logging.TextFileLogRepository(logFileDirectory, true, 9223372036854775807L));
+			Talletra.Logging.Logger.Config.AddRepository(new Talletra.Logging.TextFileLogRepository(logFileDirectory, true, long.MaxValue));
 		}
 
 		Talletra.Flows.FlowBuilder.RootContext.Config.FlowTriggersLog.Enabled = preferences.Logging.FlowTriggersLog.Value;

@@ -11,7 +11,7 @@ public class TouchClubOrientationControls : ITouchObserver, IUIControls, IClubOr
 
     public TouchClubOrientationControls(TouchManager touchManager)
     {
-        touchManager.RegisterWholeScreenObserver(this, 2, 1);
+        touchManager.RegisterWholeScreenObserver(this, 2, TouchManager.BACKGROUND_PRIORITY);
         _firstTouchDeltaProcessor = new TouchDeltaProcessor();
         _secondTouchDeltaProcessor = new TouchDeltaProcessor();
     }

@@ -18,7 +18,7 @@ public class TouchSwingControls : ITouchObserver, IClubSwingControls, IUIControl
     public TouchSwingControls(IMonoBehaviourEventDispatcher mbed, TouchManager touchManager)
 	{
         _touchDeltaProcessor = new TouchDeltaProcessor();
-        touchManager.RegisterWholeScreenObserver(this, 1, 1);
+        touchManager.RegisterWholeScreenObserver(this, 1, TouchManager.BACKGROUND_PRIORITY);
 	}
 
     #region ITouchObserver implementation
